@@ -1,0 +1,50 @@
+namespace AnimationOrTween
+{
+	/// <summary>
+	/// The numbers are explicit. Keep them fixed where fields store them as integers.
+	/// </summary>
+	public enum Trigger
+	{
+		OnClick = 0,
+		OnHover = 1,
+		OnPress = 2,
+		OnHoverTrue = 3,
+		OnHoverFalse = 4,
+		OnPressTrue = 5,
+		OnPressFalse = 6,
+		OnActivate = 7,
+		OnActivateTrue = 8,
+		OnActivateFalse = 9,
+		OnDoubleClick = 10,
+		OnSelect = 11,
+		OnSelectTrue = 12,
+		OnSelectFalse = 13,
+	}
+
+	/// <summary>
+	/// -1 means backward and 1 means forward. 0 is neither.
+	/// </summary>
+	public enum Direction
+	{
+		Reverse = -1,
+		Toggle = 0,
+		Forward = 1,
+	}
+
+	public enum EnableCondition
+	{
+		DoNothing = 0,
+		EnableThenPlay = 1,
+		IgnoreDisabledState = 2,
+	}
+
+	/// <summary>
+	/// Uses the same signs as Direction: -1 pairs with reverse and 1 pairs with forward.
+	/// </summary>
+	public enum DisableCondition
+	{
+		DisableAfterReverse = -1,
+		DoNotDisable = 0,
+		DisableAfterForward = 1,
+	}
+}

@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Binary quotient node; it follows the same notifier and needs rules as the other arithmetic
+/// nodes.
+/// </summary>
+public class ArithQuotient : ArithExpr{
+	
+	private ArithExpr left;
+	private ArithExpr right;
+	
+	/// <summary>
+	/// Initializes a new instance of the <see cref="ArithQuotient"/> class.
+	/// </summary>
+	/// <param name='theLeft'>
+	/// The Left must be an instance
+	/// </param>
+	/// <param name='theRight'>
+	/// The Right must be an instance
+	/// </param>
+	public ArithQuotient(ArithExpr theLeft, ArithExpr theRight){
+		left = theLeft;
+		right = theRight;
+	}
+	
+	public override NotifierType findNotifierType () {
+		NotifierType leftType = left.findNotifierType();
+		NotifierType rightType = right.findNotifierType();
+		
+		if( hasNotifier(leftType) ){
+			return leftType;
+		}
+		return rightType;
+	}	
+	
+	public override float findValueWithContext(Dictionary<string, object> context) {		
+		// Float division, so a zero divisor gives infinity or NaN rather than an exception.
+		return left.findValueWithContext(context) / right.findValueWithContext(context);			
+	}
+	
+	public override string toString() {
+		// Parenthesised so nested trees print unambiguously, for example "(a / (b + 1))".
+		return "("+left.toString()+" / "+right.toString()+")";
+	}
+
+	public override bool needsUnit() {
+		return (left.needsUnit() || right.needsUnit());
+	}
+	
+	public override bool needsLocation() {
+		return (left.needsLocation() || right.needsLocation());
+	}
+}

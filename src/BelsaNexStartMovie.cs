@@ -1,0 +1,34 @@
+using UnityEngine;
+
+public class BelsaNexStartMovie : MonoBehaviour
+{
+	public GameObject DesktopVideoPlayerObject;
+	public GameObject HandheldVideoPlayerObject;
+
+	void Start ()
+	{
+		if ( HandheldVideoPlayerObject == null )
+		{
+			Debug.LogWarning("BelsaNexStartMovie: HandlehdlVideoPlayerObject not set");
+			return;
+		}
+
+		HandheldVideoPlayerObject.SetActive(true);
+	}
+	
+	private void PlayDesktop ()
+	{
+		DesktopVideoPlayerObject.SetActive(false);
+
+		new WaitForEndOfFrame();
+		Application.LoadLevel(Application.loadedLevel + 1);
+	}
+	
+	private void PlayHandheld ()
+	{
+		HandheldVideoPlayerObject.SetActive(false);
+
+		new WaitForEndOfFrame();
+		Application.LoadLevel(Application.loadedLevel + 1);
+	}
+}

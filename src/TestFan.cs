@@ -1,0 +1,198 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Shows the opponent's hand as a fan of face-down card backs and animates a card from the hand to
+/// the board or to an event target.
+/// </summary>
+public class TestFan : MonoBehaviour
+{
+    public delegate void PlayAnimationCompleted(Card card);
+
+    public int numberOfCards;
+
+    public GameObject prefab;
+
+    public GameObject parent;
+
+    public GameObject fanPosition;
+
+    public UISprite spriteToCopy;
+
+    public GameObject bigCardDisplayPosition;
+
+    public GameObject bigCardPrefab;
+
+    public AudioClip cardSound;
+
+    private List<UISprite> cards = new List<UISprite>();
+
+    private float totalFanAngleDegrees = 80f;
+
+    private float highestAngle = 70f;
+
+    private int startDepth = -100;
+
+    private GameGridManager ggm;
+
+    private void Start()
+    {
+        UpdateHandDisplay();
+        ggm = UnityEngine.Object.FindObjectOfType<GameGridManager>();
+    }
+
+    /// <summary>
+    /// Spreads the cards evenly across totalFanAngleDegrees. Example: 3 cards give a step of 80/4 =
+    /// 20, so angles are 50, 30 and 10. Sprites are reused, and each later card gets a lower depth.
+    /// Extra sprites beyond numberOfCards are not hidden here.
+    /// </summary>
+    public void UpdateHandDisplay()
+    {
+        float num = totalFanAngleDegrees / (float)(numberOfCards + 1);
+        float num2 = highestAngle - num;
+        for (int i = 0; i < numberOfCards; i++)
+        {
+            if (i < cards.Count)
+            {
+                UISprite uISprite = cards[i];
+                uISprite.gameObject.SetActive(true);
+                uISprite.gameObject.transform.rotation = Quaternion.AngleAxis(num2, Vector3.forward);
+                uISprite.depth = startDepth - i;
+            }
+            else
+            {
+                GameObject gameObject = NGUITools.AddChild(parent, prefab);
+                UISprite uISprite2 = gameObject.GetComponent<UISprite>();
+                if (uISprite2 != null)
+                {
+                    // The backs show the AI's side, since this fan is the opponent's hand.
+                    if (AI.isAllied)
+                    {
+                        uISprite2.spriteName = "card_back_usa";
+                    }
+                    else
+                    {
+                        uISprite2.spriteName = "card_back_germany";
+                    }
+                    gameObject.SetActive(true);
+                    uISprite2.width = spriteToCopy.width;
+                    uISprite2.height = spriteToCopy.height;
+                    gameObject.transform.localPosition = fanPosition.transform.localPosition;
+                    gameObject.transform.rotation = Quaternion.AngleAxis(num2, Vector3.forward);
+                    uISprite2.depth = startDepth - i;
+                    cards.Add(uISprite2);
+                }
+            }
+            num2 -= num;
+        }
+    }
+
+    public void AnimateCardToPoint(Card actualCard, Nuts_GridPosition nutsGridPosition)
+    {
+        // With no sprites left nothing is animated, and for board cards PlaceCard is never called.
+        if (cards.Count == 0)
+        {
+            return;
+        }
+        // The last card in the list is taken, and numberOfCards is decreased to keep the count in
+        // step with the list.
+        UISprite uISprite = cards[cards.Count - 1];
+        cards.RemoveAt(cards.Count - 1);
+        numberOfCards--;
+        uISprite.pivot = UIWidget.Pivot.Center;
+        float num = 1f * AnimationSpeed.animMultiplier;
+        float num2 = 3f;
+        TweenPosition tweenPosition = TweenPosition.Begin(uISprite.gameObject, num, bigCardDisplayPosition.transform.localPosition);
+        tweenPosition.method = UITweener.Method.EaseOut;
+        TweenScale tweenScale = TweenScale.Begin(uISprite.gameObject, num, new Vector3(num2, num2, 1f));
+        tweenScale.method = UITweener.Method.EaseIn;
+        StartCoroutine(DisplayCardAfterDelay(uISprite, actualCard, nutsGridPosition, num));
+    }
+
+    private IEnumerator DisplayCardAfterDelay(UISprite cardSprite, Card actualCard, Nuts_GridPosition gridPos, float seconds)
+    {
+        if (GameSetupData.soundOn)
+        {
+            NGUITools.PlaySound(cardSound);
+        }
+        yield return new WaitForSeconds(seconds);
+        GameObject newCardObject = NGUITools.AddChild(parent, bigCardPrefab);
+        UIWidget componentInChildren = newCardObject.GetComponentInChildren<UIWidget>();
+        // Scales the big card so it matches the tweened small sprite; the value appears to assume
+        // a 340-unit-tall big card, with 3 being the scale tween's target.
+        float num = (float)cardSprite.height * 3f / 340f;
+        componentInChildren.gameObject.transform.localScale = new Vector3(num, num, 1f);
+        newCardObject.transform.localPosition = cardSprite.gameObject.transform.localPosition;
+        BigCardDisplay component = newCardObject.GetComponent<BigCardDisplay>();
+        component.ShowCard(actualCard, true);
+        // The fan sprite is destroyed only after its position has been copied to the big card.
+        UnityEngine.Object.Destroy(cardSprite.gameObject);
+        float duration = 1f * AnimationSpeed.animMultiplier;
+        float scaleAmount = 0.25f;
+        float delayBeforeNext = 1f * AnimationSpeed.animMultiplier;
+        TweenPosition tweenPosition = TweenPosition.Begin(newCardObject, duration, gridPos.gameObject.transform.localPosition);
+        tweenPosition.method = UITweener.Method.EaseOut;
+        tweenPosition.delay = delayBeforeNext;
+        TweenScale tweenScale = TweenScale.Begin(newCardObject, duration, new Vector3(scaleAmount, scaleAmount, 1f));
+        tweenScale.method = UITweener.Method.EaseIn;
+        tweenScale.delay = delayBeforeNext;
+        // Waits for the delay plus the movement, so the card is placed on the grid only after the
+        // flight ends.
+        yield return new WaitForSeconds(duration + delayBeforeNext);
+        ggm.PlaceCard(actualCard, gridPos, true);
+        UnityEngine.Object.Destroy(newCardObject);
+    }
+
+    public void AnimateEventCardToPoint(Card actualCard, GameObject placeToPlayTo, PlayAnimationCompleted playActionCompleted)
+    {
+        if (cards.Count == 0)
+        {
+            return;
+        }
+        UISprite uISprite = cards[cards.Count - 1];
+        cards.RemoveAt(cards.Count - 1);
+        numberOfCards--;
+        uISprite.pivot = UIWidget.Pivot.Center;
+        float num = 1f * AnimationSpeed.animMultiplier;
+        float num2 = 3f;
+        TweenPosition tweenPosition = TweenPosition.Begin(uISprite.gameObject, num, bigCardDisplayPosition.transform.localPosition);
+        tweenPosition.method = UITweener.Method.EaseOut;
+        TweenScale tweenScale = TweenScale.Begin(uISprite.gameObject, num, new Vector3(num2, num2, 1f));
+        tweenScale.method = UITweener.Method.EaseIn;
+        StartCoroutine(DisplayEventCardAfterDelay(uISprite, actualCard, placeToPlayTo, num, playActionCompleted));
+    }
+
+    /// <summary>
+    /// Same flow as DisplayCardAfterDelay but without sound. It calls the callback instead of
+    /// placing the card on the board; a null callback is allowed.
+    /// </summary>
+    private IEnumerator DisplayEventCardAfterDelay(UISprite cardSprite, Card actualCard, GameObject placeToPlayTo, float seconds, PlayAnimationCompleted playActionCompleted)
+    {
+        yield return new WaitForSeconds(seconds);
+        GameObject newCardObject = NGUITools.AddChild(parent, bigCardPrefab);
+        UIWidget componentInChildren = newCardObject.GetComponentInChildren<UIWidget>();
+        float num = (float)cardSprite.height * 3f / 340f;
+        componentInChildren.gameObject.transform.localScale = new Vector3(num, num, 1f);
+        newCardObject.transform.localPosition = cardSprite.gameObject.transform.localPosition;
+        BigCardDisplay component = newCardObject.GetComponent<BigCardDisplay>();
+        component.ShowCard(actualCard, true);
+        UnityEngine.Object.Destroy(cardSprite.gameObject);
+        float duration = 1f * AnimationSpeed.animMultiplier;
+        float scaleAmount = 0.25f;
+        float delayBeforeNext = 1f * AnimationSpeed.animMultiplier;
+        TweenPosition tweenPosition = TweenPosition.Begin(newCardObject, duration, placeToPlayTo.transform.localPosition);
+        tweenPosition.method = UITweener.Method.EaseOut;
+        tweenPosition.delay = delayBeforeNext;
+        TweenScale tweenScale = TweenScale.Begin(newCardObject, duration, new Vector3(scaleAmount, scaleAmount, 1f));
+        tweenScale.method = UITweener.Method.EaseIn;
+        tweenScale.delay = delayBeforeNext;
+        yield return new WaitForSeconds(duration + delayBeforeNext);
+        if (playActionCompleted != null)
+        {
+            playActionCompleted(actualCard);
+        }
+        UnityEngine.Object.Destroy(newCardObject);
+    }
+}
