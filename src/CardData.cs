@@ -5,7 +5,7 @@ using UnityEngine;
 /// shown here only reads entryPoint.
 /// </summary>
 [System.Serializable]
-public class CardData
+public partial class CardData
 {
 	public string name;
 	public int division;

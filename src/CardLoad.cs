@@ -8,15 +8,12 @@ using System;
 /// are read from attributes; the rest are matched by element name, so an unmarked field must appear
 /// as a child element to be set.
 /// </summary>
-[System.Serializable]
-public class CardData
+public partial class CardData
 {
 [System.Xml.Serialization.XmlAttribute("moves")]
     public int moves;
 [System.Xml.Serialization.XmlAttribute("movesOptional")]
 public int movesOptional;
-[System.Xml.Serialization.XmlAttribute("cohesion")]
-public int cohesion;
 [System.Xml.Serialization.XmlAttribute("combat")]
 public int combat;
 [System.Xml.Serialization.XmlAttribute("range")]
@@ -31,8 +28,6 @@ public int reserve;
 public int supply;
 [System.Xml.Serialization.XmlAttribute("recon")]
     public bool recon;
-[System.Xml.Serialization.XmlAttribute("armor")]
-public bool armor;
 [System.Xml.Serialization.XmlAttribute("spearheadPointCost")]
 public int spearheadPointCost;
 /// <summary>
@@ -42,7 +37,6 @@ public int spearheadPointCost;
 public string alliedMovementModifier = string.Empty;
 public bool bridgeReady;
 public bool axisParatrooper;
-public bool mechanized;
 public bool ability;
 public bool attachment;
 public bool terrainChangeable;
@@ -87,11 +81,9 @@ noSSOffense = false;
 /// Event card definition; the serializer fills these fields from child elements since none are
 /// marked as attributes.
 /// </summary>
-[System.Serializable]
-public class EventCardData
+public partial class EventCardData
 {
 public string side;
-public string name;
 public int order;
 public int amount;
 public EventCardData()
@@ -101,20 +93,12 @@ public EventCardData()
 /// <summary>
 /// Terrain card definition; a missing element leaves its range or cost at 0.
 /// </summary>
-[System.Serializable]
-public class TerrainCardData
+public partial class TerrainCardData
 {
 public int movementCost;
 public int airSupplyRange;
 public int reserveRange;
 public int supplyRange;
-public TerrainCardData()
-{
-movementCost = 0;
-airSupplyRange = 0;
-reserveRange = 0;
-supplyRange = 0;
-}
 }
 public class CardLoad: MonoBehaviour {
 	private Rect _Save;

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 [System.Serializable]
-public class EventCardData {
+public partial class EventCardData {
 	/// <summary>
 	/// Choice of targets the event card is played on.
 	/// </summary>

@@ -7,7 +7,7 @@ using System.Runtime.Serialization;
 /// id and photoID are not stored, so they come back empty.
 /// </summary>
 [Serializable]
-public class TerrainCardData : ISerializable
+public partial class TerrainCardData : ISerializable
 {
 	public string name;
 	public string id;
