@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using NotifierType = ArithExpr.NotifierType;
 
 /// <summary>
 /// Equality comparison node. The sides are compared as floats with exact equality, so rounding

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using NotifierType = ArithExpr.NotifierType;
 
 /// <summary>
 /// Strict greater-than comparison node over two arithmetic sides evaluated in the same context.

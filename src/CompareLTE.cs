@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using NotifierType = ArithExpr.NotifierType;
 
 /// <summary>
 /// Less-or-equal comparison node over two arithmetic sides evaluated in the same context.

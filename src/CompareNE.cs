@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using NotifierType = ArithExpr.NotifierType;
 
 /// <summary>
 /// Not-equal comparison node using exact float inequality on the two evaluated sides.
