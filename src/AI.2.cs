@@ -87,7 +87,7 @@ public partial class AI : MonoBehaviour {
 				// breaks this match.
 				switch (eventCard.eventData.name) {
 				case "Reconstitution":
-					if (eventCard.EvaluateConditions ()) {
+					if (eventCard.EvaluateConditions (false, null, null)) {
 						// Random.Range with ints excludes the upper bound, so the index always
 						// falls inside validCards.
 						Card randomChoice = eventCard.validCards [Random.Range (0, eventCard.validCards.Count)] as Card;

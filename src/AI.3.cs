@@ -90,7 +90,7 @@ public partial class AI : MonoBehaviour
 						{
 							// The turn count is negated so fewer turns to the goal gives the
 							// higher score; among equal scores the higher end row wins.
-							double result = -axisUninterruptedTurnsTowardsGoal(gridPos, endPos);
+							double result = -axisUninterruptedTurnsTowardsGoal(gridPos, endPos, true);
 							// bestToMove is never null when scores tie, because the first accepted
 							// move always beats double.MinValue and sets it.
 							if (result > bestCardResult || (result == bestCardResult && endPos.y > bestToMove.y))

@@ -428,7 +428,7 @@ public partial class AI : MonoBehaviour
     /// was asked about, or for a group that would score zero hits. These options therefore always
     /// lose to any real option. A null attackingCard skips the membership check.
     /// </summary>
-    private float GetRatio(List<object> attackers, Card attackingCard, bool assault, bool commitArmor, float hitsOnAttacker, bool absorbed1, bool absorbed3, bool absorbed5)
+    private float GetRatio(List<object> attackers, Card attackingCard, bool assault, bool commitArmor, float hitsOnAttacker = 0, bool absorbed1 = false, bool absorbed3 = false, bool absorbed5 = false)
     {
         if (attackers == null || attackers.Count == 0 || attackingCard != null && !attackers.Contains(attackingCard))
         {

@@ -4385,7 +4385,7 @@ public class Card : MonoBehaviour
       {
         foreach (Nuts_GridPosition grid in gameGridManager.activeGrids)
         {
-          grid.UnHighlightGrid();
+          grid.UnHighlightGrid(true);
         }
         GameObject promptPanel = GameObject.Find("Event Prompt Panel");
         if (promptPanel != null)

@@ -1945,6 +1945,11 @@ public class Nuts_GridPosition : MonoBehaviour {
 		dm.ReEvaluateBridgeCards();
 	}
 	
+	// An ordinary one-step move: not a blitz, a reinforcement or a second step.
+	public bool IsBlocked(Card card) {
+		return IsBlocked(card, false, false, false);
+	}
+	
 	public bool IsBlocked(Card card, bool blitzMoveAttempt, bool isReinforcement = true, bool isSecondMove = false) {
 		BlockType blockTypeIgnore;
 		return IsBlocked(card, blitzMoveAttempt, out blockTypeIgnore, isReinforcement, isSecondMove);

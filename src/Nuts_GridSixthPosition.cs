@@ -236,6 +236,12 @@ public class Nuts_GridSixthPosition : MonoBehaviour
 		}
 	}
 	
+	// An ordinary one-step move: not a blitz, a reinforcement or a second step.
+	public bool IsBlocked(Card card)
+	{
+		return IsBlocked(card, false, false, false);
+	}
+	
 	/// <summary>
 	/// Entry is only allowed for a non-reinforcement, non-allied, mechanized unit card.
 	/// blitzMoveAttempt and isSecondMove do not affect the result.

@@ -145,7 +145,7 @@ public class TestFan : MonoBehaviour
         UnityEngine.Object.Destroy(newCardObject);
     }
 
-    public void AnimateEventCardToPoint(Card actualCard, GameObject placeToPlayTo, PlayAnimationCompleted playActionCompleted)
+    public void AnimateEventCardToPoint(Card actualCard, GameObject placeToPlayTo, PlayAnimationCompleted playActionCompleted = null)
     {
         if (cards.Count == 0)
         {
