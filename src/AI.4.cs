@@ -250,7 +250,7 @@ public partial class AI : MonoBehaviour
                     card.SetTerrainType(grid.terrainType);
                 }
             }
-            else if (grid.populationType != TerrainType.TerrainTypes.Clear)
+            else if (grid.populationType != TerrainModifier.TerritoryType.NONE)
             {
                 List<Card> populationCards = new List<Card>();
                 List<Card> terrainCards = new List<Card>();
@@ -551,7 +551,7 @@ public partial class AI : MonoBehaviour
         eventECData.id = opponentECCard.eventData.id + "Unit";
         eventECData.photoID = "N44";
         eventECData.name = "Engineer Combat Group";
-        eventECData.division = Division.DivisionTypes.None;
+        eventECData.division = 0; // no division (HQ)
         eventECData.cohesion = 2;
         eventECData.infantry = 1;
         eventECData.armor = 1;

@@ -918,8 +918,8 @@ public class ArithFunction : ArithExpr {
 			if (cardsAtLocation == null || cardsAtLocation.Count == 0)
 				return 0.0f;
 			foreach(Card card in cardsAtLocation) {
-				// Allied cards only count when they are units on terrain other than GENERIC.
-				if (card.isUnit && card.terrainType != TerrainModifier.TerritoryType.GENERIC)
+				// Allied cards only count when they are units on terrain other than NONE.
+				if (card.isUnit && card.terrainType != TerrainModifier.TerritoryType.NONE)
 					return 1.0f;
 			}
 			return 0.0f;

@@ -1072,7 +1072,7 @@ public class AttackSetupManager : MonoBehaviour {
         reason = string.Empty;
 
         // Blitz needs a populated defending grid; open terrain never allows it.
-        if( defendingNutsGrid == null || defendingNutsGrid.populationType == TerrainModifier.TerritoryType.OPEN ) {
+        if( defendingNutsGrid == null || defendingNutsGrid.populationType == TerrainModifier.TerritoryType.NONE ) {
             return false;
         }
 

@@ -656,7 +656,7 @@ public class CardListManager : MonoBehaviour
 		{
 			if(gpm.phase == GamePhaseManager.GamePhase.AMERICAN_COMBAT || gpm.phase == GamePhaseManager.GamePhase.GERMAN_COMBAT)
 			{
-				if(attackSetupManager != null && attackSetupManager.currentType == AttackSetupManager.AttackType.COMBAT)
+				if(attackSetupManager != null && attackSetupManager.currentType == AttackSetupManager.Type.Setup)
 				{
 					bool aIsCard = aCard != null && aCard.isUnit == true;
 					bool bIsCard = bCard != null && bCard.isUnit == true;
@@ -888,12 +888,12 @@ public class CardListManager : MonoBehaviour
 		// selection. Any other count opens nothing.
 		if(nutsGridPosition.bonusCohesionCount == 1)
 		{
-			gamePhaseManager.eventSelection.Setup(possibleChoices,"Terrain Cohesion Bonus","Choose which unit gets +1 cohesion bonus",(int)EventSelection.AllowSkipping.NO_SKIP,false,false);
+			gamePhaseManager.eventSelection.Setup(possibleChoices,"Terrain Cohesion Bonus","Choose which unit gets +1 cohesion bonus",0,false,false);
 			gamePhaseManager.eventSelection.cardSelected = OneChohesionChoiceSelection;
 		}
 		else if(nutsGridPosition.bonusCohesionCount == 2)
 		{
-			gamePhaseManager.eventSelection.Setup(possibleChoices,"Terrain Cohesion Bonus","Choose which 2 units get +1 cohesion bonus",(int)EventSelection.AllowSkipping.SKIP_BOTH,false,false);
+			gamePhaseManager.eventSelection.Setup(possibleChoices,"Terrain Cohesion Bonus","Choose which 2 units get +1 cohesion bonus",6,false,false);
 			gamePhaseManager.eventSelection.cardsSelected = TwoCohesionChoiceSelection; 
 		}
 	}

@@ -101,7 +101,7 @@ public class CombatSummaryPanelManager : MonoBehaviour {
         {
             // When the player bombards, attackerCards stays null, so Close leaves those attacker
             // cards where they are.
-            if(!(attackType == AttackSetupManager.Type.Bombardment && playerIsAttacker)) //only run if it is under assault or the attacker is the defender
+            if(!(!FindObjectOfType<AttackSetupManager>().isFullAssault && playerIsAttacker)) //only run if it is under assault or the attacker is the defender
             {
                 attackerCards = validAttackerCards;
                 foreach(object o in validAttackerCards)

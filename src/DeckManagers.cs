@@ -382,7 +382,7 @@ public class DeckManagers : MonoBehaviour {
         dummyCardData.id = id;
         dummyCardData.photoID = "N44";
         dummyCardData.name = "Engineer Combat Group";
-        dummyCardData.division = GridState.HQ;
+        dummyCardData.division = 0; // no division (HQ)
         dummyCardData.cohesion = 2;
         dummyCardData.infantry = 1;
         dummyCardData.armor = 1;
@@ -1059,7 +1059,7 @@ public class DeckManagers : MonoBehaviour {
                         }
                     }
 
-                    if (cardState.terrainType != TerrainCardData.TerrainType.INVALID)
+                    if (cardState.terrainType != TerrainModifier.TerritoryType.NONE)
                     {
                         card.SetTerrainType(cardState.terrainType);
                     }
