@@ -43,6 +43,10 @@ public static class Host
 		switch (scene)
 		{
 			case "Licence": Scenes.Licence(); break;
+			case "Intro": Scenes.Intro(); break;
+			case "Menus": Scenes.Menus(); break;
+			case "Game": Scenes.Game(); break;
+			case "MoreGames": Scenes.MoreGames(); break;
 			default: throw new ArgumentException("no scene " + scene);
 		}
 		Wire();
@@ -68,6 +72,14 @@ public static class Host
 		return go;
 	}
 
+	// A prefab: an object kept out of the scene (no callbacks, not found), that the game instantiates.
+	public static GameObject Prefab(string name)
+	{
+		GameObject go = Make(name);
+		EngineHost.MakePrefab(go);
+		return go;
+	}
+
 	public static T Make<T>(string name, GameObject parent = null, bool active = true) where T : Component
 	{
 		return Make(name, parent, active).AddComponent<T>();
@@ -83,27 +95,50 @@ public static class Host
 		acts[name] = s => handler();
 	}
 
-	// Generic wiring: each empty inspector field of a scene component takes the scene's component of its type, or, for a
-	// GameObject, the scene's object of the field's name.
+	// Generic wiring, as a scene file's inspector values would hold them: each empty field of a scene component takes the
+	// scene's component of its type when the game declares that type, else the scene's object (or widget) of the field's
+	// name, else a new child of that name under the component's object (a widget, sprite or panel of its own).
 	static void Wire()
 	{
-		List<MonoBehaviour> components = sceneObjects.SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList();
-		foreach (MonoBehaviour component in components)
+		for (int i = 0; i < sceneObjects.Count; i++)
 		{
-			foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+			foreach (MonoBehaviour component in sceneObjects[i].GetComponents<MonoBehaviour>())
 			{
-				if (!(field.IsPublic || field.IsDefined(typeof(SerializeField))) || !typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType)
-					|| (field.GetValue(component) as UnityEngine.Object) != null)
+				if (component.GetType().Assembly == typeof(Authentication).Assembly)
 				{
-					continue;
+					Wire(component);
 				}
-				UnityEngine.Object value = field.FieldType == typeof(GameObject)
-					? sceneObjects.FirstOrDefault(o => string.Equals(o.name, field.Name, StringComparison.OrdinalIgnoreCase))
-					: sceneObjects.Select(o => o.GetComponent(field.FieldType)).FirstOrDefault(c => c != null);
-				if (value != null)
+			}
+		}
+	}
+
+	public static void Wire(MonoBehaviour component)
+	{
+		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+		{
+			Type type = field.FieldType;
+			if (!(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.IsDefined(typeof(NonSerializedAttribute))
+				|| !typeof(UnityEngine.Object).IsAssignableFrom(type) || (field.GetValue(component) as UnityEngine.Object) != null)
+			{
+				continue;
+			}
+			UnityEngine.Object value;
+			if (type.Assembly == typeof(Authentication).Assembly)
+			{
+				value = sceneObjects.Select(o => o.GetComponent(type)).FirstOrDefault(c => c != null);
+			}
+			else
+			{
+				GameObject named = sceneObjects.FirstOrDefault(o => string.Equals(o.name, field.Name, StringComparison.OrdinalIgnoreCase));
+				if (named == null && !type.IsAbstract && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
 				{
-					field.SetValue(component, value);
+					named = Make(field.Name, component.gameObject);
 				}
+				value = named == null || type == typeof(GameObject) ? named : named.GetComponent(type) ?? named.AddComponent(type);
+			}
+			if (value != null)
+			{
+				field.SetValue(component, value);
 			}
 		}
 	}

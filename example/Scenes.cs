@@ -3,7 +3,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public static class Scenes
+public static partial class Scenes
 {
 	// Level 0: the licence screen, an uGUI canvas with the key field, the message text and three buttons.
 	public static void Licence()
