@@ -1,0 +1,28 @@
+// Stand-in for the Unity engine's asset classes Sprite, Texture/Texture2D, Material, Mesh and AudioClip: blank placeholders that Resources.Load can create (an AudioClip keeps a length in seconds, 0 = unknown).
+namespace UnityEngine
+{
+	public class Sprite : Object
+	{
+	}
+
+	public class Texture : Object
+	{
+	}
+
+	public class Texture2D : Texture
+	{
+	}
+
+	public class Material : Object
+	{
+	}
+
+	public class Mesh : Object
+	{
+	}
+
+	public class AudioClip : Object
+	{
+		public float length { get; set; }
+	}
+}

@@ -1,0 +1,50 @@
+// Stand-in for the Unity engine's AudioSource: no sound, only the playing state on the stand-in clock (a clip of known length stops playing when it has run through, unless looping).
+namespace UnityEngine
+{
+	public class AudioSource : Behaviour
+	{
+		public AudioClip clip { get; set; }
+		public float volume { get; set; } = 1f;
+		public bool loop { get; set; }
+		public bool mute { get; set; }
+
+		bool playing, paused;
+		float startedAt, playedBefore;
+
+		public bool isPlaying => playing && !paused &&
+			(loop || clip == null || clip.length <= 0f || playedBefore + Time.time - startedAt < clip.length);
+
+		public void Play()
+		{
+			playing = true;
+			paused = false;
+			playedBefore = 0f;
+			startedAt = Time.time;
+		}
+
+		public void Pause()
+		{
+			if (!playing || paused) return;
+			playedBefore += Time.time - startedAt;
+			paused = true;
+		}
+
+		public void UnPause()
+		{
+			if (!paused) return;
+			paused = false;
+			startedAt = Time.time;
+		}
+
+		public void Stop()
+		{
+			playing = false;
+			paused = false;
+			playedBefore = 0f;
+		}
+
+		public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
+		{
+		}
+	}
+}
