@@ -223,7 +223,7 @@ namespace UnityEngine
 			switch (c.m_Wait)
 			{
 				case Coroutine.Wait.Frame: return s_Frame >= c.m_ResumeFrame && s_Time + Epsilon >= c.m_ResumeTime;
-				case Coroutine.Wait.Until: return c.m_Until is WWW w ? w.isDone : ((AsyncOperation)c.m_Until).isDone;
+				case Coroutine.Wait.Until: return s_Frame >= c.m_ResumeFrame && (c.m_Until is WWW w ? w.isDone : ((AsyncOperation)c.m_Until).isDone);
 				default: return false;
 			}
 		}
