@@ -39,6 +39,7 @@ public static class Host
 	{
 		acts.Clear();
 		sceneObjects.Clear();
+		left.Clear();
 		EngineHost.BeginScene();
 		switch (scene)
 		{
@@ -118,7 +119,8 @@ public static class Host
 		{
 			Type type = field.FieldType;
 			if (!(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.IsDefined(typeof(NonSerializedAttribute))
-				|| !typeof(UnityEngine.Object).IsAssignableFrom(type) || (field.GetValue(component) as UnityEngine.Object) != null)
+				|| !typeof(UnityEngine.Object).IsAssignableFrom(type) || (field.GetValue(component) as UnityEngine.Object) != null
+				|| left.Contains(new KeyValuePair<Component, string>(component, field.Name)))
 			{
 				continue;
 			}
@@ -141,6 +143,35 @@ public static class Host
 				field.SetValue(component, value);
 			}
 		}
+	}
+
+	// Inspector fields that the scene leaves empty (state the game fills, a missing neighbour): Wire passes them by.
+	static readonly HashSet<KeyValuePair<Component, string>> left = new HashSet<KeyValuePair<Component, string>>();
+
+	public static void Leave(Component component, string field)
+	{
+		left.Add(new KeyValuePair<Component, string>(component, field));
+	}
+
+	// A drag of one object onto another ("drag CARD to AREA"), as NGUI delivers it: press, drag start, hover, release.
+	static void Drag(string rest)
+	{
+		int to = rest.LastIndexOf(" to ", StringComparison.Ordinal);
+		GameObject item = to < 0 ? null : GameObject.Find(rest.Substring(0, to));
+		GameObject surface = to < 0 ? null : GameObject.Find(rest.Substring(to + 4));
+		if (item == null || surface == null)
+		{
+			Console.WriteLine("(nothing to drag: " + rest + ")");
+			return;
+		}
+		UICamera.currentTouch = new UICamera.MouseOrTouch { current = item };
+		item.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		item.SendMessage("OnDragStart", SendMessageOptions.DontRequireReceiver);
+		UICamera.hoveredObject = surface;
+		surface.SendMessage("OnDragOver", item, SendMessageOptions.DontRequireReceiver);
+		item.SendMessage("OnDragEnd", SendMessageOptions.DontRequireReceiver);
+		item.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+		UICamera.hoveredObject = null;
 	}
 
 	// One act of the user: "tap NAME" on a button, "type TEXT" into the screen's field; a line without a verb is typed.
@@ -166,6 +197,10 @@ public static class Host
 			target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 			target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 		}
+		else if (verb == "drag")
+		{
+			Drag(rest);
+		}
 		else if (acts.TryGetValue("type", out act))
 		{
 			act(verb == "type" ? rest : line);
@@ -178,6 +213,10 @@ public static class Host
 		foreach (UnityEngine.UI.Text text in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>())
 		{
 			Show(output, text.name, text.text);
+		}
+		foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => l.enabled && l.text != ""))
+		{
+			Show(output, label.transform.parent == null ? label.name : label.transform.parent.name + "/" + label.name, label.text);
 		}
 	}
 

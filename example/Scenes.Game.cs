@@ -1,9 +1,441 @@
 // The scene "Game", as its scene file would hold it: the board, hands, decks, panels, managers and prefabs. No game logic.
+// The order of creation is the scripts' execution order: the card lists and the board start before the decks are dealt,
+// and the decks before the phase manager and weather (which read the dealt cards on a load).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 public static partial class Scenes
 {
+	static readonly List<GameObject> gameObjects = new List<GameObject>();
+
+	// Fields of a card that the game fills while it plays (event indicators, the dialog the decks hand over).
+	static readonly string[] cardState = { "gridEventIndicator", "gridAdjacentEventIndicator", "confirmDialog" };
+
 	public static void Game()
 	{
+		gameObjects.Clear();
+		GameObject root = Make("UI Root");
+		Make<ES2Init>("ES2Init", root);
+		Make<GameSaveLoad>("GameSaveLoad", root);
+		CardLoad cardLoad = Make<CardLoad>("CardLoad", root);
+		Make<EntityListManager>("EntityListManager", root);
+
+		// The board: 36 areas, grids[y * 6 + x], columns A-F (x), runs 1-6 (y); the sixth position past run 6.
+		GameObject map = Make("Map", root);
+		map.AddComponent<UIWidget>().width = 610;
+		GameGridManager ggm = Make<GameGridManager>("GameGridManager", root);
+		ggm.mapWidget = map.GetComponent<UIWidget>();
+		ggm.grids = new List<Nuts_GridPosition>();
+		ggm.rowLabels = Enumerable.Range(1, 6).Select(i => Make<UILabel>("Run " + i, map)).ToList();
+		ggm.columnLabels = Enumerable.Range(0, 6).Select(i => Make<UILabel>("Column " + (char)('A' + i), map)).ToList();
+		for (int i = 0; i < 36; i++)
+		{
+			ggm.grids.Add(Area(map, i % 6, i / 6));
+		}
+		foreach (Nuts_GridPosition grid in ggm.grids)
+		{
+			grid.gridAbove = Neighbour(ggm, grid, grid.x, grid.y - 1, "gridAbove");
+			grid.gridBelow = Neighbour(ggm, grid, grid.x, grid.y + 1, "gridBelow");
+			grid.gridLeft = Neighbour(ggm, grid, grid.x - 1, grid.y, "gridLeft");
+			grid.gridRight = Neighbour(ggm, grid, grid.x + 1, grid.y, "gridRight");
+		}
+		GameObject sixth = Make("Sixth", map);
+		sixth.AddComponent<UIWidget>();
+		ggm.sixthGrid = sixth.AddComponent<Nuts_GridSixthPosition>();
+		ggm.sixthGrid.gridPosition = sixth.AddComponent<GridPosition>();
+		ggm.sixthGrid.countLabel = AreaChildren(sixth, "BackgroundSprite", "CounterBackground", "GermanMechSprite",
+			"Top Left Tile Selection", "Top Right Tile Selection", "Bottom Left Tile Selection", "Bottom Right Tile Selection");
+
+		// Decks, hands and the other card areas.
+		GameObject hud = Make("HUD", root);
+		GridPosition playerDeck = Deck(hud, "PlayerDeck");
+		GridPosition opponentDeck = Deck(hud, "OpponentDeck");
+		ggm.deadCards = Make<GridPosition>("DeadGrid", root);
+		ggm.globalGrid = Make<GridPosition>("GlobalGrid", root);
+		Nuts_GridHand alliedHand = Hand(hud, "AlliedHand", true);
+		Nuts_GridHand axisHand = Hand(hud, "AxisHand", false);
+
+		// Objects the code finds by name.
+		foreach (string arrow in new[] { "AttackArrow1", "AttackArrow2", "MovementArrow1", "MovementArrow2", "Attack Arrow" })
+		{
+			Make<UISprite>(arrow, map);
+		}
+		Make("Event Prompt Panel", root);
+		Make<UIWidget>("Failed Unit", Make<UIPanel>("Unit Failed Cohesion Panel", root).gameObject);
+
+		// The prefabs the game instantiates.
+		GameObject unitCard = CardPrefab("UnitCard");
+		GameObject eventCard = CardPrefab("EventCard");
+		GameObject bigCard = Prefab<BigCardDisplay>("BigCard").gameObject;
+		bigCard.AddComponent<UISprite>();
+		GameObject cardBack = Prefab<UISprite>("CardBack").gameObject;
+		GameObject eventEntry = Prefab<CardEventListEntry>("EventListEntry").gameObject;
+		eventEntry.AddComponent<UIWidget>();
+		foreach (Card card in new[] { unitCard, eventCard }.Select(o => o.GetComponent<Card>()))
+		{
+			card.eventListPrefab = eventEntry;
+		}
+		GameObject gridEvent = Prefab<EventDisplay>("Event At Grid").gameObject;
+		GameObject label = Prefab<UILabel>("Label").gameObject;
+		GameObject fire = ShotPrefab("ShotFire");
+		GameObject smoke = ShotPrefab("ShotSmoke");
+
+		// The managers and panels (their Start runs in this order, after the board's).
+		MovementManager movement = Make<MovementManager>("MovementManager", root);
+		GameObject list = Make("Card List", hud);
+		CardListManager cardList = Make<CardListManager>("CardListManager", root);
+		cardList.alliedHand = alliedHand;
+		cardList.axisHand = axisHand;
+		cardList.listParent = list;
+		cardList.listTable = list.AddComponent<UITable>();
+		cardList.populationCollider = Make("PopulationCollider", list, false);
+		Make("TerrainCollider", list);
+		cardList.eventPrefab = gridEvent;
+		Make<ShowTerrainBigCard>("Terrain Card", list).terrain = true;
+		Make<ShowTerrainBigCard>("Population Card", list).terrain = false;
+		TestFan fan = Make<TestFan>("OpponentFan", hud);
+		fan.prefab = cardBack;
+		fan.bigCardPrefab = bigCard;
+		fan.parent = hud;
+		alliedHand.opponentFanManager = fan;
+		axisHand.opponentFanManager = fan;
+		TempAnimTest playerAnim = Make<TempAnimTest>("PlayerDeal", hud);
+		playerAnim.playerAnim = true;
+		TempAnimTest enemyAnim = Make<TempAnimTest>("OpponentDeal", hud);
+		foreach (TempAnimTest anim in new[] { playerAnim, enemyAnim })
+		{
+			anim.cardObject = bigCard;
+			anim.parent = hud;
+			anim.inputBlock = Make(anim.name + " Input Block", hud, false);
+		}
+		ggm.playerEventPlay = Make<EventPlayAnimation>("PlayerEventPlay", hud);
+		ggm.opponentEventPlay = Make<EventPlayAnimation>("OpponentEventPlay", hud);
+		foreach (EventPlayAnimation play in new[] { ggm.playerEventPlay, ggm.opponentEventPlay })
+		{
+			play.bigCardPrefab = bigCard;
+			play.parent = hud;
+		}
+		Make<BigCardDisplay>("BigCardDisplay", hud);
+
+		GameObject combat = Make("Combat Setup", root);
+		AttackSetupManager attack = Make<AttackSetupManager>("AttackSetupManager", root);
+		attack.combatSetup = combat;
+		attack.listGrid = combat.AddComponent<UITable>();
+		attack.combatShotFirePrefab = fire;
+		attack.combatShotSmokePrefab = smoke;
+		attack.combatHitPrefab = Prefab<UISprite>("Hit").gameObject;
+		attack.combatFlashPrefab = Prefab<UISprite>("Flash").gameObject;
+		foreach (string side in new[] { "left", "right" })
+		{
+			foreach (string kind in new[] { "Infantry", "Armor", "Artillery" })
+			{
+				typeof(AttackSetupManager).GetField(side + kind + "Highlight").SetValue(attack,
+					Enumerable.Range(1, 4).Select(i => Make<UISprite>(side + kind + "Highlight" + i, combat)).ToArray());
+			}
+			for (int i = 1; i <= 2; i++)
+			{
+				typeof(AttackSetupManager).GetField(side + "Toggle" + i).SetValue(attack, Make<AttackToggleSwitch>(side + "Toggle" + i, combat).gameObject);
+			}
+		}
+		attack.fullAssaultToggle = Make<UIToggle>("Full Assault", combat);
+		attack.bombardBombardToggle = Make<UIToggle>("Bombard", combat);
+		attack.armorCommitedToggle = Make<UIToggle>("Commit Armor", combat);
+		attack.coordinatedFullAssaultToggle = Make<UIToggle>("Coordinated Full Assault", combat);
+		attack.coordinatedBombardToggle = Make<UIToggle>("Coordinated Bombard", combat);
+		attack.coordinatedArmorCommittedToggle = Make<UIToggle>("Coordinated Commit Armor", combat);
+		attack.fullAssaultToggle.gameObject.AddComponent<UpdateArmorCommitedToggle>().toggle = attack.armorCommitedToggle;
+		attack.smallPlacementIndicators = Indicators(combat, "Placement", 8);
+		attack.coordinatedSmallPlacementIndicators1 = Indicators(combat, "Coordinated1 Placement", 8);
+		attack.coordinatedSmallPlacementIndicators2 = Indicators(combat, "Coordinated2 Placement", 8);
+		attack.coordinatedSmallPlacementIndicators3 = Indicators(combat, "Coordinated3 Placement", 8);
+		attack.divisionDisplays = Enumerable.Range(1, 4).Select(i => Make<DivisionDisplay>("Attacker Division" + i, combat)).ToList();
+		attack.defenderDivisionDisplays = Enumerable.Range(1, 4).Select(i => Make<DivisionDisplay>("Defender Division" + i, combat)).ToList();
+		GameObject hits = Make("Hit Assignment", root, false);
+		attack.hitAssignScreen = Make<HitManager>("HitManager", root);
+		attack.hitAssignScreen.panel = hits;
+		attack.hitAssignScreen.table = hits.AddComponent<UITable>();
+		attack.hitAssignScreen.previousGrid = Make<UITable>("Hit Source", hits);
+		GameObject blitz = Make("Blitz Setup", root, false);
+		attack.blitzSelection = Make<BlitzSelection>("BlitzSelection", root);
+		attack.blitzSelection.blitzSetupPanel = blitz;
+		attack.blitzSelection.table = blitz.AddComponent<UITable>();
+		attack.blitzSelection.originalTable = Make<UITable>("Blitz Source", blitz);
+		attack.blitzSelection.blitzCommitButton = Make("Commit Blitz", blitz);
+		CombatAnalysisPanel analysis = Make<CombatAnalysisPanel>("CombatAnalysis", root);
+		analysis.panel = analysis.gameObject.AddComponent<UIPanel>();
+		attack.combatAnalysis = analysis;
+		attack.combatSummaryPanel = Make<CombatSummaryPanelManager>("Combat Summary", root);
+		attack.combatSummaryPanel.defenderLabelPrefab = label;
+		attack.defenderHitAbsorbManager = Make<HitAbsorbManager>("HitAbsorbManager", combat);
+		attack.defenderHitAbsorbManager.absorbIndicators = Enumerable.Range(1, 5).Select(i => Make<UISprite>("Absorb" + i, combat)).ToList();
+		attack.airstrikeIndicatorManager = Make<AirstrikeIndicatorManager>("AirstrikeIndicatorManager", combat);
+		attack.airstrikeIndicatorManager.airstrikeIndicators = Enumerable.Range(1, 4).Select(i => Make<UISprite>("Airstrike" + i, combat)).ToList();
+		CoordinatedAttackManager coordinated = Make<CoordinatedAttackManager>("CoordinatedAttackManager", root);
+		GameObject eventPanel = Make("Event Selection", root, false);
+		EventSelection events = Make<EventSelection>("EventSelection", root);
+		events.table = eventPanel.AddComponent<UITable>();
+		events.originalTable = Make<UITable>("Event Source", eventPanel);
+		events.divisionSelectionPrefab = Prefab<EventDivisionSelectionDisplay>("DivisionChoice").gameObject;
+		events.choiceSelectionPrefab = Prefab<EventChoiceSelectionDisplay>("Choice").gameObject;
+		TerrainModifier terrain = Make<TerrainModifier>("TerrainModifier", root);
+		analysis.terrainModifier = terrain;
+		ggm.famousGeneralManager = Make<FamousGeneralManager>("FamousGeneralManager", root);
+		ggm.fuelShortageManager = Make<FuelShortageManager>("FuelShortageManager", root);
+
+		GameObject setup = Make("Setup Panel", root, false);
+		GameSetupManager setupManager = Make<GameSetupManager>("GameSetupManager", root);
+		setupManager.panel = setup;
+		setupManager.table = setup.AddComponent<UITable>();
+		setupManager.previousGrid = Make<UITable>("Setup Source", setup);
+		setupManager.hitContinueButton = Make<UIButton>("Continue", setup);
+		GameObject reform = Make("Reform Panel", root, false);
+		FirstTurnReform firstTurnReform = Make<FirstTurnReform>("FirstTurnReform", root);
+		firstTurnReform.panel = reform;
+		firstTurnReform.root = root;
+		firstTurnReform.table = reform.AddComponent<UITable>();
+		firstTurnReform.previousTable = Make<UITable>("Reform Source", reform);
+		ObjectivesPanelManager objectives = Make<ObjectivesPanelManager>("Objectives", root, false);
+		objectives.gameObject.AddComponent<ObjectivesPress>();
+		Nuts_ConfirmDialog confirm = Make<Nuts_ConfirmDialog>("Confirm Dialog", root, false);
+		ResultScreenManager result = Make<ResultScreenManager>("Result Screen", root);
+		foreach (string panel in new[] { "americanVictory", "americanDefeat", "germanVictory", "germanDefeat" })
+		{
+			GameObject shown = Make(panel, result.gameObject, false);
+			typeof(ResultScreenManager).GetField(panel).SetValue(result, shown);
+			typeof(ResultScreenManager).GetField(panel + "Label").SetValue(result, Make<UILabel>(panel + "Label", shown));
+		}
+		PauseScreenManager pause = Make<PauseScreenManager>("Pause Screen", root, false);
+		pause.savePanel = Make<SavePanel>("Save Panel", root, false);
+		CohesionCheckManager cohesion = Make<CohesionCheckManager>("CohesionCheckManager", root);
+		cohesion.cohesionCheckObject = Make("Cohesion Check", hud);
+		ggm.cohesionCheckButton = Make("Check Cohesion", cohesion.cohesionCheckObject, false);
+		WeatherManager weather = Make<WeatherManager>("WeatherManager", root);
+		weather.weatherIndicator = Make<UISprite>("Weather", hud);
+		weather.weatherIndicator.gameObject.AddComponent<SideTooltip>().panel = Make("Weather Tooltip", hud, false);
+		weather.fogPrefab = Prefab<UISprite>("Fog").gameObject;
+		weather.WeatherClear = true;
+
+		// The decks are dealt once the lists, board and panels have started.
+		DeckManagers decks = Make<DeckManagers>("DeckManagers", root);
+		decks.cardLoad = cardLoad;
+		decks.gameGrid = ggm;
+		decks.playerDeckGrid = playerDeck;
+		decks.opponentDeckGrid = opponentDeck;
+		decks.alliedHandGrid = alliedHand.GetComponent<GridPosition>();
+		decks.axisHandGrid = axisHand.GetComponent<GridPosition>();
+		decks.cardPrefab = unitCard;
+		decks.eventCardPrefab = eventCard;
+		decks.terrainPrefab = Prefab<UISprite>("Terrain").gameObject;
+		decks.sceneParent = Make("Cards", root);
+		decks.parent = decks.sceneParent;
+		decks.playerAnim = playerAnim;
+		decks.enemyAnim = enemyAnim;
+		decks.confirmPanel = confirm.gameObject;
+		decks.objectivesPanelManager = objectives;
+		decks.weatherManager = weather;
+		ggm.deckManager = decks;
+
+		GamePhaseManager gpm = Make<GamePhaseManager>("GamePhaseManager", root);
+		gpm.nutsConfirm = confirm;
+		gpm.alliedHand = alliedHand;
+		gpm.axisHand = axisHand;
+		gpm.weatherManager = weather;
+		gpm.nextPhaseButton = Make<UIButton>("Next", hud);
+		gpm.nextPhaseHighlight = Make("Next Highlight", gpm.nextPhaseButton.gameObject);
+		gpm.coordinatedAttackManager = coordinated;
+		gpm.eventSelection = events;
+		gpm.resultScreenManager = result;
+		gpm.skorzenySelectionPanel = Make("Skorzeny Selection", root, false);
+		gpm.capturedFuelSelectionTitle = Make("Captured Fuel Selection", root, false);
+		AI ai = Make<AI>("AI", root);
+		ai.alliedHand = alliedHand;
+		ai.axisHand = axisHand;
+		ai.opponentAnimation = enemyAnim;
+		ai.gameGridManager = ggm;
+		ai.weatherManager = weather;
+		setupManager.ai = ai;
+		attack.ai = ai;
+		gpm.ai = ai;
+
+		// Unity's deserialisation: each component's lists and serializable objects exist, and its widgets are its own.
+		foreach (GameObject made in gameObjects.ToList())
+		{
+			foreach (MonoBehaviour component in made.GetComponents<MonoBehaviour>())
+			{
+				if (component.GetType().Assembly == typeof(Card).Assembly)
+				{
+					Own(component);
+				}
+			}
+		}
+
+		// What the buttons are wired to.
+		Host.On("Next", gpm.CallMoveToNextPhase);
+		Host.On("Yes", confirm.Confirmed);
+		Host.On("No", confirm.Denied);
+		Host.On("Continue", setupManager.NextColumn);
+		Host.On("Check Cohesion", ggm.StartCohesionChecks);
+		Host.On("Units", cardList.ShowUnitHand);
+		Host.On("Events", cardList.ShowEventHand);
+		Host.On("Commit", attack.CommitToBattle);
+		Host.On("Cancel Combat", attack.CancelCombat);
+		Host.On("Blitz", attack.BlitzButtonPressed);
+		Host.On("Commit Blitz", attack.blitzSelection.CommitBlitz);
+		Host.On("Cancel Blitz", attack.blitzSelection.CancelBlitz);
+		Host.On("Hits Done", attack.hitAssignScreen.Close);
+		Host.On("Undo Hits", attack.hitAssignScreen.Undo);
+		Host.On("Event Commit", events.CommitToSelection);
+		Host.On("Event Cancel", events.CancelEventSelection);
+		Host.On("Pause", pause.OnDisplay);
+		Host.On("Resume", pause.OnResume);
+		Host.On("Save", pause.OnSave);
+		Host.On("Home", pause.OnHome);
+		Host.On("Surrender", pause.OnSurrender);
+	}
+
+	static GameObject Make(string name, GameObject parent = null, bool active = true)
+	{
+		GameObject go = Host.Make(name, parent, active);
+		gameObjects.Add(go);
+		return go;
+	}
+
+	static T Make<T>(string name, GameObject parent = null, bool active = true) where T : Component
+	{
+		return Make(name, parent, active).AddComponent<T>();
+	}
+
+	static T Prefab<T>(string name) where T : Component
+	{
+		GameObject go = Host.Prefab(name);
+		gameObjects.Add(go);
+		return go.AddComponent<T>();
+	}
+
+	// One board area, named by its column and run ("D1" is x 3, y 0), with the children its Start finds by name.
+	static Nuts_GridPosition Area(GameObject map, int x, int y)
+	{
+		GameObject go = Make(((char)('A' + x)).ToString() + (y + 1), map);
+		go.AddComponent<UIWidget>();
+		Nuts_GridPosition grid = go.AddComponent<Nuts_GridPosition>();
+		grid.x = x;
+		grid.y = y;
+		grid.gridPosition = go.AddComponent<GridPosition>();
+		grid.countLabel = AreaChildren(go, "BackgroundSprite", "CounterBackground", "AmericanMechSprite", "GermanMechSprite",
+			"AmericanMixedMechSprite", "GermanMixedMechSprite", "LegSprite", "Top Left Tile", "Top Right Tile", "Bottom Left Tile",
+			"Bottom Right Tile", "Top Left Tile Selection", "Top Right Tile Selection", "Bottom Left Tile Selection",
+			"Bottom Right Tile Selection", "Forest", "River", "Ridge", "BridgeSprite", "Armored Engineer", "Town Icon", "City Icon",
+			"Twin Icon");
+		Make<UILabel>("Population Label", go);
+		grid.supply = Make<SupplyState>("Supply", go);
+		grid.bridgeSprite = go.GetComponentsInChildren<UISprite>().First(s => s.name == "BridgeSprite");
+		grid.armoredEngineerSprite = go.GetComponentsInChildren<UISprite>().First(s => s.name == "Armored Engineer");
+		return grid;
+	}
+
+	// The sprites an area finds by name, and its counter label.
+	static UILabel AreaChildren(GameObject area, params string[] sprites)
+	{
+		foreach (string sprite in sprites)
+		{
+			Make<UISprite>(sprite, area);
+		}
+		return Make<UILabel>("CounterLabel", area);
+	}
+
+	static Nuts_GridPosition Neighbour(GameGridManager ggm, Nuts_GridPosition grid, int x, int y, string field)
+	{
+		if (x < 0 || x > 5 || y < 0 || y > 5)
+		{
+			Host.Leave(grid, field);
+			return null;
+		}
+		return ggm.grids[y * 6 + x];
+	}
+
+	static GridPosition Deck(GameObject parent, string name)
+	{
+		GridPosition deck = Make<GridPosition>(name, parent);
+		deck.gameObject.AddComponent<Nuts_GridDeck>().counter = Make<UILabel>(name + " Count", deck.gameObject);
+		return deck;
+	}
+
+	static Nuts_GridHand Hand(GameObject parent, string name, bool allied)
+	{
+		GridPosition area = Make<GridPosition>(name, parent);
+		area.grid = area.gameObject.AddComponent<UITable>();
+		Nuts_GridHand hand = area.gameObject.AddComponent<Nuts_GridHand>();
+		hand.isAllied = allied;
+		hand.playerHandUnitCountLabel = Make<UILabel>(name + " Units", area.gameObject);
+		hand.playerHandEventCountLabel = Make<UILabel>(name + " Events", area.gameObject);
+		return hand;
+	}
+
+	// A card prefab: the card with its modifiers and drag handling on one widget.
+	static GameObject CardPrefab(string name)
+	{
+		Card card = Prefab<Card>(name);
+		GameObject go = card.gameObject;
+		go.AddComponent<UISprite>();
+		go.AddComponent<BoxCollider>();
+		card.cardModifier = go.AddComponent<Modifier_Attached>();
+		card.dragScript = go.AddComponent<DragDropCard>();
+		card.dragScript.card = card;
+		card.hitsContainer = Make<UIPanel>("hitsContainer", go);
+		card.eventListTable = Make<UITable>("eventListTable", go);
+		card.ts = go.AddComponent<TweenScale>();
+		return go;
+	}
+
+	static GameObject ShotPrefab(string name)
+	{
+		GameObject go = Prefab<UIWidget>(name).gameObject;
+		Make<LiveParticleScaler>("Particles", go);
+		return go;
+	}
+
+	static List<SmallPlacementIndicator> Indicators(GameObject parent, string name, int count)
+	{
+		return Enumerable.Range(1, count).Select(i => Make<BoxCollider>(name + i, parent).gameObject.AddComponent<SmallPlacementIndicator>()).ToList();
+	}
+
+	// What a prefab's or object's inspector fields hold: a widget field that the scene left empty is a child of its own
+	// (not another object's of that name); a field of the game's own types is its own object's component of that type,
+	// and a card or area field is state that starts empty.
+	static void Own(MonoBehaviour component)
+	{
+		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+		{
+			Type type = field.FieldType;
+			if (!(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.IsDefined(typeof(NonSerializedAttribute))
+				|| !typeof(UnityEngine.Object).IsAssignableFrom(type) || (field.GetValue(component) as UnityEngine.Object) != null)
+			{
+				continue;
+			}
+			if (type == typeof(Card) || type == typeof(Nuts_GridPosition) || component is Card && cardState.Contains(field.Name))
+			{
+				Host.Leave(component, field.Name);
+			}
+			else if (type.Assembly == typeof(Card).Assembly)
+			{
+				Component own = component.GetComponent(type);
+				if (own != null)
+				{
+					field.SetValue(component, own);
+				}
+			}
+			else if (type == typeof(GameObject))
+			{
+				field.SetValue(component, Make(field.Name, component.gameObject));
+			}
+			else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform))
+			{
+				field.SetValue(component, Make(field.Name, component.gameObject).AddComponent(type));
+			}
+		}
 	}
 }

@@ -773,6 +773,7 @@ public partial class AI : MonoBehaviour
 							{
 								gameGridManager.PlaceCard(card, chosenGridPos, true);
 							}
+							gamePhaseManager.CardMoved(card);
 							gameGridManager.ResetHighlights();
 							gameGridManager.ResetMovementHighlights();
 							gameGridManager.ResetMovementState();

@@ -8,8 +8,8 @@ using UnityEngine.UI;
 public partial class AI : MonoBehaviour
 {
     /// <summary>
-    /// Set by Start; until then isAllied falls back to the setup data so callers running before
-    /// Start still get the configured side.
+    /// Set by Awake; until then isAllied falls back to the setup data so callers running before
+    /// Awake still get the configured side.
     /// </summary>
     private static bool setup;
     private static bool _isAllied = true;
@@ -76,13 +76,16 @@ public partial class AI : MonoBehaviour
 
     private Nuts_GridPosition eventSelectedGrid = null;
 
-    private void Start()
+    private void Awake()
     {
-        // The side is copied once here; later changes to GameSetupData.setupAlliedAI do not change
-        // isAllied after this point.
+        // The side is copied once here, before any Start reads it; later changes to
+        // GameSetupData.setupAlliedAI do not change isAllied after this point.
         _isAllied = GameSetupData.setupAlliedAI;
         setup = true;
-        
+    }
+
+    private void Start()
+    {
         if (terrainModifier == null)
         {
             terrainModifier = FindObjectOfType<TerrainModifier>();

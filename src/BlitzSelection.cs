@@ -173,6 +173,7 @@ public class BlitzSelection : MonoBehaviour
                 if (gridManager.PlaceCardInSixth(card))
                     return;
             }
+            FindObjectOfType<GamePhaseManager>().CardMoved(card);
 
             attackSetupManager.RemoveCardFromBattle(card);
         }

@@ -622,6 +622,7 @@ public class GamePhaseManager : MonoBehaviour {
 				if (!AI.isAllied) {
 				List<object> foundAllowed = this.gameGrid.FindAll (Nuts_GridPosition.FindAllowed);
 				List<object> found = foundAllowed.FindAll(Nuts_GridPosition.FindAllied);
+				this.nextPhaseHighlight.SetActive(found.Count == 0);
 			}
 			break;
 		case GamePhaseManager.GamePhase.GERMAN_DRAW_AND_REINFORCEMENT:
@@ -635,6 +636,7 @@ public class GamePhaseManager : MonoBehaviour {
 			if (AI.isAllied) {
 				List<object> foundAllowed = this.gameGrid.FindAll (Nuts_GridPosition.FindAllowed);
 				List<object> found = foundAllowed.FindAll(Nuts_GridPosition.FindAxis);
+				this.nextPhaseHighlight.SetActive(found.Count == 0);
 			}
 			break;
 		}

@@ -155,9 +155,7 @@ public class HitManager	: MonoBehaviour
 				{
 					gamePhaseManager.alliedInfantryEliminatedFirstTurn.Add(card);
 	
-					GridPosition  gridPosition = card.GetGridPos();
-	
-					gridPosition.RemoveCardFromArea(card);
+					cardGridManager.deadCards.AddCardToArea(card);
 	
 					card.DestroyAttachedEvents();
 				}
