@@ -1,13 +1,13 @@
 // Stand-in for NGUI's tweens (UITweener, TweenPosition, TweenRotation, TweenScale): a tween runs on the stand-in
-// clock from Begin (or ResetToBeginning) and, after its delay, moves linearly from 'from' to 'to' over its duration
-// (through animationCurve when one is set; method and style are only held); at the end it holds 'to' and disables
-// itself. A tween of zero duration applies its end value at once.
+// clock from Begin, ResetToBeginning or its first Update and, after its delay, moves linearly from 'from' to 'to'
+// over its duration (through animationCurve when one is set; method and style are only held); at the end it holds
+// 'to' and disables itself. A tween of zero duration applies its end value at once.
 using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour
 {
 	public enum Method { Linear, EaseIn, EaseOut, EaseInOut }
-	public enum Style { Once, Loop, PingPong }
+	public enum Style { Once, PingPong }
 
 	public Method method;
 	public Style style;
@@ -15,10 +15,12 @@ public abstract class UITweener : MonoBehaviour
 	public float delay;
 	public float duration = 1f;
 
+	bool mStarted;
 	float mStart;
 
 	public void ResetToBeginning()
 	{
+		mStarted = true;
 		mStart = Time.time;
 		Sample(0f);
 	}
@@ -27,6 +29,11 @@ public abstract class UITweener : MonoBehaviour
 	// (half a frame of slack against rounding).
 	void Update()
 	{
+		if (!mStarted)
+		{
+			mStarted = true;
+			mStart = Time.time;
+		}
 		float t = duration > 0f ? (Time.time + Time.deltaTime * 0.5f - mStart - delay) / duration : 1f;
 		if (t < 0f) return;
 		if (t >= 1f)
@@ -54,6 +61,7 @@ public abstract class UITweener : MonoBehaviour
 	protected void Run(float duration)
 	{
 		this.duration = duration;
+		mStarted = true;
 		mStart = Time.time;
 		enabled = true;
 		if (duration <= 0f) Update();
