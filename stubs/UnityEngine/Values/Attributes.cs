@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's inspector attributes (SerializeField, HideInInspector, Header, Tooltip, ExecuteInEditMode) and the SendMessageOptions enum: markers with no effect here.
+// Stand-in for the Unity engine's inspector attributes (SerializeField, HideInInspector, Header, Tooltip, ExecuteInEditMode) and the SendMessageOptions enum. Only SerializeField has an effect here: it marks the fields Instantiate copies.
 using System;
 
 namespace UnityEngine

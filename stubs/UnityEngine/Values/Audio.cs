@@ -3,10 +3,10 @@ namespace UnityEngine
 {
 	public class AudioSource : Behaviour
 	{
-		public AudioClip clip { get; set; }
-		public float volume { get; set; } = 1f;
-		public bool loop { get; set; }
-		public bool mute { get; set; }
+		[field: SerializeField] public AudioClip clip { get; set; }
+		[field: SerializeField] public float volume { get; set; } = 1f;
+		[field: SerializeField] public bool loop { get; set; }
+		[field: SerializeField] public bool mute { get; set; }
 
 		bool playing, paused;
 		float startedAt, playedBefore;

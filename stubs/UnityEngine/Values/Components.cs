@@ -3,7 +3,7 @@ namespace UnityEngine
 {
 	public class Collider : Component
 	{
-		public bool enabled { get; set; } = true;
+		[field: SerializeField] public bool enabled { get; set; } = true;
 	}
 
 	public class BoxCollider : Collider
@@ -29,7 +29,7 @@ namespace UnityEngine
 
 	public class ParticleEmitter : Component
 	{
-		public bool emit { get; set; } = true;
+		[field: SerializeField] public bool emit { get; set; } = true;
 	}
 
 	public class SkinnedMeshRenderer : Component
@@ -39,7 +39,7 @@ namespace UnityEngine
 	// An orthographic camera as NGUI's UI camera is: the screen height spans 2 * orthographicSize world units around the camera's position.
 	public class Camera : Behaviour
 	{
-		public float orthographicSize { get; set; } = 1f;
+		[field: SerializeField] public float orthographicSize { get; set; } = 1f;
 
 		public Vector3 ScreenToWorldPoint(Vector3 position)
 		{

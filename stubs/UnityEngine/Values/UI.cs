@@ -1,13 +1,13 @@
-// Stand-in for Unity's uGUI Text and InputField (UnityEngine.UI), used only by the licence-key screen: components that hold their text.
+// Stand-in for Unity's uGUI Text and InputField (UnityEngine.UI), used only by the licence-key screen: components that hold their (serialised) text.
 namespace UnityEngine.UI
 {
 	public class Text : MonoBehaviour
 	{
-		public string text { get; set; } = "";
+		[field: SerializeField] public string text { get; set; } = "";
 	}
 
 	public class InputField : MonoBehaviour
 	{
-		public string text { get; set; } = "";
+		[field: SerializeField] public string text { get; set; } = "";
 	}
 }
