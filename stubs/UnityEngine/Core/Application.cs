@@ -9,8 +9,6 @@ namespace UnityEngine
 
 		public static int loadedLevel { get { return EngineHost.SceneNames.IndexOf(EngineHost.s_LoadedLevelName); } }
 
-		public static string loadedLevelName { get { return EngineHost.s_LoadedLevelName; } }
-
 		public static string persistentDataPath { get { return EngineHost.PersistentDataPath; } }
 
 		public static void LoadLevel(int index) { LoadLevel(EngineHost.SceneNames[index]); }

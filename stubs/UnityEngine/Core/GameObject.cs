@@ -20,11 +20,6 @@ namespace UnityEngine
 			m_Transform = (Transform)EngineHost.AddComponent(this, typeof(Transform));
 		}
 
-		public GameObject(string name, params Type[] components) : this(name)
-		{
-			foreach (Type t in components) AddComponent(t);
-		}
-
 		public Transform transform { get { return m_Transform; } }
 
 		public GameObject gameObject { get { return this; } }
@@ -101,16 +96,6 @@ namespace UnityEngine
 			foreach (Transform child in m_Transform.m_Children)
 				if (child.m_GameObject.Collect(list, includeInactive, firstOnly) && firstOnly) return true;
 			return false;
-		}
-
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = m_Transform; t != null; t = t.m_Parent)
-			{
-				T c = t.m_GameObject.activeInHierarchy ? t.m_GameObject.GetComponent<T>() : default(T);
-				if (c != null) return c;
-			}
-			return default(T);
 		}
 
 		public static GameObject Find(string name)

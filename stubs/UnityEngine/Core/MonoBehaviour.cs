@@ -19,10 +19,6 @@ namespace UnityEngine
 
 		public void Invoke(string methodName, float time) { EngineHost.s_Invokes.Add(new EngineHost.PendingInvoke(this, methodName, time)); }
 
-		public void CancelInvoke() { EngineHost.s_Invokes.RemoveAll(i => ReferenceEquals(i.Owner, this)); }
-
 		public void CancelInvoke(string methodName) { EngineHost.s_Invokes.RemoveAll(i => ReferenceEquals(i.Owner, this) && i.Method == methodName); }
-
-		public bool IsInvoking(string methodName) { return EngineHost.s_Invokes.Exists(i => ReferenceEquals(i.Owner, this) && i.Method == methodName); }
 	}
 }

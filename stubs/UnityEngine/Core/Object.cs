@@ -54,8 +54,6 @@ namespace UnityEngine
 
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 
-		public static Object[] FindObjectsOfType(Type type) { return new List<Object>(EngineHost.FindAll(type)).ToArray(); }
-
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
 			var list = new List<T>();

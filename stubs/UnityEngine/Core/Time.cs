@@ -6,9 +6,5 @@ namespace UnityEngine
 		public static float time { get { return (float)EngineHost.s_Time; } }
 
 		public static float deltaTime { get { return EngineHost.DeltaTime; } }
-
-		public static float realtimeSinceStartup { get { return (float)EngineHost.s_Time; } }
-
-		public static int frameCount { get { return EngineHost.s_Frame; } }
 	}
 }
