@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's asset classes Sprite, Texture/Texture2D, Material, Mesh and AudioClip: blank placeholders that Resources.Load can create (an AudioClip keeps a length in seconds, 0 = unknown).
+// Stand-in for the Unity engine's asset classes Sprite, Texture/Texture2D, Material, Mesh and AudioClip: blank placeholders that Resources.Load can create (an AudioClip keeps a length in seconds, which the host may set).
 namespace UnityEngine
 {
 	public class Sprite : Object

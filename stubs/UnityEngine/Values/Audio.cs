@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's AudioSource: no sound, only the playing state on the stand-in clock (a clip of known length stops playing when it has run through, unless looping).
+// Stand-in for the Unity engine's AudioSource: no sound, only the playing state on the stand-in clock (a clip stops playing once its length has run, unless looping).
 namespace UnityEngine
 {
 	public class AudioSource : Behaviour
@@ -11,8 +11,7 @@ namespace UnityEngine
 		bool playing, paused;
 		float startedAt, playedBefore;
 
-		public bool isPlaying => playing && !paused &&
-			(loop || clip == null || clip.length <= 0f || playedBefore + Time.time - startedAt < clip.length);
+		public bool isPlaying => playing && !paused && clip != null && (loop || playedBefore + Time.time - startedAt < clip.length);
 
 		public void Play()
 		{
