@@ -47,7 +47,7 @@ namespace UnityEngine
 		{
 			s_PendingLoad = null;
 			foreach (GameObject go in s_Objects.ToArray())
-				if (!go.m_Destroyed && go.m_Transform.m_Parent == null && !go.m_DontDestroy && !go.m_IsAsset) DestroyNow(go);
+				if (!go.m_Destroyed && go.m_Transform.m_Parent == null && !go.m_DontDestroy) DestroyNow(go);
 			Compact();
 			s_LoadedLevelName = name;
 			BeginScene();
