@@ -1,0 +1,61 @@
+// Stand-in for UniWebView's UniWebView component (a native web view drawn over the game): keeps its url, insets and
+// visibility and raises its load events when asked to load. No page is fetched or drawn.
+// Its delegates use the game's UniWebViewEdgeInsets and UniWebViewOrientation (src/), so, as Unity compiles plugin
+// scripts, it belongs to the game's assembly: src/Assembly-CSharp.csproj compiles it with GAME_ASSEMBLY defined.
+#if GAME_ASSEMBLY
+using UnityEngine;
+
+public class UniWebView : MonoBehaviour
+{
+	public delegate void LoadBeginDelegate(UniWebView webView, string loadingUrl);
+	public delegate void LoadCompleteDelegate(UniWebView webView, bool success, string errorMessage);
+	public delegate bool WebViewShouldCloseDelegate(UniWebView webView);
+	public delegate UniWebViewEdgeInsets InsetsForScreenOreitationDelegate(UniWebView webView, UniWebViewOrientation orientation);
+
+	public event LoadBeginDelegate OnLoadBegin;
+	public event LoadCompleteDelegate OnLoadComplete;
+	public event WebViewShouldCloseDelegate OnWebViewShouldClose;
+	public event InsetsForScreenOreitationDelegate InsetsForScreenOreitation;
+
+	public string url { get; set; }
+	public bool autoShowWhenLoadComplete { get; set; }
+	public UniWebViewEdgeInsets insets = new UniWebViewEdgeInsets(0, 0, 0, 0);
+	public bool isVisible { get; private set; }
+	public bool transparentBackground;
+	public bool showSpinnerWhenLoading;
+
+	public void Load()
+	{
+		OnLoadBegin?.Invoke(this, url);
+		OnLoadComplete?.Invoke(this, true, null);
+		if (autoShowWhenLoadComplete)
+			Show();
+	}
+
+	public void Stop()
+	{
+	}
+
+	public void Show()
+	{
+		if (InsetsForScreenOreitation != null)
+			insets = InsetsForScreenOreitation(this, Screen.width >= Screen.height ? UniWebViewOrientation.LandScape : UniWebViewOrientation.Portrait);
+		isVisible = true;
+	}
+
+	public void Hide()
+	{
+		isVisible = false;
+	}
+
+	// The user closing the page (the native back/close button).
+	public void Close()
+	{
+		if (OnWebViewShouldClose == null || OnWebViewShouldClose(this))
+			isVisible = false;
+	}
+
+	public void SetTransparentBackground(bool transparent) { transparentBackground = transparent; }
+	public void SetShowSpinnerWhenLoading(bool show) { showSpinnerWhenLoading = show; }
+}
+#endif
