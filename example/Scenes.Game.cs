@@ -24,13 +24,13 @@ public static partial class Scenes
 		CardLoad cardLoad = Make<CardLoad>("CardLoad", root);
 		Make<EntityListManager>("EntityListManager", root);
 
-		// The board: 36 areas, grids[y * 6 + x], columns A-F (x), runs 1-6 (y); the sixth position past run 6.
+		// The board: 36 areas, grids[y * 6 + x], columns A-F (x), runs 0-5 (y); the sixth position past run 5.
 		GameObject map = Make("Map", root);
 		map.AddComponent<UIWidget>().width = 610;
 		GameGridManager ggm = Make<GameGridManager>("GameGridManager", root);
 		ggm.mapWidget = map.GetComponent<UIWidget>();
 		ggm.grids = new List<Nuts_GridPosition>();
-		ggm.rowLabels = Enumerable.Range(1, 6).Select(i => Make<UILabel>("Run " + i, map)).ToList();
+		ggm.rowLabels = Enumerable.Range(0, 6).Select(i => Make<UILabel>("Run " + i, map)).ToList();
 		ggm.columnLabels = Enumerable.Range(0, 6).Select(i => Make<UILabel>("Column " + (char)('A' + i), map)).ToList();
 		for (int i = 0; i < 36; i++)
 		{
@@ -152,8 +152,8 @@ public static partial class Scenes
 		attack.coordinatedSmallPlacementIndicators1 = Indicators(combat, "Coordinated1 Placement", 8);
 		attack.coordinatedSmallPlacementIndicators2 = Indicators(combat, "Coordinated2 Placement", 8);
 		attack.coordinatedSmallPlacementIndicators3 = Indicators(combat, "Coordinated3 Placement", 8);
-		attack.divisionDisplays = Enumerable.Range(1, 4).Select(i => Make<DivisionDisplay>("Attacker Division" + i, combat)).ToList();
-		attack.defenderDivisionDisplays = Enumerable.Range(1, 4).Select(i => Make<DivisionDisplay>("Defender Division" + i, combat)).ToList();
+		attack.divisionDisplays = Enumerable.Range(1, 4).Select(i => Division("Attacker Division" + i, combat)).ToList();
+		attack.defenderDivisionDisplays = Enumerable.Range(1, 4).Select(i => Division("Defender Division" + i, combat)).ToList();
 		GameObject hits = Make("Hit Assignment", root, false);
 		attack.hitAssignScreen = Make<HitManager>("HitManager", root);
 		attack.hitAssignScreen.panel = hits;
@@ -316,10 +316,10 @@ public static partial class Scenes
 		return go.AddComponent<T>();
 	}
 
-	// One board area, named by its column and run ("D1" is x 3, y 0), with the children its Start finds by name.
+	// One board area, named by its column and run as the cards show them ("D0" is x 3, y 0), with the children its Start finds by name.
 	static Nuts_GridPosition Area(GameObject map, int x, int y)
 	{
-		GameObject go = Make(((char)('A' + x)).ToString() + (y + 1), map);
+		GameObject go = Make(((char)('A' + x)).ToString() + y, map);
 		go.AddComponent<UIWidget>();
 		Nuts_GridPosition grid = go.AddComponent<Nuts_GridPosition>();
 		grid.x = x;
@@ -398,6 +398,15 @@ public static partial class Scenes
 		return go;
 	}
 
+	// A division badge: its background and one sprite per division number.
+	static DivisionDisplay Division(string name, GameObject parent)
+	{
+		DivisionDisplay display = Make<DivisionDisplay>(name, parent);
+		display.backgroundSprite = Make<UISprite>("Background", display.gameObject);
+		display.divisionSprites = Enumerable.Range(1, 30).Select(i => Make<UISprite>("Division " + i, display.gameObject)).ToList();
+		return display;
+	}
+
 	static List<SmallPlacementIndicator> Indicators(GameObject parent, string name, int count)
 	{
 		return Enumerable.Range(1, count).Select(i => Make<BoxCollider>(name + i, parent).gameObject.AddComponent<SmallPlacementIndicator>()).ToList();
@@ -419,6 +428,10 @@ public static partial class Scenes
 			if (type == typeof(Card) || type == typeof(Nuts_GridPosition) || component is Card && cardState.Contains(field.Name))
 			{
 				Host.Leave(component, field.Name);
+			}
+			else if (type == typeof(DivisionDisplay))
+			{
+				field.SetValue(component, Division(field.Name, component.gameObject));
 			}
 			else if (type.Assembly == typeof(Card).Assembly)
 			{
