@@ -1,8 +1,7 @@
 // Stand-in for UniWebView's UniWebView component (a native web view drawn over the game): keeps its url, insets and
 // visibility and raises its load events when asked to load. No page is fetched or drawn.
 // Its delegates use the game's UniWebViewEdgeInsets and UniWebViewOrientation (src/), so, as Unity compiles plugin
-// scripts, it belongs to the game's assembly: src/Assembly-CSharp.csproj compiles it with GAME_ASSEMBLY defined.
-#if GAME_ASSEMBLY
+// scripts, it belongs to the game's assembly: src/Assembly-CSharp.csproj compiles it, and stubs/Stubs.csproj leaves it out.
 using UnityEngine;
 
 public class UniWebView : MonoBehaviour
@@ -58,4 +57,3 @@ public class UniWebView : MonoBehaviour
 	public void SetTransparentBackground(bool transparent) { transparentBackground = transparent; }
 	public void SetShowSpinnerWhenLoading(bool show) { showSpinnerWhenLoading = show; }
 }
-#endif
