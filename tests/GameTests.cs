@@ -1,0 +1,255 @@
+// The Game scene as the start builds it (GameSetupData's defaults: North map, human Allied, German AI), played through
+// the user's acts (taps, drags, Next) on the shipped card data, and the rules those jobs rest on.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Phase = GamePhaseManager.GamePhase;
+
+public class GameTests : IDisposable
+{
+	// A die that always shows the same face (Random.Range(1, 7) is the game's d6).
+	class FixedDie : System.Random
+	{
+		readonly int face;
+		public FixedDie(int face) { this.face = face; }
+		public override int Next(int min, int max) { return max == 7 ? face : min; }
+	}
+
+	readonly System.Random dice = UnityEngine.Random.Generator;
+
+	public void Dispose()
+	{
+		UnityEngine.Random.Generator = dice;
+	}
+
+	static GamePhaseManager Gpm { get { return UnityEngine.Object.FindObjectOfType<GamePhaseManager>(); } }
+	static GameGridManager Board { get { return UnityEngine.Object.FindObjectOfType<GameGridManager>(); } }
+	static DeckManagers Decks { get { return UnityEngine.Object.FindObjectOfType<DeckManagers>(); } }
+
+	static void Act(string line)
+	{
+		Host.Act(line);
+		Host.Settle(120);
+	}
+
+	// A new game on a seeded die, its objectives panel closed (which sets up and deals).
+	static void NewGame(int seed = 3)
+	{
+		UnityEngine.Random.Generator = new System.Random(seed);
+		Play.Scene("Game");
+		Act("tap Objectives");
+	}
+
+	// Next, confirming the "remaining actions" prompt when it comes.
+	static void Next()
+	{
+		Act("tap Next");
+		if (GameObject.Find("Confirm Dialog") != null)
+		{
+			Act("tap Yes");
+		}
+	}
+
+	static void NextTo(Phase phase)
+	{
+		for (int i = 0; i < 10 && Gpm.phase != phase; i++)
+		{
+			Next();
+		}
+		Assert.Equal(phase, Gpm.phase);
+	}
+
+	static List<Card> Units(Nuts_GridPosition grid, bool allied)
+	{
+		return grid.gridPosition.cards.OfType<Card>().Where(c => c.isUnit && c.data.isAllied == allied).ToList();
+	}
+
+	static Nuts_GridPosition Area(string name)
+	{
+		return Board.grids.First(g => g.name == name);
+	}
+
+	// Job 8: the cards come from the XML, the Allied start units and terrain stand on the board, the AI picks the German
+	// start units column by column and both hands are dealt.
+	[Fact]
+	public void NewGameDealsAndPlacesTheStartUnits()
+	{
+		NewGame();
+		Assert.All(new[] { "D0", "E0", "F0" }, name => Assert.Equal(5, Units(Area(name), false).Count));
+		List<Card> allied = Board.activeGrids.SelectMany(g => Units(g, true)).ToList();
+		Assert.NotEmpty(allied);
+		Assert.All(allied, card => Assert.Same(card.GetGridPos(), card.GetNutsGrid().gridPosition));
+		Assert.Contains(Board.activeGrids, g => g.gridPosition.cards.OfType<TerrainCardData>().Any());
+		Assert.Equal(7, Decks.alliedHandGrid.Count());
+		Assert.Equal(13, Decks.axisHandGrid.Count());
+		Assert.False(Board.grids[0].gameObject.activeSelf);
+	}
+
+	// Job 9: the phases run in order, a day passes after the American combat, and the last day ends in the result screen.
+	[Fact]
+	public void PhasesAndDaysRunToTheResultScreen()
+	{
+		NewGame();
+		Assert.Contains("3 German mech units", Decks.objectivesPanelManager.descriptionLabel.text);
+		List<Phase> seen = new List<Phase>();
+		while (seen.Count < 8 && (seen.Count == 0 || Gpm.phase != Phase.AMERICAN_COMBAT))
+		{
+			Next();
+			seen.Add(Gpm.phase);
+		}
+		Assert.Equal(seen.OrderBy(p => p), seen);
+		Assert.Equal(Phase.AMERICAN_COMBAT, seen.Last());
+		Assert.Equal(15, Gpm.days);
+		Next();
+		Assert.Equal(14, Gpm.days);
+		NextTo(Phase.AMERICAN_COMBAT);
+		Gpm.days = 1;
+		Next();
+		Assert.Equal(Phase.AMERICAN_WIN, Gpm.phase);
+		Assert.True(UnityEngine.Object.FindObjectOfType<ResultScreenManager>().americanVictory.activeSelf);
+	}
+
+	// Job 10: a hit unit is checked in its side's cohesion phase; a failed roll sends it to the dead cards at Next.
+	[Fact]
+	public void FailedCohesionCheckEliminatesTheUnit()
+	{
+		NewGame();
+		NextTo(Phase.GERMAN_COMBAT);
+		Card unit = Board.activeGrids.SelectMany(g => Units(g, true)).First();
+		unit.AddHit(false, false);
+		Next();
+		Assert.Equal(Phase.AMERICAN_COHESION, Gpm.phase);
+		Assert.False(Gpm.nextPhaseButton.isEnabled);
+		UnityEngine.Random.Generator = new FixedDie(6);
+		Act("tap Check Cohesion");
+		Assert.True(unit.cohesionFailed);
+		Assert.True(Gpm.nextPhaseButton.isEnabled);
+		Next();
+		Assert.Same(Board.deadCards, unit.GetGridPos());
+	}
+
+	// Job 11: the Allied draw tops up the hand, and a unit dragged from the hand onto its entry area is placed there.
+	[Fact]
+	public void DrawnUnitIsPlacedAtItsEntry()
+	{
+		NewGame();
+		NextTo(Phase.AMERICAN_DRAW_AND_REINFORCEMENT);
+		Assert.Equal(9, Decks.alliedHandGrid.Count());
+		Act("tap Units");
+		Card card = Decks.alliedHandGrid.cards.OfType<Card>().First(c => c.isUnit && c.allowed);
+		card.EvaluateIsPlaceable(true);
+		Nuts_GridPosition entry = Board.activeGrids.First(g => g.highlighted);
+		Act("drag " + card.name + " to " + entry.name);
+		Act("tap Yes");
+		Assert.Same(entry, card.GetNutsGrid());
+		Assert.Equal(8, Decks.alliedHandGrid.Count());
+	}
+
+	// Job 12: a unit dragged to a neighbouring area moves there, claims its supply, and the Next highlight (P3) shows
+	// whether units can still move.
+	[Fact]
+	public void UnitMovesToANeighbourAndClaimsItsSupply()
+	{
+		NewGame();
+		NextTo(Phase.AMERICAN_MOVEMENT);
+		Card card = Board.activeGrids.SelectMany(g => Units(g, true)).First(c => c.allowed);
+		Gpm.UpdateNextTurnStatus();
+		Assert.False(Gpm.nextPhaseHighlight.activeSelf);
+		Nuts_GridPosition from = card.GetNutsGrid();
+		Nuts_GridPosition to = new[] { from.gridAbove, from.gridLeft, from.gridRight, from.gridBelow }
+			.First(g => Nuts_GridPosition.GridIsValid(g) && !g.IsBlocked(card) && Units(g, false).Count == 0);
+		Act("tap " + from.name);
+		Act("drag " + card.name + " to " + to.name);
+		Act("tap Yes");
+		Assert.Same(to, card.GetNutsGrid());
+		Assert.True(card.movedThisTurn);
+		Assert.Equal(SupplyState.SupplyStates.American, to.GetSupplyState());
+	}
+
+	// Job 19: pressing a card shows it on the big card; the weather indicator's tooltip shows while pressed.
+	[Fact]
+	public void PressedCardShowsOnTheBigCard()
+	{
+		NewGame();
+		Act("tap Units");
+		Card card = Decks.alliedHandGrid.cards.OfType<Card>().First(c => c.isUnit);
+		Host.Act("tap " + card.name);
+		BigCardDisplay big = UnityEngine.Object.FindObjectOfType<BigCardDisplay>();
+		Assert.Equal(card.data.name, big.unitLabel.text);
+		Assert.Equal(card.data.infantry.ToString(), big.infantryLabel.text);
+		Assert.True(big.divisionDisplay.divisionSprites[card.data.division - 1].enabled);
+		GameObject weather = GameObject.Find("Weather");
+		weather.SendMessage("OnPress", true);
+		Assert.True(weather.GetComponent<SideTooltip>().panel.activeSelf);
+		Assert.Contains("Weather Clear", weather.GetComponent<SideTooltip>().tooltipText.text);
+	}
+
+	// Cohesion roll: passes at or under cohesion - (hits - 1); a 1 always passes, a 6 always fails unless ignored.
+	[Theory]
+	[InlineData(3, 1, 3, false, true)]
+	[InlineData(3, 1, 4, false, false)]
+	[InlineData(3, 3, 1, false, true)]
+	[InlineData(6, 1, 6, false, false)]
+	[InlineData(6, 1, 6, true, true)]
+	[InlineData(1, 2, 1, false, false)]
+	public void CohesionRoll(int cohesion, int hits, int roll, bool ignoreSix, bool passes)
+	{
+		Play.Scene("Game");
+		Card card = Board.activeGrids.SelectMany(g => Units(g, true)).First();
+		card.data.cohesion = cohesion;
+		card.hits = hits;
+		UnityEngine.Random.Generator = new FixedDie(roll);
+		Assert.Equal(passes, CohesionCheck.DoCheck(card, ignoreSix));
+	}
+
+	// Entering an area: enemies in the open make a meeting engagement, enemies all in a town may be encircled, a river
+	// stops German mechanized units unless a bridge stands, and an area reinforced this turn takes no more Allied units.
+	[Fact]
+	public void BlockingRules()
+	{
+		NewGame();
+		Card allied = Board.activeGrids.SelectMany(g => Units(g, true)).First();
+		Nuts_GridPosition german = Area("D0");
+		Nuts_GridPosition.BlockType blocked;
+		german.IsBlocked(allied, false, out blocked, false);
+		Assert.Equal(Nuts_GridPosition.BlockType.ENEMIES_ONLY, blocked);
+		Units(german, false).ForEach(c => c.terrainType = TerrainModifier.TerritoryType.TOWN);
+		Assert.False(german.IsBlocked(allied, false, out blocked, false));
+		german.IsBlocked(allied, true, out blocked, false);
+		Assert.Equal(Nuts_GridPosition.BlockType.OTHER, blocked);
+
+		Card mech = Units(Area("E0"), false).First(c => c.data.mechanized);
+		Nuts_GridPosition river = Board.activeGrids.First(g => g.gridPosition.cards.Count == 0);
+		Assert.False(river.IsBlocked(mech, false, false));
+		river.AddTerrainToArea(new TerrainCardData { name = "River", terrainType = TerrainModifier.TerritoryType.RIVER });
+		Assert.True(river.IsBlocked(mech, false, false));
+		river.AddTerrainToArea(new TerrainCardData { name = "Bridge", terrainType = TerrainModifier.TerritoryType.NONE, isBridged = true });
+		Assert.False(river.IsBlocked(mech, false, false));
+
+		Nuts_GridPosition home = allied.GetNutsGrid();
+		home.reinforcedToThisTurn = false;
+		Assert.False(home.IsBlocked(allied, false, true));
+		home.reinforcedToThisTurn = true;
+		Assert.True(home.IsBlocked(allied, false, true));
+	}
+
+	// Supply: the German trace runs from run 0 through German areas only; the Allied trace from the Allied edges.
+	[Fact]
+	public void SupplyIsTracedFromTheSidesEdges()
+	{
+		NewGame();
+		Board.UpdateTilesSupply();
+		Assert.True(Area("D0").axisSupply);
+		Nuts_GridPosition cut = Area("D3");
+		Assert.Empty(cut.gridPosition.cards.OfType<Card>());
+		cut.SetSupplyState(SupplyState.SupplyStates.German);
+		Board.UpdateTilesSupply();
+		Assert.False(cut.axisSupply);
+		Nuts_GridPosition edge = Area("F5");
+		edge.SetSupplyState(SupplyState.SupplyStates.American);
+		Board.UpdateTilesSupply();
+		Assert.True(edge.alliedSupply);
+	}
+}
