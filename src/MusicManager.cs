@@ -16,6 +16,7 @@ public class MusicManager : MonoBehaviour
 	{
 		if (instance != null)
 		{
+			enabled = false;
 			Destroy(gameObject);
 			return;
 		}
