@@ -70,7 +70,7 @@ public class ArithFunction : ArithExpr {
 						this.name.Equals ("gridSuitiableForByPass") || this.name.Equals ("locationGetState"))
 					this.functionNeedsLocation = true;
 				else if (this.name.Equals ("globalCardPlayed") || this.name.Equals ("divisionTwoDeadAtLeastOneInPlay") ||
-						this.name.Equals ("attackingSector")) {
+						this.name.Equals ("attackingSector") || this.name.Equals ("attackDivisionCount")) {
 					
 				} else {
 					// reset this as we have something, but not suitable for STRING_PARAM functions
@@ -136,8 +136,6 @@ public class ArithFunction : ArithExpr {
 			// counts as true.
 			case "unitPerformingAction":
 				return 1.0f;
-			// attackDivisionCount is not in the constructor's string-argument list, so its
-			// argument is cleared there and this case is never reached from parsed input.
 			case "attackDivisionCount":
 				return getAttackDivisionCount (context);
 			case "gridSuitiableForByPass":

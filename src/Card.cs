@@ -1398,6 +1398,10 @@ public class Card : MonoBehaviour
         {
           localWeatherManager.LiftFog(attackSetupManager.defendingNutsGrid);
           attackSetupManager.UpdateStats();
+          GridPosition fogCardGrid = GetGridPos();
+          if (fogCardGrid != null) fogCardGrid.RemoveCardFromArea(this);
+          gameObject.SetActive(false);
+          Destroy(gameObject);
         }
       }
     }
@@ -2681,7 +2685,7 @@ public class Card : MonoBehaviour
           else
           {
 
-            if (eventData.playOn == EventCardData.PlayOn.Division)
+            if (eventData.playOn == EventCardData.PlayOn.Division || eventData.playOn == EventCardData.PlayOn.FamousGeneral)
             {
               if (eventData.name == "Reconstitution")
               {

@@ -57,9 +57,8 @@ public class Evaluator : ArithExpr {
 						goAgain = false;
 						if( operatorStack.Count > 0 ){
 							string topOfStack = operatorStack[operatorStack.Count-1].ToString();
-							// ?: If an operator moves down precedence then we pop it off the stack and into the queue
-							if( topOfStack != "(" && ( token == "*" | token == "/" | token == "%") 
-								& ( topOfStack == "+" | topOfStack == "-") ) {
+							// ?: If the operator on the stack binds at least as tightly then we pop it off the stack and into the queue
+							if( topOfStack != "(" && ( topOfStack == "*" | topOfStack == "/" | topOfStack == "%" | token == "+" | token == "-" ) ) {
 								postfixQueue.Add( operatorStack[operatorStack.Count-1] );
 								operatorStack.RemoveAt(operatorStack.Count-1);
 								goAgain = true;

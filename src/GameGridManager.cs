@@ -658,7 +658,7 @@ public class GameGridManager : MonoBehaviour {
 			}
 
 			//	Famous General
-			if (famousGeneralInPlay && card.isUnit) {
+			if ((famousGeneralInPlay || fuelShortageManager.fuelShortageList.Count > 0) && card.isUnit) {
 				List<object> famousGenerals = null;
 				if(card.isAllied){
 					famousGenerals = globalGrid.FindAll(Nuts_GridPosition.FindEvents);
