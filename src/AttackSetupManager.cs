@@ -306,11 +306,8 @@ public class AttackSetupManager : MonoBehaviour {
         }
     }
 
-    /// <summary>
-    /// Only sets the flag; it is cleared again only in the shown code by removing the event on
-    /// blitz, not here.
-    /// </summary>
     private void CheckIfFortifiedPositionInDefendingGrid() {
+        fortifiedPositionInPlay = false;
         List<object> foundEvents =  defendingNutsGrid.FindAll( Nuts_GridPosition.FindEvents);
         foreach (Card card in foundEvents) {
             if( card.eventData.name == "Fortified Position" ) {
@@ -1020,7 +1017,7 @@ public class AttackSetupManager : MonoBehaviour {
             }
             // terrain modifiers
             totalArtillery = terrainModifier.attackerTotalArtilleryModify( totalArtillery );
-            totalInfantry = terrainModifier.attackerInfantryModify ( totalInfantry );
+            totalInfantry = terrainModifier.attackerTotalInfantryModify ( totalInfantry );
         } else {
             foreach (Card card in calculateAttackerList) {
                 if( card != friendlyFireSelectedCard && card != boundaryConfusionCard ) {
@@ -1133,9 +1130,8 @@ public class AttackSetupManager : MonoBehaviour {
             validBlitzToSixth = true;
         }
 
-        // Both conditions are needed: at least one open neighbour and the sixth-row flag, so as
-        // written only German attacks from row 5 can blitz.
-        if( validBlitzToLocations.Count == 0 || validBlitzToSixth == false ) {
+        // Blitz needs somewhere to go: an open neighbour or the sixth.
+        if( validBlitzToLocations.Count == 0 && validBlitzToSixth == false ) {
             reason = "No valid locations to Blitz to";
             return false;
         }
@@ -1689,9 +1685,9 @@ public class AttackSetupManager : MonoBehaviour {
         }
         hits = 0;
         int terrainAbsorbedInRound = 0;
-        // Blitz sixes are counted fresh each armor round; the defender's roll (isDefender false is
-        // the side firing at the attacker) resets the tally before rolling.
-        if( isDefender == false && currentType == Type.Armor ) {
+        // Blitz sixes are counted fresh each armor round; the attacker's roll (isDefender true is
+        // the side firing at the defender) resets the tally before rolling.
+        if( isDefender && currentType == Type.Armor ) {
             rollsOfSix = 0;
         }
         float animationMinDelay = 0.1f;
@@ -1706,7 +1702,7 @@ public class AttackSetupManager : MonoBehaviour {
             // A six only counts toward blitz moves for the attacker's armor round, and never more
             // sixes than attacking mech units; e.g. with 2 mech units, three sixes still give 2
             // blitz moves.
-            if( value == 6 && isDefender == false && currentType == Type.Armor && rollsOfSix < attackerMechCount ) {
+            if( value == 6 && isDefender && currentType == Type.Armor && rollsOfSix < attackerMechCount ) {
                 if( blitzPossible ) {
                     rollsOfSix++;
                     StartCoroutine( UpdateBlitzCountAfterDelay( currentTrigger, rollsOfSix ) );
@@ -1716,12 +1712,12 @@ public class AttackSetupManager : MonoBehaviour {
             // hit.
             if( value > hitThreshold ) {
                 hits++;
-                totalHitCount++;
                 bool shouldAbsorb = false;
                 // Terrain absorption is keyed to the running total of hits on the defender across
                 // all rounds of this combat, so the first, third or fifth hit overall may be
                 // absorbed, not the first of each round.
                 if( isDefender ) {
+                    totalHitCount++;
 		            if( terrainModifier.defenderAbsorbsFifthHit && totalHitCount == 5 ) {
 		                shouldAbsorb = true;
 		            } else if( terrainModifier.defenderAbsorbsThirdHit && totalHitCount == 3 ) {
@@ -1977,7 +1973,7 @@ public class AttackSetupManager : MonoBehaviour {
                         }
                         unitsThatCouldAdvance = unitsThatCouldAdvance.FindAll( Nuts_GridPosition.FindUnits );
                     } else {
-                        unitsThatCouldAdvance = currentAttackers;
+                        unitsThatCouldAdvance = new List<object>( currentAttackers );
                     }
                     if( unitsThatCouldAdvance != null && unitsThatCouldAdvance.Count > 0  ) {
                         // Iterates backward because blocked units are removed from the list while
@@ -2018,6 +2014,7 @@ public class AttackSetupManager : MonoBehaviour {
             }
             // Reset clears validAttackers in place, which is the same list combatAnalysis handed
             // over, so it must run after the loops that use it.
+            currentType = Type.Complete;
             Reset();
             break;
         }
@@ -2084,6 +2081,7 @@ public class AttackSetupManager : MonoBehaviour {
             CardListManager cardListManager = FindObjectOfType<CardListManager>();
             cardListManager.ShowEventHand();
         }
+        currentType = Type.Complete;
         Reset();
     }
 

@@ -2983,6 +2983,8 @@ public class Card : MonoBehaviour
             }
             if (attackSetupManager.inEventInterruptPanel)
             {
+              GridPosition handGrid = GetGridPos();
+              if (handGrid != null) handGrid.RemoveCardFromArea(this);
               attackSetupManager.SetCardToFriendlyFire(selectedCard, this, true);
               attackSetupManager.UpdateAttackNumbers();
               attackSetupManager.UpdateDefenderNumbers();
@@ -2999,6 +3001,9 @@ public class Card : MonoBehaviour
             }
             if (attackSetupManager.inEventInterruptPanel)
             {
+              GridPosition handGrid = GetGridPos();
+              if (handGrid != null) handGrid.RemoveCardFromArea(this);
+              gameGridManager.deadCards.AddCardToArea(this);
               attackSetupManager.SetCardToBoundaryConfusion(selectedCard, this);
               attackSetupManager.UpdateAttackNumbers();
               attackSetupManager.UpdateDefenderNumbers();
@@ -4138,7 +4143,7 @@ public class Card : MonoBehaviour
       else
       {
 
-        if (attackSetupManager.currentType == AttackSetupManager.Type.Complete)
+        if (attackSetupManager.currentType == AttackSetupManager.Type.Setup)
         {
           if (!isDown && dragHappenedDuringTouchEvent == false)
           {

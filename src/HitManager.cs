@@ -170,7 +170,7 @@ public class HitManager	: MonoBehaviour
 			// Event hits only take effect on close, so an undo can still clear them.
 			foreach (KeyValuePair<Card, Card> entry in eventCardsToDestroy)
 			{
-					entry.Key.DestroyAttachedEvent(entry.Value.eventData.statModifierToPlay, true);
+					entry.Value.DestroyAttachedEvent(entry.Key.eventData.statModifierToPlay, true);
 			}
 				
 				eventCardsToDestroy = null;
@@ -299,9 +299,9 @@ public class HitManager	: MonoBehaviour
 		/// </summary>
 		void AddEventHit(Card cardWithEvent, Card eventCard)
 		{
-				if (hitsToAllocate > 0 && !eventCardsToDestroy.ContainsValue(eventCard))
+				if (hitsToAllocate > 0 && !eventCardsToDestroy.ContainsKey(eventCard))
 				{
-						eventCardsToDestroy.Add(cardWithEvent, eventCard);			
+						eventCardsToDestroy.Add(eventCard, cardWithEvent);			
 						hitsToAllocate--;
 		}
 		
@@ -382,9 +382,8 @@ public class HitManager	: MonoBehaviour
 					}
 	
 								card.SetAsAlive ();
-					// Adds the card back even if it never left the pool, so the list may then hold
-					// it twice.
-					validCards.Add(card);
+					if (!validCards.Contains(card))
+						validCards.Add(card);
 	
 					UpdateLabel();
 	
@@ -392,6 +391,8 @@ public class HitManager	: MonoBehaviour
 
 					if (OtherCardsHaveOneHit() == false)
 					{
+						hitsToAllocate += eventCardsToDestroy.Count;
+						UpdateLabel();
 						eventCardsToDestroy.Clear();
 					}
 				}
