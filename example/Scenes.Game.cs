@@ -147,7 +147,15 @@ public static partial class Scenes
 		attack.coordinatedFullAssaultToggle = Make<UIToggle>("Coordinated Full Assault", combat);
 		attack.coordinatedBombardToggle = Make<UIToggle>("Coordinated Bombard", combat);
 		attack.coordinatedArmorCommittedToggle = Make<UIToggle>("Coordinated Commit Armor", combat);
-		attack.fullAssaultToggle.gameObject.AddComponent<UpdateArmorCommitedToggle>().toggle = attack.armorCommitedToggle;
+		foreach (UIToggle armor in new[] { attack.armorCommitedToggle, attack.coordinatedArmorCommittedToggle })
+		{
+			armor.gameObject.AddComponent<UpdateArmorCommitedToggle>().toggle = armor;
+		}
+		attack.leftToggle1.GetComponent<AttackToggleSwitch>().toggleToSwitchFor = attack.bombardBombardToggle;
+		attack.leftToggle2.GetComponent<AttackToggleSwitch>().toggleToSwitchFor = attack.coordinatedBombardToggle;
+		attack.rightToggle1.GetComponent<AttackToggleSwitch>().toggleToSwitchFor = attack.fullAssaultToggle;
+		attack.rightToggle2.GetComponent<AttackToggleSwitch>().toggleToSwitchFor = attack.coordinatedFullAssaultToggle;
+		Make<CancelCombat>("Skip Animations", combat);
 		attack.smallPlacementIndicators = Indicators(combat, "Placement", 8);
 		attack.coordinatedSmallPlacementIndicators1 = Indicators(combat, "Coordinated1 Placement", 8);
 		attack.coordinatedSmallPlacementIndicators2 = Indicators(combat, "Coordinated2 Placement", 8);
@@ -159,6 +167,7 @@ public static partial class Scenes
 		attack.hitAssignScreen.panel = hits;
 		attack.hitAssignScreen.table = hits.AddComponent<UITable>();
 		attack.hitAssignScreen.previousGrid = Make<UITable>("Hit Source", hits);
+		attack.hitContinueButton = attack.hitAssignScreen.hitContinueButton = Make<UIButton>("Hits Done", hits);
 		GameObject blitz = Make("Blitz Setup", root, false);
 		attack.blitzSelection = Make<BlitzSelection>("BlitzSelection", root);
 		attack.blitzSelection.blitzSetupPanel = blitz;
@@ -167,9 +176,11 @@ public static partial class Scenes
 		attack.blitzSelection.blitzCommitButton = Make("Commit Blitz", blitz);
 		CombatAnalysisPanel analysis = Make<CombatAnalysisPanel>("CombatAnalysis", root);
 		analysis.panel = analysis.gameObject.AddComponent<UIPanel>();
+		analysis.button = Make<UISprite>("Attack", analysis.gameObject).gameObject;
 		attack.combatAnalysis = analysis;
 		attack.combatSummaryPanel = Make<CombatSummaryPanelManager>("Combat Summary", root);
 		attack.combatSummaryPanel.defenderLabelPrefab = label;
+		attack.combatSummaryPanel.gameObject.AddComponent<UIPanel>();
 		attack.defenderHitAbsorbManager = Make<HitAbsorbManager>("HitAbsorbManager", combat);
 		attack.defenderHitAbsorbManager.absorbIndicators = Enumerable.Range(1, 5).Select(i => Make<UISprite>("Absorb" + i, combat)).ToList();
 		attack.airstrikeIndicatorManager = Make<AirstrikeIndicatorManager>("AirstrikeIndicatorManager", combat);
@@ -286,8 +297,20 @@ public static partial class Scenes
 		Host.On("Blitz", attack.BlitzButtonPressed);
 		Host.On("Commit Blitz", attack.blitzSelection.CommitBlitz);
 		Host.On("Cancel Blitz", attack.blitzSelection.CancelBlitz);
-		Host.On("Hits Done", attack.hitAssignScreen.Close);
+		Host.On("Hits Done", attack.CommitToBattle);
 		Host.On("Undo Hits", attack.hitAssignScreen.Undo);
+		Host.On("Attack", () => attack.SetupPanel());
+		Host.On("Combat Summary", attack.ToggleCombatSummary);
+		Host.On("Coordinated Back", attack.MoveBackToCoordinatedUnitSelection);
+		Host.On("Coordinated Confirm", coordinated.ConfirmPressed);
+		foreach (UIToggle mode in new[] { attack.fullAssaultToggle, attack.bombardBombardToggle, attack.coordinatedFullAssaultToggle, attack.coordinatedBombardToggle })
+		{
+			Host.On(mode.name, () => { mode.Set(true); attack.UpdateAttackTypeToggle(mode); });
+		}
+		foreach (UIToggle armor in new[] { attack.armorCommitedToggle, attack.coordinatedArmorCommittedToggle })
+		{
+			Host.On(armor.name, () => { armor.Set(!armor.value); armor.GetComponent<UpdateArmorCommitedToggle>().UpdateToggle(); });
+		}
 		Host.On("Event Commit", events.CommitToSelection);
 		Host.On("Event Cancel", events.CancelEventSelection);
 		Host.On("Pause", pause.OnDisplay);
@@ -295,6 +318,11 @@ public static partial class Scenes
 		Host.On("Save", pause.OnSave);
 		Host.On("Home", pause.OnHome);
 		Host.On("Surrender", pause.OnSurrender);
+		Host.On("Save 1", pause.savePanel.OnSaveOne);
+		Host.On("Save 2", pause.savePanel.OnSaveTwo);
+		Host.On("Save 3", pause.savePanel.OnSaveThree);
+		Host.On("Save 4", pause.savePanel.OnSaveFour);
+		Host.On("Close Save", pause.savePanel.HidePanel);
 	}
 
 	static GameObject Make(string name, GameObject parent = null, bool active = true)

@@ -22,6 +22,7 @@ public class GameTests : IDisposable
 	public void Dispose()
 	{
 		UnityEngine.Random.Generator = dice;
+		GameSetupData.setupAlliedAI = false;
 	}
 
 	static GamePhaseManager Gpm { get { return UnityEngine.Object.FindObjectOfType<GamePhaseManager>(); } }
@@ -111,6 +112,29 @@ public class GameTests : IDisposable
 		Assert.True(UnityEngine.Object.FindObjectOfType<ResultScreenManager>().americanVictory.activeSelf);
 	}
 
+	// M2: the AI's moves tell the cards that a card moved, as the human's do.
+	[Fact]
+	public void AiMovesRaiseCardMoved()
+	{
+		NewGame();
+		List<Card> moved = new List<Card>();
+		Gpm.cardMoved += moved.Add;
+		NextTo(Phase.GERMAN_MOVEMENT);
+		Assert.NotEmpty(moved);
+		Assert.All(moved, card => Assert.False(card.data.isAllied));
+	}
+
+	// X2: a second game deals by its own side, not the side of the game before it.
+	[Fact]
+	public void SecondGameTakesItsOwnSide()
+	{
+		Play.Scene("Game");
+		GameSetupData.setupAlliedAI = true;
+		Play.Scene("Game");
+		Assert.True(AI.isAllied);
+		Assert.Contains(Decks.playerDeckGrid.cards, card => card is Card && !((Card)card).data.isAllied);
+	}
+
 	// Job 10: a hit unit is checked in its side's cohesion phase; a failed roll sends it to the dead cards at Next.
 	[Fact]
 	public void FailedCohesionCheckEliminatesTheUnit()
@@ -128,6 +152,24 @@ public class GameTests : IDisposable
 		Assert.True(Gpm.nextPhaseButton.isEnabled);
 		Next();
 		Assert.Same(Board.deadCards, unit.GetGridPos());
+	}
+
+	// F1: Allied infantry that the human's own hit assignment eliminates on day 1 goes to the dead cards, and waits for
+	// the first-turn reform there.
+	[Fact]
+	public void FirstDayInfantryEliminatedByTheHumanGoesToTheDeadCards()
+	{
+		Play.Scene("Game");
+		Card card = Board.activeGrids.SelectMany(g => Units(g, true)).First(c => c.data.isInfantry);
+		AttackSetupManager combat = UnityEngine.Object.FindObjectOfType<AttackSetupManager>();
+		combat.defendingCardsList = new List<object> { card };
+		combat.defendingNutsGrid = card.GetNutsGrid();
+		HitManager hits = combat.hitAssignScreen;
+		hits.Setup(0, new List<object> { card }, hits.previousGrid, "");
+		hits.cardsToDestroy.Add(card);
+		hits.Close();
+		Assert.Same(Board.deadCards, card.GetGridPos());
+		Assert.Contains(card, Gpm.alliedInfantryEliminatedFirstTurn);
 	}
 
 	// Job 11: the Allied draw tops up the hand, and a unit dragged from the hand onto its entry area is placed there.
