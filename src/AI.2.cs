@@ -811,7 +811,7 @@ public partial class AI : MonoBehaviour {
 		}
 		//finally, we want to grab the top division number, find its total, then end the method
 		foreach (KeyValuePair<int, int> pair in divisionByValue.OrderByDescending(key => key.Value)) {
-			return pair.Value;
+			return pair.Key;
 		}
 		return 0;
 	}
@@ -913,7 +913,7 @@ public partial class AI : MonoBehaviour {
 	private Card EvaluateSuspiciousMPChoices(Card eventCard)
 	{
 		//find the units that are famous generals
-		List<object> generals = gameGridManager.FindAll (Nuts_GridPosition.FindUSFamousGeneral);
+		List<object> generals = gameGridManager.globalGrid.FindAll (Nuts_GridPosition.FindUSFamousGeneral);
 		Card pickThisUnit = null;
 
 		if (generals != null && generals.Count > 0) {

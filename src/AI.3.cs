@@ -287,8 +287,9 @@ public partial class AI : MonoBehaviour
 							break;
 						case "Team Cherry":
 							GridPosition currentPos = eventCard.GetGridPos();
-							if (currentPos != null)
+							if (currentPos != null && eventCard.validGridPos != null && eventCard.validGridPos.Count > 0)
 							{
+								eventCard.eventGridSelection = eventCard.validGridPos[Random.Range(0, eventCard.validGridPos.Count)];
 								currentPos.RemoveCardFromArea(eventCard);
 								eventCard.PlayTeamCherry();
 							}
@@ -331,7 +332,7 @@ public partial class AI : MonoBehaviour
 										currentGridPos.RemoveCardFromArea(eventCard);
 										TestFan testFan = FindObjectOfType<TestFan>();
 										testFan.AnimateEventCardToPoint(eventCard, chosenGridPos.gameObject);
-										gameGridManager.PlaceCard(eventCard, chosenGridPos);
+										eventCard.PlayEventOnAreaBridgeRiver(eventCard.validCards, chosenGridPos);
 									}
 								}
 							}
@@ -507,6 +508,7 @@ public partial class AI : MonoBehaviour
 									yield return new WaitForSeconds(delayBetweenPlacementAnimations * AnimationSpeed.animMultiplier);
 
 									// AI always selects friendly position since enemyUsable is false
+									eventCard.eventGridSelection = chosenPosition;
 									chosenPosition.StartFuelDepotCapture(eventCard, false);
 								}
 							}

@@ -141,7 +141,7 @@ public partial class AI : MonoBehaviour
             viaGridAllied = viaGrid.GetSupplyState() == SupplyState.SupplyStates.American;
         }
 
-        if (opponentEngineerCombatGroupCards != null && opponentEngineerCombatGroupCards.Count > 0)
+        if (engineerCombatCard != null)
         {
             // A grid already given Engineer Combat this turn takes the unit without using up
             // another card.
@@ -154,14 +154,8 @@ public partial class AI : MonoBehaviour
             {
                 if (opponentCard.data.mechanized && !viaGrid.IsNorth())
                 {
-                    // This spins on the calling thread until the coroutine sets the flag. Unity
-                    // runs coroutines on the main thread, so the flag is only set after this
-                    // method has returned.
                     confirmationHappend = false;
                     StartCoroutine(AnimateEventCard(engineerCombatCard, viaGrid.gameObject));
-                    while (!confirmationHappend)
-                    {
-                    }
                     // Replaces the whole held list with this one card, because
                     // EngineerCombatGroupConfirm always consumes element zero.
                     opponentEngineerCombatGroupCards = new List<Card> { engineerCombatCard };
@@ -177,8 +171,6 @@ public partial class AI : MonoBehaviour
                 {
                     confirmationHappend = false;
                     StartCoroutine(AnimateEventCard(engineerCombatCard, moveToGrid.gameObject));
-                    while (!confirmationHappend){
-                    }
                     opponentEngineerCombatGroupCards = new List<Card> { engineerCombatCard };
                     eventSelectedGrid = moveToGrid;
                     EngineerCombatGroupConfirm();

@@ -627,13 +627,13 @@ public partial class AI : MonoBehaviour
 			}
 
 			//Assault
-			float combinedScore = float.MinValue;
+			float combinedScore = 0f;
 			List<object> combinedCards = new List<object>();
 			List<Nuts_GridPosition> combinedGrids = new List<Nuts_GridPosition>();
 			List<Nuts_GridPosition> removeGridsA = new List<Nuts_GridPosition>();
 			// Grids are taken in descending score order and at most three are summed, so a
 			// combined assault uses the three strongest contributing grids. The sum starts at
-			// float.MinValue, which the first positive score absorbs almost entirely.
+			// zero.
 			foreach (KeyValuePair<Nuts_GridPosition, float> key in gridScoresA.OrderByDescending(key => key.Value))//Add together to find bestScore
 			{
 				if (key.Value > float.MinValue)
@@ -691,7 +691,7 @@ public partial class AI : MonoBehaviour
 			}
 
 			//Assault Truck/Light
-			combinedScore = float.MinValue;
+			combinedScore = 0f;
 			combinedCards.Clear();
 			combinedGrids.Clear();
 			List<Nuts_GridPosition> removeGridsT = new List<Nuts_GridPosition>();
@@ -750,7 +750,7 @@ public partial class AI : MonoBehaviour
 			}
 
 			//Counterattack
-			combinedScore = float.MinValue;
+			combinedScore = 0f;
 			combinedCards.Clear();
 			combinedGrids.Clear();
 			List<Nuts_GridPosition> removeGridsC = new List<Nuts_GridPosition>();

@@ -118,7 +118,7 @@ public partial class AI : MonoBehaviour
             }
 
             // get best combined ratios
-            float bestCombinedRatio = float.MinValue;
+            float bestCombinedRatio = 0f;
             List<object> bestCardCombo = new List<object>();
             List<Nuts_GridPosition> bestGrids = new List<Nuts_GridPosition>();
             // Neighbours are taken in order of falling ratio, so the first two accepted are the
@@ -138,18 +138,18 @@ public partial class AI : MonoBehaviour
                 {
                     if (bestCombinedRatio > bestRatio)
                     {
-                        bestCards = bestCardCombo;
+                        bestCards = new List<object>(bestCardCombo);
                         // The first map is the full assault with armor committed.
                         bestIsAssault = true;
                         bestCommitArmor = true;
                         bestAttackGrid = validCoordAttackGrid;
-                        bestAttackFromGrids = bestGrids;
+                        bestAttackFromGrids = new List<Nuts_GridPosition>(bestGrids);
                         bestRatio = bestCombinedRatio;
                     }
                     break;
                 }
             }
-            bestCombinedRatio = float.MinValue;
+            bestCombinedRatio = 0f;
             bestCardCombo.Clear();
             bestGrids.Clear();
             foreach (KeyValuePair<Nuts_GridPosition, float> combatRatio in combatRatiosArmorCommits.OrderByDescending(key => key.Value))
@@ -164,18 +164,18 @@ public partial class AI : MonoBehaviour
                 {
                     if (bestCombinedRatio > bestRatio)
                     {
-                        bestCards = bestCardCombo;
+                        bestCards = new List<object>(bestCardCombo);
                         // The second map is an assault that does not commit armor.
                         bestIsAssault = true;
                         bestCommitArmor = false;
                         bestAttackGrid = validCoordAttackGrid;
-                        bestAttackFromGrids = bestGrids;
+                        bestAttackFromGrids = new List<Nuts_GridPosition>(bestGrids);
                         bestRatio = bestCombinedRatio;
                     }
                     break;
                 }
             }
-            bestCombinedRatio = float.MinValue;
+            bestCombinedRatio = 0f;
             bestCardCombo.Clear();
             bestGrids.Clear();
             foreach (KeyValuePair<Nuts_GridPosition, float> combatRatio in combatRatiosArmorLimited.OrderByDescending(key => key.Value))
@@ -190,13 +190,13 @@ public partial class AI : MonoBehaviour
                 {
                     if (bestCombinedRatio > bestRatio)
                     {
-                        bestCards = bestCardCombo;
+                        bestCards = new List<object>(bestCardCombo);
                         // The third map is the armor-limited attack, which is neither an assault
                         // nor commits armor.
                         bestIsAssault = false;
                         bestCommitArmor = false;
                         bestAttackGrid = validCoordAttackGrid;
-                        bestAttackFromGrids = bestGrids;
+                        bestAttackFromGrids = new List<Nuts_GridPosition>(bestGrids);
                         bestRatio = bestCombinedRatio;
                     }
                     break;

@@ -17,7 +17,7 @@ public partial class AI : MonoBehaviour
         {
             foreach (Card card in allowedEventCardsInHand)
             {
-                string name = card.data.name;
+                string name = card.eventData.name;
                 if (name != null)
                 {
                     if (name == "Friendly Fire")

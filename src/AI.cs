@@ -582,7 +582,7 @@ public partial class AI : MonoBehaviour
             if (bestCard != null)
             {
                 // For now, lets only play one attack
-                yield return StartCoroutine(WaitForAttackIntoOccupiedCompletion(chosenCards, bestGrid, bestToAssault, bestToCommitArmor));
+                yield return StartCoroutine(WaitForAttackIntoOccupiedCompletion(new List<object> {bestCard}, bestGrid, bestToAssault, bestToCommitArmor));
             }
         }
 

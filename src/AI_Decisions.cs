@@ -773,7 +773,7 @@ public partial class AI : MonoBehaviour
                         topValue = currentValue;
                     }
                 }
-                foreach (var option in card.gridsCanMove)
+                foreach (var option in blitzToLocations)
                 {
                     // Cards that can reach the current best position join it without being
                     // re-scored. A later card that finds a strictly better spot clears everyone

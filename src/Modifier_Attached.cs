@@ -16,8 +16,7 @@ public class Modifier_Attached : MonoBehaviour
 		{
 				if (statModifiers != null && statModifiers.Count > 0) {
 						foreach (Stat_Modifier mod in statModifiers) {
-								// Matches the event name exactly, in spite of the method name.
-								if (mod.sourceEventData != null && mod.sourceEventData.name == textToCheck) {
+								if (mod.sourceEventData != null && mod.sourceEventData.name.Contains(textToCheck)) {
 										return true;
 								}
 						}

@@ -141,7 +141,14 @@ public class TestFan : MonoBehaviour
         // Waits for the delay plus the movement, so the card is placed on the grid only after the
         // flight ends.
         yield return new WaitForSeconds(duration + delayBeforeNext);
-        ggm.PlaceCard(actualCard, gridPos, true);
+        if (actualCard.isUnit && actualCard.data.name == "Von der Heydte Drop")
+        {
+            gridPos.StartAttemptVonDerHeydteDrop(actualCard);
+        }
+        else
+        {
+            ggm.PlaceCard(actualCard, gridPos, true);
+        }
         UnityEngine.Object.Destroy(newCardObject);
     }
 
