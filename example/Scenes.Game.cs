@@ -323,6 +323,11 @@ public static partial class Scenes
 		Host.On("Save 3", pause.savePanel.OnSaveThree);
 		Host.On("Save 4", pause.savePanel.OnSaveFour);
 		Host.On("Close Save", pause.savePanel.HidePanel);
+		Host.On("Save 1", pause.savePanel.OnSaveOne);
+		Host.On("Save 2", pause.savePanel.OnSaveTwo);
+		Host.On("Save 3", pause.savePanel.OnSaveThree);
+		Host.On("Save 4", pause.savePanel.OnSaveFour);
+		Host.On("Close Save", pause.savePanel.HidePanel);
 	}
 
 	static GameObject Make(string name, GameObject parent = null, bool active = true)

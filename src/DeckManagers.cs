@@ -575,6 +575,8 @@ public class DeckManagers : MonoBehaviour {
 
         LoadNewCards(sixthFleetCards, sceneParent, gameGrid.sixthGrid.gridPosition, false, false);
         LoadNewCards(deadCards, sceneParent, gameGrid.deadCards, false, false);
+        gameGrid.sixthGrid.gridPosition.cards.ForEach(ApplyCardState);
+        gameGrid.deadCards.cards.ForEach(ApplyCardState);
 
         // Allied infantry lost on the first day is worked out again from the rebuilt dead pile.
         // This has to come after the dead cards are loaded just above.
@@ -1064,6 +1066,8 @@ public class DeckManagers : MonoBehaviour {
                         card.SetTerrainType(cardState.terrainType);
                     }
                 }
+
+                ApplyCardState(card);
             }
             else
             {
@@ -1102,6 +1106,36 @@ public class DeckManagers : MonoBehaviour {
                 }
             }
         }
+    }
+
+    // Puts a unit's saved state back onto its card: hits, cohesion, moves, supply and the starting grid.
+    private void ApplyCardState(object cardObject)
+    {
+        Card card = cardObject as Card;
+        CardState cardState;
+
+        if (card == null || !card.isUnit || !GameSetupData.cardStates.TryGetValue(card.data.id, out cardState))
+        {
+            return;
+        }
+
+        card.hits = cardState.hits;
+        card.cohesionFailed = cardState.cohesionFailed;
+        card.movesThisTurn = cardState.movesThisTurn;
+        card.movedThisTurn = cardState.movedThisTurn;
+        card.attackedThisTurn = cardState.attackedThisTurn;
+        card.outOfSupply = cardState.outOfSupply;
+        card.inSixth = cardState.inSixth;
+        card.bonusCohesion = cardState.bonusCohesion;
+        card.attackedBySSUnitLastTurn = cardState.attackedBySSUnitLastTurn;
+        card.hitFromArtilleryAttack = cardState.hitFromArtilleryAttack;
+
+        if (!string.IsNullOrEmpty(cardState.initialEntryPointID))
+        {
+            card.initialEntryPoint = gameGrid.getGridWithID(cardState.initialEntryPointID);
+        }
+
+        card.Refresh();
     }
 
     public void LoadGlobalGridCards(List<object> cardObjectList, GameObject theParent, GridPosition listToAddTo, bool placeImmediately, bool startActive)
