@@ -55,6 +55,7 @@ public static partial class Scenes
 		GridPosition playerDeck = Deck(hud, "PlayerDeck");
 		GridPosition opponentDeck = Deck(hud, "OpponentDeck");
 		ggm.deadCards = Make<GridPosition>("DeadGrid", root);
+		ggm.deadCards.gameObject.AddComponent<Nuts_Container>().isDeadCardPile = true;
 		ggm.globalGrid = Make<GridPosition>("GlobalGrid", root);
 		Nuts_GridHand alliedHand = Hand(hud, "AlliedHand", true);
 		Nuts_GridHand axisHand = Hand(hud, "AxisHand", false);
@@ -64,7 +65,7 @@ public static partial class Scenes
 		{
 			Make<UISprite>(arrow, map);
 		}
-		Make("Event Prompt Panel", root);
+		Make<UILabel>("Event Prompt", Make<UIPanel>("Event Prompt Panel", root).gameObject);
 		Make<UIWidget>("Failed Unit", Make<UIPanel>("Unit Failed Cohesion Panel", root).gameObject);
 
 		// The prefabs the game instantiates.
@@ -186,23 +187,33 @@ public static partial class Scenes
 		attack.airstrikeIndicatorManager = Make<AirstrikeIndicatorManager>("AirstrikeIndicatorManager", combat);
 		attack.airstrikeIndicatorManager.airstrikeIndicators = Enumerable.Range(1, 4).Select(i => Make<UISprite>("Airstrike" + i, combat)).ToList();
 		CoordinatedAttackManager coordinated = Make<CoordinatedAttackManager>("CoordinatedAttackManager", root);
-		GameObject eventPanel = Make("Event Selection", root, false);
-		EventSelection events = Make<EventSelection>("EventSelection", root);
-		events.table = eventPanel.AddComponent<UITable>();
-		events.originalTable = Make<UITable>("Event Source", eventPanel);
+		EventSelection events = Make<EventSelection>("Event Selection", root, false);
+		events.table = events.gameObject.AddComponent<UITable>();
+		events.originalTable = cardList.listTable;
+		events.eventCommitButton = Make("Event Commit", events.gameObject);
+		events.eventCancelButton = Make("Event Cancel", events.gameObject);
+		events.bridgeChoice = Make<EventChoiceSelectionDisplay>("Bridge Choice", events.gameObject).gameObject;
 		events.divisionSelectionPrefab = Prefab<EventDivisionSelectionDisplay>("DivisionChoice").gameObject;
 		events.choiceSelectionPrefab = Prefab<EventChoiceSelectionDisplay>("Choice").gameObject;
 		TerrainModifier terrain = Make<TerrainModifier>("TerrainModifier", root);
 		analysis.terrainModifier = terrain;
 		ggm.famousGeneralManager = Make<FamousGeneralManager>("FamousGeneralManager", root);
 		ggm.fuelShortageManager = Make<FuelShortageManager>("FuelShortageManager", root);
+		// The map-effect slots (shown while a general or a fuel shortage is in play), each with its tooltip.
+		for (int i = 1; i <= 4; i++)
+		{
+			ggm.famousGeneralManager.famousGeneralVisuals.Add(Slot<FamousGeneralVisuals>("Famous General " + i, hud));
+			ggm.fuelShortageManager.fuelShortageVisuals.Add(Slot<FuelShortageVisuals>("Fuel Shortage " + i, hud));
+		}
+		Make<Nuts_Formation>("Formation", root);
+		Make<Nuts_GameModifiers>("GameModifiers", root);
 
 		GameObject setup = Make("Setup Panel", root, false);
 		GameSetupManager setupManager = Make<GameSetupManager>("GameSetupManager", root);
 		setupManager.panel = setup;
 		setupManager.table = setup.AddComponent<UITable>();
 		setupManager.previousGrid = Make<UITable>("Setup Source", setup);
-		setupManager.hitContinueButton = Make<UIButton>("Continue", setup);
+		setupManager.hitContinueButton = Host.Button("Continue", setup, setupManager.NextColumn).GetComponent<UIButton>();
 		GameObject reform = Make("Reform Panel", root, false);
 		FirstTurnReform firstTurnReform = Make<FirstTurnReform>("FirstTurnReform", root);
 		firstTurnReform.panel = reform;
@@ -223,12 +234,14 @@ public static partial class Scenes
 		pause.savePanel = Make<SavePanel>("Save Panel", root, false);
 		CohesionCheckManager cohesion = Make<CohesionCheckManager>("CohesionCheckManager", root);
 		cohesion.cohesionCheckObject = Make("Cohesion Check", hud);
-		ggm.cohesionCheckButton = Make("Check Cohesion", cohesion.cohesionCheckObject, false);
+		ggm.cohesionCheckButton = Host.Button("Check Cohesion", cohesion.cohesionCheckObject, ggm.StartCohesionChecks);
+		ggm.cohesionCheckButton.SetActive(false);
 		WeatherManager weather = Make<WeatherManager>("WeatherManager", root);
 		weather.weatherIndicator = Make<UISprite>("Weather", hud);
 		weather.weatherIndicator.gameObject.AddComponent<SideTooltip>().panel = Make("Weather Tooltip", hud, false);
 		weather.fogPrefab = Prefab<UISprite>("Fog").gameObject;
 		weather.WeatherClear = true;
+		ggm.weatherIndicatorLocation = weather.weatherIndicator.gameObject;
 
 		// The decks are dealt once the lists, board and panels have started.
 		DeckManagers decks = Make<DeckManagers>("DeckManagers", root);
@@ -255,7 +268,7 @@ public static partial class Scenes
 		gpm.alliedHand = alliedHand;
 		gpm.axisHand = axisHand;
 		gpm.weatherManager = weather;
-		gpm.nextPhaseButton = Make<UIButton>("Next", hud);
+		gpm.nextPhaseButton = Host.Button("Next", hud, gpm.CallMoveToNextPhase).GetComponent<UIButton>();
 		gpm.nextPhaseHighlight = Make("Next Highlight", gpm.nextPhaseButton.gameObject);
 		gpm.coordinatedAttackManager = coordinated;
 		gpm.eventSelection = events;
@@ -285,11 +298,8 @@ public static partial class Scenes
 		}
 
 		// What the buttons are wired to.
-		Host.On("Next", gpm.CallMoveToNextPhase);
-		Host.On("Yes", confirm.Confirmed);
-		Host.On("No", confirm.Denied);
-		Host.On("Continue", setupManager.NextColumn);
-		Host.On("Check Cohesion", ggm.StartCohesionChecks);
+		Host.Button("Yes", confirm.gameObject, confirm.Confirmed);
+		Host.Button("No", confirm.gameObject, confirm.Denied);
 		Host.On("Units", cardList.ShowUnitHand);
 		Host.On("Events", cardList.ShowEventHand);
 		Host.On("Commit", attack.CommitToBattle);
@@ -318,11 +328,6 @@ public static partial class Scenes
 		Host.On("Save", pause.OnSave);
 		Host.On("Home", pause.OnHome);
 		Host.On("Surrender", pause.OnSurrender);
-		Host.On("Save 1", pause.savePanel.OnSaveOne);
-		Host.On("Save 2", pause.savePanel.OnSaveTwo);
-		Host.On("Save 3", pause.savePanel.OnSaveThree);
-		Host.On("Save 4", pause.savePanel.OnSaveFour);
-		Host.On("Close Save", pause.savePanel.HidePanel);
 		Host.On("Save 1", pause.savePanel.OnSaveOne);
 		Host.On("Save 2", pause.savePanel.OnSaveTwo);
 		Host.On("Save 3", pause.savePanel.OnSaveThree);
@@ -438,6 +443,17 @@ public static partial class Scenes
 		display.backgroundSprite = Make<UISprite>("Background", display.gameObject);
 		display.divisionSprites = Enumerable.Range(1, 30).Select(i => Make<UISprite>("Division " + i, display.gameObject)).ToList();
 		return display;
+	}
+
+	// A famous-general or fuel-shortage slot (hidden until used): its icon, division badge, tooltip and drop collider.
+	static T Slot<T>(string name, GameObject parent) where T : Component
+	{
+		T slot = Make<T>(name, parent, false);
+		slot.gameObject.AddComponent<BoxCollider>();
+		SideTooltip tooltip = slot.gameObject.AddComponent<SideTooltip>();
+		tooltip.panel = Make(name + " Tooltip", slot.gameObject, false);
+		tooltip.tooltipText = Make<UILabel>(name + " Tooltip Text", tooltip.panel);
+		return slot;
 	}
 
 	static List<SmallPlacementIndicator> Indicators(GameObject parent, string name, int count)
