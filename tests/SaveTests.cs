@@ -9,6 +9,7 @@ using Phase = GamePhaseManager.GamePhase;
 public class SaveTests : IDisposable
 {
 	readonly System.Random dice = UnityEngine.Random.Generator;
+	readonly float speed = AnimationSpeed.animMultiplier;
 
 	// The statics a load or a settings change leaves behind are put back to their start values for the next test.
 	public void Dispose()
@@ -17,6 +18,7 @@ public class SaveTests : IDisposable
 		GameSetupData.loadFromSave = false;
 		GameSetupData.soundOn = GameSetupData.musicOn = GameSetupData.endTurnOn = true;
 		GameSetupData.animChoice = 1;
+		AnimationSpeed.animMultiplier = speed;
 	}
 
 	static GamePhaseManager Gpm { get { return UnityEngine.Object.FindObjectOfType<GamePhaseManager>(); } }
@@ -24,9 +26,11 @@ public class SaveTests : IDisposable
 	static DeckManagers Decks { get { return UnityEngine.Object.FindObjectOfType<DeckManagers>(); } }
 	static MenuManager Menu { get { return UnityEngine.Object.FindObjectOfType<MenuManager>(); } }
 
+	// An act and the frames after it (twice: a level load at the end of the frames needs one more for the new scene's Start).
 	static void Act(string line)
 	{
 		Host.Act(line);
+		Host.Settle(120);
 		Host.Settle(120);
 	}
 
@@ -94,14 +98,79 @@ public class SaveTests : IDisposable
 
 		Host.Load("Menus");
 		Host.Settle();
-		Menu.LoadGame(2);
-		Host.Settle(120);
-		Host.Settle(120);
+		Act("tap Load Game");
+		Act("tap Slot 2");
+		Assert.Equal(3, Application.loadedLevel);
 		Assert.Equal(before, Snapshot());
 		Card loaded = Board.activeGrids.First(g => g.name == area).gridPosition.cards.OfType<Card>().Single(c => c.id == id);
 		Assert.Equal(1, loaded.hits);
 		Assert.True(loaded.movedThisTurn);
 		Assert.True(loaded.attackedThisTurn);
 		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Job 17: settings chosen on the settings panel are read again by the next run's GameSetupData, and its toggles show them.
+	[Fact]
+	public void SettingsAreKeptForTheNextRun()
+	{
+		Play.Scene("Menus");
+		Act("tap Settings");
+		Act("tap Sound");
+		Act("tap Fast");
+		Act("tap End Turn Confirm");
+
+		Dispose();
+		EngineHost.Reset();
+		Host.Load("Menus");
+		Host.Settle();
+		Assert.False(GameSetupData.soundOn);
+		Assert.False(GameSetupData.endTurnOn);
+		Assert.Equal(2, GameSetupData.animChoice);
+		Assert.Equal(0.7f, AnimationSpeed.animMultiplier);
+		Act("tap Settings");
+		SettingsPanel panel = UnityEngine.Object.FindObjectOfType<SettingsPanel>();
+		Assert.False(panel.soundToggle.value);
+		Assert.True(panel.musicToggle.value);
+		Assert.False(panel.endTurnToggle.value);
+		Assert.Equal(new[] { false, false, true }, new[] { panel.slowToggle, panel.mediumToggle, panel.fastToggle }.Select(t => t.value));
+	}
+
+	// Job 18: Home in the pause menu keeps the game in the resume slot and opens the menu, whose Resume brings it back.
+	[Fact]
+	public void HomeKeepsTheGameForResume()
+	{
+		NewGame();
+		NextTo(Phase.AMERICAN_DRAW_AND_REINFORCEMENT);
+		string before = Snapshot();
+		Act("tap Pause");
+		Act("tap Home");
+		Assert.Equal(2, Application.loadedLevel);
+		Assert.NotNull(Menu);
+		Act("tap Resume");
+		Assert.Equal(before, Snapshot());
+	}
+
+	// S1, S2: units in the dead cards and the sixth position keep their saved state (hits, in the sixth, the area they
+	// entered at, which a first-day reform reads).
+	[Fact]
+	public void DeadAndSixthUnitsKeepTheirState()
+	{
+		NewGame();
+		Card dead = Board.activeGrids.SelectMany(g => g.gridPosition.cards.OfType<Card>()).First(c => c.isUnit && c.isAllied && c.data.isInfantry);
+		Card mech = Board.activeGrids.SelectMany(g => g.gridPosition.cards.OfType<Card>()).First(c => c.isUnit && !c.isAllied && c.data.mechanized);
+		string deadId = dead.id, mechId = mech.id, entry = dead.initialEntryPoint.name;
+		dead.AddHit(false, false);
+		Board.deadCards.AddCardToArea(dead);
+		Board.PlaceCardInSixth(mech);
+		GameSaveLoad saveLoad = UnityEngine.Object.FindObjectOfType<GameSaveLoad>();
+		saveLoad.OnSave(1);
+		saveLoad.OnLoad(1);
+		GameSetupData.loadFromSave = true;
+		Host.Load("Game");
+		Host.Settle();
+		dead = Board.deadCards.cards.OfType<Card>().Single(c => c.id == deadId);
+		Assert.Equal(1, dead.hits);
+		Assert.Equal(entry, dead.initialEntryPoint.name);
+		Assert.True(Board.sixthGrid.gridPosition.cards.OfType<Card>().Single(c => c.id == mechId).inSixth);
 	}
 }
