@@ -39,6 +39,10 @@ public static class Host
 	{
 		acts.Clear();
 		sceneObjects.Clear();
+		builds++;
+		panels.Clear();
+		buttons.Clear();
+		shown.Clear();
 		left.Clear();
 		EngineHost.BeginScene();
 		switch (scene)
@@ -54,11 +58,29 @@ public static class Host
 		EngineHost.EndScene();
 	}
 
-	// Runs frames until the game waits again (at least one, so that Start runs).
+	// Runs frames until the game waits again (at least one, so that Start runs, also in a scene loaded meanwhile); a
+	// movie plays to its end.
 	public static void Settle(float maxSeconds = 10f)
 	{
-		EngineHost.Frame();
-		EngineHost.RunUntilIdle(maxSeconds);
+		int built;
+		do
+		{
+			built = builds;
+			EngineHost.Frame();
+			EngineHost.RunUntilIdle(maxSeconds);
+		}
+		while (built != builds || UnityEngine.Object.FindObjectsOfType<DesktopVideoPlayer>().Any(p => p.isPlaying));
+	}
+
+	static int builds;
+
+	// The scene's panels whose showing the screen prints (a panel is shown while active).
+	static readonly List<GameObject> panels = new List<GameObject>();
+
+	public static GameObject Panel(GameObject panel)
+	{
+		panels.Add(panel);
+		return panel;
 	}
 
 	public static GameObject Make(string name, GameObject parent = null, bool active = true)
@@ -84,6 +106,17 @@ public static class Host
 	public static T Make<T>(string name, GameObject parent = null, bool active = true) where T : Component
 	{
 		return Make(name, parent, active).AddComponent<T>();
+	}
+
+	// A button of the scene (a UIButton) and the handler it is wired to; a tap reaches it while it is shown.
+	static readonly List<KeyValuePair<GameObject, Action>> buttons = new List<KeyValuePair<GameObject, Action>>();
+
+	public static GameObject Button(string name, GameObject parent, Action handler)
+	{
+		GameObject button = Make(name, parent);
+		button.AddComponent<UIButton>();
+		buttons.Add(new KeyValuePair<GameObject, Action>(button, handler));
+		return button;
 	}
 
 	public static void On(string name, Action<string> handler)
@@ -174,16 +207,27 @@ public static class Host
 		UICamera.hoveredObject = null;
 	}
 
-	// One act of the user: "tap NAME" on a button, "type TEXT" into the screen's field; a line without a verb is typed.
+	// One act of the user: "tap NAME" on a button, "press NAME" / "release NAME" held on an object, "type TEXT" into the
+	// screen's field; a line without a verb is typed.
 	public static void Act(string line)
 	{
 		string[] parts = line.Trim().Split(new[] { ' ' }, 2);
 		string verb = parts[0].ToLowerInvariant();
 		string rest = parts.Length > 1 ? parts[1] : "";
 		Action<string> act;
-		if (verb == "tap" && acts.TryGetValue(rest, out act))
+		KeyValuePair<GameObject, Action> button = buttons.FirstOrDefault(b => b.Key != null && b.Key.activeInHierarchy
+			&& string.Equals(b.Key.name, rest, StringComparison.OrdinalIgnoreCase));
+		if (verb == "tap" && button.Key != null)
+		{
+			button.Value();
+		}
+		else if (verb == "tap" && acts.TryGetValue(rest, out act))
 		{
 			act(rest);
+		}
+		else if ((verb == "press" || verb == "release") && GameObject.Find(rest) != null)
+		{
+			GameObject.Find(rest).SendMessage("OnPress", verb == "press", SendMessageOptions.DontRequireReceiver);
 		}
 		else if (verb == "tap")
 		{
@@ -207,9 +251,30 @@ public static class Host
 		}
 	}
 
-	// Prints the texts on the screen that changed since the last print.
+	// Prints the scene, its shown panels and the texts on the screen that changed since the last print.
 	public static void PrintScreen(TextWriter output)
 	{
+		Show(output, "scene", Levels[Application.loadedLevel]);
+		if (panels.Count > 0)
+		{
+			Show(output, "panels", string.Join(", ", panels.Where(p => p != null && p.activeInHierarchy).Select(p => p.name)));
+		}
+		foreach (UniWebView view in UnityEngine.Object.FindObjectsOfType<UniWebView>())
+		{
+			Show(output, "web view", view.url + (view.isVisible ? " (shown)" : " (hidden)"));
+		}
+		foreach (UIToggle toggle in UnityEngine.Object.FindObjectsOfType<UIToggle>())
+		{
+			Show(output, toggle.name, toggle.value ? "on" : "off");
+		}
+		foreach (UISprite sprite in UnityEngine.Object.FindObjectsOfType<UISprite>().Where(s => s.GetComponent<UIButton>() != null && !string.IsNullOrEmpty(s.spriteName)))
+		{
+			Show(output, sprite.name, sprite.spriteName);
+		}
+		foreach (UI2DSprite sprite in UnityEngine.Object.FindObjectsOfType<UI2DSprite>().Where(s => s.sprite2D != null))
+		{
+			Show(output, sprite.name, sprite.sprite2D.name);
+		}
 		foreach (UnityEngine.UI.Text text in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>())
 		{
 			Show(output, text.name, text.text);
@@ -226,7 +291,8 @@ public static class Host
 		if (!shown.TryGetValue(name, out before) || before != text)
 		{
 			shown[name] = text;
-			output.WriteLine(name + ": " + text);
+			text = text.Replace("\n", " | ");
+			output.WriteLine(name + ": " + (text.Length > 150 ? text.Substring(0, 150) + "..." : text));
 		}
 	}
 }

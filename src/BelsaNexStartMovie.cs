@@ -14,6 +14,10 @@ public class BelsaNexStartMovie : MonoBehaviour
 		}
 
 		HandheldVideoPlayerObject.SetActive(true);
+
+		DesktopVideoPlayer desktopVideoPlayer = DesktopVideoPlayerObject.GetComponent<DesktopVideoPlayer>();
+		desktopVideoPlayer.onFinished = PlayDesktop;
+		desktopVideoPlayer.Play();
 	}
 	
 	private void PlayDesktop ()

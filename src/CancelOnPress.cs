@@ -23,7 +23,9 @@ public class CancelOnPress : MonoBehaviour {
         // a mouse down feels less natural (and is easy to accidentally do)
 
 
-        if ( !isDown ) {
+        if ( !isDown && desktopVideoPlayer.isPlaying ) {
+            desktopVideoPlayer.Stop();
+            desktopVideoPlayer.onFinished();
         }
     }
 }
