@@ -88,6 +88,24 @@ public class GameTests : IDisposable
 		Assert.False(Board.grids[0].gameObject.activeSelf);
 	}
 
+	// Job 8, human German: the start units are tapped column by column; Continue shows at 5 picks with artillery.
+	[Fact]
+	public void GermanPlayerPicksTheStartUnitsColumnByColumn()
+	{
+		GameSetupData.setupAlliedAI = true;
+		NewGame();
+		GameSetupManager setup = UnityEngine.Object.FindObjectOfType<GameSetupManager>();
+		foreach (string column in new[] { "D0", "E0", "F0" })
+		{
+			List<Card> offered = setup.table.GetComponentsInChildren<Card>().OrderBy(c => !c.data.isArtilleryUnit).Take(5).ToList();
+			offered.ForEach(card => Act("tap " + card.name));
+			Assert.NotNull(GameObject.Find("Continue"));
+			Act("tap Continue");
+			Assert.Equal(offered, Units(Area(column), false));
+		}
+		Assert.NotEmpty(Decks.axisHandGrid.cards);
+	}
+
 	// Job 9: the phases run in order, a day passes after the American combat, and the last day ends in the result screen.
 	[Fact]
 	public void PhasesAndDaysRunToTheResultScreen()
@@ -154,22 +172,28 @@ public class GameTests : IDisposable
 		Assert.Same(Board.deadCards, unit.GetGridPos());
 	}
 
-	// F1: Allied infantry that the human's own hit assignment eliminates on day 1 goes to the dead cards, and waits for
-	// the first-turn reform there.
+	// F1 and the first-turn reform: Allied infantry that the human's own hit assignment eliminates on day 1 goes to the
+	// dead cards; at the first American draw it reforms on a 1, one run behind its entry area.
 	[Fact]
-	public void FirstDayInfantryEliminatedByTheHumanGoesToTheDeadCards()
+	public void FirstDayInfantryEliminatedByTheHumanReforms()
 	{
-		Play.Scene("Game");
-		Card card = Board.activeGrids.SelectMany(g => Units(g, true)).First(c => c.data.isInfantry);
+		NewGame();
+		Card card = Board.activeGrids.SelectMany(g => Units(g, true)).First(c => c.data.isInfantry && c.GetNutsGrid().y < 5);
+		Nuts_GridPosition entry = card.GetNutsGrid();
 		AttackSetupManager combat = UnityEngine.Object.FindObjectOfType<AttackSetupManager>();
 		combat.defendingCardsList = new List<object> { card };
-		combat.defendingNutsGrid = card.GetNutsGrid();
+		combat.defendingNutsGrid = entry;
 		HitManager hits = combat.hitAssignScreen;
 		hits.Setup(0, new List<object> { card }, hits.previousGrid, "");
 		hits.cardsToDestroy.Add(card);
 		hits.Close();
 		Assert.Same(Board.deadCards, card.GetGridPos());
 		Assert.Contains(card, Gpm.alliedInfantryEliminatedFirstTurn);
+		NextTo(Phase.GERMAN_COMBAT);
+		UnityEngine.Random.Generator = new FixedDie(1);
+		Next();
+		Assert.Equal(Phase.AMERICAN_DRAW_AND_REINFORCEMENT, Gpm.phase);
+		Assert.Same(entry.gridBelow, card.GetNutsGrid());
 	}
 
 	// Job 11: the Allied draw tops up the hand, and a unit dragged from the hand onto its entry area is placed there.
