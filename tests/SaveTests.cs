@@ -148,6 +148,9 @@ public class SaveTests : IDisposable
 		Assert.NotNull(Menu);
 		Act("tap Resume");
 		Assert.Equal(before, Snapshot());
+		Act("tap Objectives");
+		NextTo(Phase.AMERICAN_MOVEMENT);
+		Assert.Empty(EngineHost.Exceptions);
 	}
 
 	// S1, S2: units in the dead cards and the sixth position keep their saved state (hits, in the sixth, the area they
