@@ -271,7 +271,7 @@ public static class Host
 		{
 			Show(output, sprite.name, sprite.spriteName);
 		}
-		foreach (UI2DSprite sprite in UnityEngine.Object.FindObjectsOfType<UI2DSprite>().Where(s => s.sprite2D != null))
+		foreach (UI2DSprite sprite in UnityEngine.Object.FindObjectsOfType<UI2DSprite>().Where(s => s.sprite2D != null && s.sprite2D.name != ""))
 		{
 			Show(output, sprite.name, sprite.sprite2D.name);
 		}

@@ -232,6 +232,7 @@ public static partial class Scenes
 		}
 		PauseScreenManager pause = Make<PauseScreenManager>("Pause Screen", root, false);
 		pause.savePanel = Make<SavePanel>("Save Panel", root, false);
+		GameHelp(root, hud, combat, pause);
 		CohesionCheckManager cohesion = Make<CohesionCheckManager>("CohesionCheckManager", root);
 		cohesion.cohesionCheckObject = Make("Cohesion Check", hud);
 		ggm.cohesionCheckButton = Host.Button("Check Cohesion", cohesion.cohesionCheckObject, ggm.StartCohesionChecks);

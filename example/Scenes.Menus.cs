@@ -1,4 +1,5 @@
-// The scenes "Intro" (level 1), "Menus" (level 2) and "MoreGames", as their scene files would hold them. No game logic.
+// The scenes "Intro" (level 1), "Menus" (level 2) and "MoreGames", and the help that "Game" holds, as their scene files would
+// hold them. No game logic.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -72,15 +73,7 @@ public static partial class Scenes
 
 		Host.Button("Back", panel[3], menu.OpenMainMenu);
 
-		// Settings: NGUI's toggles call the panel's handlers with their new value; the speeds are one toggle group.
-		SettingsPanel settings = panel[4].AddComponent<SettingsPanel>();
-		settings.soundToggle = Toggle(panel[4], "Sound", () => settings.SetSound(settings.soundToggle.value));
-		settings.musicToggle = Toggle(panel[4], "Music", () => settings.SetMusic(settings.musicToggle.value));
-		settings.endTurnToggle = Toggle(panel[4], "End Turn Confirm", () => settings.SetEndConfirm(settings.endTurnToggle.value));
-		List<UIToggle> speeds = new List<UIToggle>();
-		settings.slowToggle = Toggle(panel[4], "Slow", settings.SetAnimSpeedSlow, speeds);
-		settings.mediumToggle = Toggle(panel[4], "Normal", settings.SetAnimSpeedNormal, speeds);
-		settings.fastToggle = Toggle(panel[4], "Fast", settings.SetAnimSpeedFast, speeds);
+		Settings(panel[4]);
 		Host.Button("Back", panel[4], menu.OpenMainMenu);
 
 		for (int slot = 1; slot <= 4; slot++)
@@ -90,11 +83,23 @@ public static partial class Scenes
 		}
 		Host.Button("Back", panel[5], menu.OpenMainMenu);
 
-		// Help: the tutorial's video buttons, the help pages and the way to the rules.
-		TutorialPanel tutorial = panel[6].AddComponent<TutorialPanel>();
+		Help(panel[6], root);
+		Host.Button("Rules", panel[6], menu.OpenHelpRulesPanel);
+		Host.Button("Back", panel[6], menu.OpenMainMenu);
+
+		Host.Make<UILabel>("Loading Label", panel[7]).text = "Loading...";
+
+		Rules(panel[8]);
+		Host.Button("Back", panel[8], menu.OpenHelpPanel);
+	}
+
+	// The help panel: the tutorial's video buttons (its player outside the panel, under root) and the help pages.
+	static TutorialPanel Help(GameObject panel, GameObject root)
+	{
+		TutorialPanel tutorial = panel.AddComponent<TutorialPanel>();
 		tutorial.handheldVideoString = tutorialVideos.Select(v => v + ".mp4").ToArray();
 		tutorial.handheldVideoPlayer = Host.Make<HandheldVideoPlayer>("Video Player", root, false);
-		tutorial.table = Host.Make<UITable>("Videos", panel[6]);
+		tutorial.table = Host.Make<UITable>("Videos", panel);
 		tutorial.thingToCopy = tutorial.table.gameObject.AddComponent<UIWidget>();
 		tutorial.thingToCopy.height = 40;
 		Action[] plays = { tutorial.PlayBigCard, tutorial.PlaySideCard, tutorial.PlayPhaseIndicator, tutorial.PlayUnitPlacement,
@@ -102,21 +107,21 @@ public static partial class Scenes
 			tutorial.PlayCombatCommittingUncommitting, tutorial.PlayCombatBombardment, tutorial.PlayCombatArmor, tutorial.PlayHitAssign,
 			tutorial.PlaySupply, tutorial.PlayCohesionCheck, tutorial.PlayEncirclement };
 		tutorial.optionsWidgets = Enumerable.Range(0, plays.Length)
-			.Select(i => Host.Button(tutorialVideos[i], tutorial.table.gameObject, plays[i]).AddComponent<UIWidget>()).ToList();
-		HelpScreenManager pages = Host.Make<HelpScreenManager>("Help Pages", panel[6]);
+			.Select(i => Host.Button(tutorialVideos[i] + " Video", tutorial.table.gameObject, plays[i]).AddComponent<UIWidget>()).ToList();
+		HelpScreenManager pages = Host.Make<HelpScreenManager>("Help Pages", panel);
 		pages.sprites = Enumerable.Range(1, 5).Select(i => new Sprite { name = "Help Page " + i }).ToList();
 		pages.sprite = Host.Make<UI2DSprite>("Page", pages.gameObject);
 		pages.sprite.sprite2D = pages.sprites[0];
 		pages.leftButton = Host.Button("Left", pages.gameObject, pages.OnLeft);
 		pages.leftButton.SetActive(false);
 		pages.rightButton = Host.Button("Right", pages.gameObject, pages.OnRight);
-		Host.Button("Rules", panel[6], menu.OpenHelpRulesPanel);
-		Host.Button("Back", panel[6], menu.OpenMainMenu);
+		return tutorial;
+	}
 
-		Host.Make<UILabel>("Loading Label", panel[7]).text = "Loading...";
-
-		// The rules: one label per section in a table, sized from the page widget.
-		UIWidget page = Host.Make<UIWidget>("Rules Page", panel[8]);
+	// The rules: one label per section in a table, sized from the page widget.
+	static void Rules(GameObject panel)
+	{
+		UIWidget page = Host.Make<UIWidget>("Rules Page", panel);
 		page.width = 600;
 		UITable rules = Host.Make<UITable>("Rules Table", page.gameObject);
 		for (int section = 1; section <= 15; section++)
@@ -127,7 +132,46 @@ public static partial class Scenes
 			text.table = rules;
 			text.widget = page;
 		}
-		Host.Button("Back", panel[8], menu.OpenHelpPanel);
+	}
+
+	// Settings: NGUI's toggles call the panel's handlers with their new value; the speeds are one toggle group.
+	static SettingsPanel Settings(GameObject panel)
+	{
+		SettingsPanel settings = panel.AddComponent<SettingsPanel>();
+		settings.soundToggle = Toggle(panel, "Sound", () => settings.SetSound(settings.soundToggle.value));
+		settings.musicToggle = Toggle(panel, "Music", () => settings.SetMusic(settings.musicToggle.value));
+		settings.endTurnToggle = Toggle(panel, "End Turn Confirm", () => settings.SetEndConfirm(settings.endTurnToggle.value));
+		List<UIToggle> speeds = new List<UIToggle>();
+		settings.slowToggle = Toggle(panel, "Slow", settings.SetAnimSpeedSlow, speeds);
+		settings.mediumToggle = Toggle(panel, "Normal", settings.SetAnimSpeedNormal, speeds);
+		settings.fastToggle = Toggle(panel, "Fast", settings.SetAnimSpeedFast, speeds);
+		return settings;
+	}
+
+	// The help that the Game scene holds (its builder calls this): the phase hint, the held phase and combat tooltips, and
+	// the pause screen's help (videos and pages), rules text and settings, each closed by its own button.
+	static void GameHelp(GameObject root, GameObject hud, GameObject combat, PauseScreenManager pause)
+	{
+		Make<Instructions>("Instructions", hud).label = Make<UILabel>("Instruction", hud);
+		ToggleTooltip phaseHelp = Make<ToggleTooltip>("Phase Help", hud);
+		phaseHelp.tooltip = Make("Phase Help Tooltip", phaseHelp.gameObject, false);
+		phaseHelp.tooltipLabel = Make<UILabel>("Phase Help Text", phaseHelp.tooltip);
+		CombatToolTip combatHelp = Make<CombatToolTip>("Combat Help", combat);
+		combatHelp.tooltip = Make("Combat Help Tooltip", combatHelp.gameObject, false);
+		combatHelp.tooltipLabel = Make<UILabel>("Combat Help Text", combatHelp.tooltip);
+
+		TutorialPanel help = Help(Host.Panel(Host.Make("Help", root, false)), root);
+		Host.Button("Close", help.gameObject, help.OnHide);
+		Host.Button("Rules", help.gameObject, pause.OnHelpText);
+		pause.helpPanel = help;
+		pause.helpTextPanel = Host.Panel(Host.Make("Rules", root, false));
+		Rules(pause.helpTextPanel);
+		Host.Button("Close", pause.helpTextPanel, () => pause.helpTextPanel.SetActive(false));
+		SettingsPanel settings = Settings(Host.Panel(Host.Make("Settings", root, false)));
+		Host.Button("Close", settings.gameObject, settings.HidePanel);
+		pause.settingsPanel = settings.gameObject;
+		Host.Button("Help", pause.gameObject, pause.OnHelp);
+		Host.Button("Settings", pause.gameObject, pause.OnSettings);
 	}
 
 	// A side card (pressed as NGUI sends it: "tap Axis") with its button, highlight and a held tooltip ("press Axis Info").

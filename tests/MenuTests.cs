@@ -116,7 +116,7 @@ public class MenuTests : IDisposable
 	{
 		Play.Scene("Menus");
 		Act("tap Help");
-		Act("tap Supply");
+		Act("tap Supply Video");
 		Assert.Equal("Videos/Supply.mp4", Handheld.LastMoviePlayed);
 		Assert.False(Shown("Left"));
 		Act("tap Right");
@@ -131,6 +131,28 @@ public class MenuTests : IDisposable
 		Assert.StartsWith("\n[b]1.0 Introduction[/b]", sections[0].text);
 		Assert.All(sections, s => Assert.Contains("[b]", s.text));
 		Assert.Equal(510, sections[14].width);
+	}
+
+	// In the game: the phase hint follows the phase, the phase help shows while held, and the pause screen opens the help
+	// and from there the rules.
+	[Fact]
+	public void InGameHelpFollowsThePhaseAndThePauseScreenOpensHelpAndRules()
+	{
+		Play.Scene("Game");
+		Act("tap Objectives");
+		UILabel hint = GameObject.Find("Instruction").GetComponent<UILabel>();
+		Assert.Equal("View your cards by clicking on the bottom left.", hint.text);
+		Act("press Phase Help");
+		Assert.StartsWith("American side draws 7 cards", GameObject.Find("Phase Help Text").GetComponent<UILabel>().text);
+		Act("release Phase Help");
+		Assert.False(Shown("Phase Help Tooltip"));
+		Act("tap Next");
+		Assert.Equal("Opponents turn, you may play any valid event cards during this phase.", hint.text);
+		Act("tap Pause");
+		Act("tap Help");
+		Assert.True(Shown("Help") && !Shown("Pause Screen"));
+		Act("tap Rules");
+		Assert.True(Shown("Section 15") && !Shown("Help"));
 	}
 
 	// Job 7: more games shows the page (sku in its url) when the connection probe passes, hides and shows it again on a
