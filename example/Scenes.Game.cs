@@ -212,7 +212,7 @@ public static partial class Scenes
 		GameSetupManager setupManager = Make<GameSetupManager>("GameSetupManager", root);
 		setupManager.panel = setup;
 		setupManager.table = setup.AddComponent<UITable>();
-		setupManager.previousGrid = Make<UITable>("Setup Source", setup);
+		setupManager.previousGrid = Make<UITable>("Setup Source", root); // where the chosen start units stay, outside the closed panel
 		setupManager.hitContinueButton = Host.Button("Continue", setup, setupManager.NextColumn).GetComponent<UIButton>();
 		GameObject reform = Make("Reform Panel", root, false);
 		FirstTurnReform firstTurnReform = Make<FirstTurnReform>("FirstTurnReform", root);
@@ -301,6 +301,15 @@ public static partial class Scenes
 		// What the buttons are wired to.
 		Host.Button("Yes", confirm.gameObject, confirm.Confirmed);
 		Host.Button("No", confirm.gameObject, confirm.Denied);
+		foreach (GameObject panel in new[] { result.americanVictory, result.americanDefeat, result.germanVictory, result.germanDefeat })
+		{
+			Host.Button("Main Menu", panel, pause.OnHome);
+		}
+		foreach (GameObject panel in new[] { objectives.gameObject, setup, reform, confirm.gameObject, cohesion.cohesionCheckObject, hits, blitz,
+			result.americanVictory, result.americanDefeat, result.germanVictory, result.germanDefeat, pause.gameObject })
+		{
+			Host.Panel(panel);
+		}
 		Host.On("Units", cardList.ShowUnitHand);
 		Host.On("Events", cardList.ShowEventHand);
 		Host.On("Commit", attack.CommitToBattle);
