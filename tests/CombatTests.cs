@@ -1,0 +1,303 @@
+// Combat (job 13) in the Game scene as the start builds it: a human attack from the user's taps to its result, and the
+// rules it rests on (attacker limits, assault against bombardment, hit assignment with Undo, terrain absorption, blitz).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Phase = GamePhaseManager.GamePhase;
+using Type = AttackSetupManager.Type;
+
+public class CombatTests : IDisposable
+{
+	// A die that shows the given faces, then always the last one (Random.Range(1, 7) is the game's d6).
+	class Dice : System.Random
+	{
+		readonly Queue<int> faces;
+		int face;
+		public Dice(params int[] faces) { this.faces = new Queue<int>(faces); face = faces.Last(); }
+		public override int Next(int min, int max) { return max != 7 ? min : faces.Count > 0 ? faces.Dequeue() : face; }
+	}
+
+	readonly System.Random dice = UnityEngine.Random.Generator;
+
+	public void Dispose()
+	{
+		UnityEngine.Random.Generator = dice;
+	}
+
+	static AttackSetupManager Asm { get { return UnityEngine.Object.FindObjectOfType<AttackSetupManager>(); } }
+	static GameGridManager Board { get { return UnityEngine.Object.FindObjectOfType<GameGridManager>(); } }
+
+	static void Act(string line)
+	{
+		Host.Act(line);
+		Host.Settle(120);
+	}
+
+	static Nuts_GridPosition Area(string name)
+	{
+		return Board.grids.First(g => g.name == name);
+	}
+
+	static List<Card> Units(string area, bool allied)
+	{
+		return Area(area).gridPosition.cards.OfType<Card>().Where(c => c.isUnit && c.data.isAllied == allied).ToList();
+	}
+
+	// A new game (seed 3) played by Next to the Allied combat: Allied units stand in F3 and E4, next to the German
+	// airborne unit in E3.
+	static void ToAlliedCombat()
+	{
+		UnityEngine.Random.Generator = new System.Random(3);
+		Play.Scene("Game");
+		Act("tap Objectives");
+		for (int i = 0; i < 12 && UnityEngine.Object.FindObjectOfType<GamePhaseManager>().phase != Phase.AMERICAN_COMBAT; i++)
+		{
+			Act("tap Next");
+			if (GameObject.Find("Confirm Dialog") != null)
+			{
+				Act("tap Yes");
+			}
+		}
+		Assert.Equal(Phase.AMERICAN_COMBAT, UnityEngine.Object.FindObjectOfType<GamePhaseManager>().phase);
+	}
+
+	// The taps that open an attack from one area into another and pick its units.
+	static void OpenAttack(string from, string into, params Card[] attackers)
+	{
+		Act("tap " + from);
+		Act("tap " + into);
+		Act("tap Attack");
+		foreach (Card card in attackers)
+		{
+			Act("tap " + card.name);
+		}
+	}
+
+	// The armour toggle flips its shown state; the commitment is the game's (kept from the last combat).
+	static void CommitArmour(bool commit)
+	{
+		for (int i = 0; i < 2 && Asm.isCommitArmor != commit; i++)
+		{
+			Act("tap Commit Armor");
+		}
+		Assert.Equal(commit, Asm.isCommitArmor);
+	}
+
+	// Commit, place hits and go on until the combat is over.
+	static void Fight()
+	{
+		for (int i = 0; i < 12 && Asm.currentType != Type.Complete; i++)
+		{
+			Act(Asm.hitAssignScreen.isEnabled ? "tap Hits Done" : "tap Commit");
+		}
+		Assert.Equal(Type.Complete, Asm.currentType);
+	}
+
+	// Job 13: F3 attacks E3. The analysis shows the defender, the listed unit is added, a full assault with armour is
+	// committed; the dice kill the defender and put one hit on the attacker, which the human places (undone and placed
+	// again); the summary shows, and the attacker advances into the emptied area.
+	[Fact]
+	public void HumanAttackRunsFromTheTapsToTheAdvance()
+	{
+		ToAlliedCombat();
+		Card attacker = Units("F3", true).Single();
+		Card defender = Units("E3", false).Single();
+		Act("tap F3");
+		Act("tap E3");
+		CombatAnalysisPanel analysis = Asm.combatAnalysis;
+		Assert.True(analysis.button.activeSelf);
+		Assert.Equal(defender.GetInfantry().ToString(), analysis.infantryLabel.text);
+		Act("tap Attack");
+		Assert.True(Asm.combatSetup.activeSelf);
+		Act("tap " + attacker.name);
+		Assert.Equal(new object[] { attacker }, Asm.currentAttackers);
+		Act("tap Full Assault");
+		CommitArmour(true);
+		Assert.Equal(attacker.GetInfantry().ToString(), Asm.attackerInfantryLabel.text);
+		Act("tap Combat Summary");
+		Assert.True(Asm.combatSummaryPanel.isVisible);
+
+		// Armour 1 shot, then infantry 3 shots at the defender and its 2 back: 6 6 6 1 hit, 6 1 hits once.
+		UnityEngine.Random.Generator = new Dice(6, 6, 6, 1, 6, 1);
+		Act("tap Commit");
+		Act("tap Commit");
+		Act("tap Commit");
+		Assert.Equal("Assign Hits", Asm.commitButtonLabel.text);
+		Act("tap Commit");
+		HitManager hits = Asm.hitAssignScreen;
+		Assert.True(hits.isEnabled);
+		Assert.Equal(1, attacker.hits);
+		Act("tap Undo Hits");
+		Assert.Equal(0, attacker.hits);
+		Assert.Equal(1, hits.hitsToAllocate);
+		Act("tap " + attacker.name);
+		Assert.Equal(1, attacker.hits);
+		Act("tap Hits Done");
+		Assert.Equal(Type.Complete, Asm.currentType);
+		Assert.Same(Board.deadCards, defender.GetGridPos());
+
+		Act("tap " + attacker.name);
+		Act("tap Event Commit");
+		Assert.Same(Area("E3"), attacker.GetNutsGrid());
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	// Up to four units attack; a fifth only when all come from two divisions (a non-divisional unit counts as one).
+	[Theory]
+	[InlineData(new[] { 11, 12, 13, 0 }, 11, false)]
+	[InlineData(new[] { 11, 11, 11, 11 }, 12, true)]
+	[InlineData(new[] { 11, 11, 11, 11 }, 0, true)]
+	[InlineData(new[] { 11, 12, 13 }, 12, true)]
+	public void AttackerSelectionLimits(int[] chosen, int next, bool allowed)
+	{
+		ToAlliedCombat();
+		List<Card> germans = Board.activeGrids.SelectMany(g => g.gridPosition.cards.OfType<Card>())
+			.Where(c => c.isUnit && !c.data.isAllied && !c.data.isArtilleryUnit).ToList();
+		Asm.combatAnalysis.ShowPanel(false, false, new List<object>(Units("F3", true)), new List<object>(germans), Area("F3"), null, null, null, false);
+		Asm.SetupPanel();
+		foreach (int division in chosen)
+		{
+			Card card = germans.First(c => c.data.division == division && !Asm.currentAttackers.Contains(c));
+			Assert.True(Asm.CanPlay(card));
+			Asm.AddAttacker(card);
+		}
+		Assert.Equal(allowed, Asm.CanPlay(germans.First(c => c.data.division == next && !Asm.currentAttackers.Contains(c))));
+	}
+
+	// F3's infantry (3 infantry, 1 armour; no Allied artillery on the first day) against F2's panzers (1 infantry,
+	// 4 armour, +1 in F2's forest unless a river is its terrain): an assault fights all three, armour kept back counts 0 and halves the defender's; a bombardment fights
+	// with artillery only. A river before the defender halves the attacker's total infantry, armour committed or not.
+	[Theory]
+	[InlineData(true, true, false, 3, 1, 1, 5)]
+	[InlineData(true, false, false, 3, 0, 1, 2)]
+	[InlineData(false, false, false, 0, 0, 0, 0)]
+	[InlineData(true, true, true, 1, 1, 1, 4)]
+	[InlineData(true, false, true, 1, 0, 1, 2)]
+	public void AssaultAgainstBombardmentNumbers(bool assault, bool armour, bool river, int infantry, int armor, int defenderInfantry, int defenderArmor)
+	{
+		ToAlliedCombat();
+		if (river)
+		{
+			Units("F2", false).Single().SetTerrainType(TerrainModifier.TerritoryType.RIVER);
+		}
+		OpenAttack("F3", "F2", Units("F3", true).ToArray());
+		int artillery, inf, arm;
+		Asm.CalculateTotalAttackerNumbers(Asm.currentAttackers, assault, armour, false, out artillery, out inf, out arm);
+		Assert.Equal(new[] { 0, infantry, armor }, new[] { artillery, inf, arm });
+		Asm.CalculateTotalDefenderNumbers(Asm.defendingCardsList, assault, armour, false, out artillery, out inf, out arm);
+		Assert.Equal(new[] { 0, defenderInfantry, defenderArmor }, new[] { artillery, inf, arm });
+	}
+
+	// A bombardment ends after the artillery round.
+	[Fact]
+	public void BombardmentEndsAfterTheArtilleryRound()
+	{
+		ToAlliedCombat();
+		OpenAttack("F3", "F2", Units("F3", true).ToArray());
+		Act("tap Bombard");
+		Act("tap Commit");
+		Assert.Equal("Continue", Asm.commitButtonLabel.text);
+		Assert.Equal(Type.Complete, Asm.nextType);
+	}
+
+	// Hits: every unit takes one before any takes a second, battalions attached to a unit absorb what is left, and Undo
+	// takes back the last hit with the battalions' hits, without listing a unit twice; Close spends the battalions.
+	[Theory]
+	[InlineData(0, 3, 1)]
+	[InlineData(1, 3, 0)]
+	[InlineData(2, 4, 0)]
+	public void HitAssignmentWithUndo(int battalions, int hitCount, int leftToPlace)
+	{
+		ToAlliedCombat();
+		Card first = Units("F3", true).Single(), second = Units("E4", true).Single();
+		DeckManagers decks = UnityEngine.Object.FindObjectOfType<DeckManagers>();
+		for (int i = 0; i < battalions; i++)
+		{
+			Card battalion = decks.CreateCard(new EventCardData { id = "T" + i, name = "737th Tank Battalion", effectSummary = "",
+				statModifierToPlay = new Stat_Modifier { sourceCardID = "T" + i, armorChange = 1 } }, decks.sceneParent);
+			battalion.EventCardSelection(second);
+		}
+		HitManager hits = Asm.hitAssignScreen;
+		hits.Setup(hitCount, new List<object> { first, second }, hits.previousGrid, "");
+		hits.isEnabled = true;
+		Assert.Equal(new[] { 1, 1, leftToPlace }, new[] { first.hits, second.hits, hits.hitsToAllocate });
+		Act("tap Undo Hits");
+		Assert.Equal(new[] { 1, 0, hitCount - 1, 2 }, new[] { first.hits, second.hits, hits.hitsToAllocate, hits.validCards.Count });
+		hits.AddHit(second);
+		Assert.Equal(leftToPlace, hits.hitsToAllocate);
+		hits.Close();
+		Assert.Empty(second.GetAttachedEventsThatAbsorbHits());
+	}
+
+	// A town absorbs the defender's 1st hit, a village its 1st and 3rd, a city its 1st, 3rd and 5th, however many hits
+	// the attacker took in between: E4's armour attacks E3, all dice hit; E3 fires 2 artillery first, then the
+	// attacker scores 3 armour and 2 infantry hits.
+	[Theory]
+	[InlineData(TerrainModifier.TerritoryType.TOWN, 1)]
+	[InlineData(TerrainModifier.TerritoryType.VILLAGE, 2)]
+	[InlineData(TerrainModifier.TerritoryType.CITY, 3)]
+	public void TerrainAbsorbsTheDefendersFirstThirdAndFifthHit(TerrainModifier.TerritoryType terrain, int absorbed)
+	{
+		ToAlliedCombat();
+		Card attacker = Units("E4", true).Single(), defender = Units("E3", false).Single();
+		Area("E3").AddTerrainToArea(new TerrainCardData { name = "Place", terrainType = terrain });
+		defender.SetTerrainType(terrain);
+		defender.data.cohesion = attacker.data.cohesion = 9;
+		defender.data.artillery = attacker.data.infantry = 2;
+		OpenAttack("E4", "E3", attacker);
+		Act("tap Full Assault");
+		CommitArmour(true);
+		UnityEngine.Random.Generator = new Dice(6);
+		Fight();
+		List<UISprite> marks = Asm.defenderHitAbsorbManager.absorbIndicators;
+		Assert.Equal(absorbed, marks.Count(m => m.enabled));
+		Assert.Equal(absorbed, marks.Count(m => m.enabled && m.color.Equals(Color.grey)));
+		Assert.Equal(5 - absorbed, defender.hits);
+	}
+
+	// Blitz is possible for mech attackers in a full assault with armour committed, into a populated area with a free
+	// neighbour (or, for the German side, the sixth).
+	[Theory]
+	[InlineData("E4", TerrainModifier.TerritoryType.VILLAGE, true, true, true)]
+	[InlineData("E4", TerrainModifier.TerritoryType.VILLAGE, true, false, false)]
+	[InlineData("E4", TerrainModifier.TerritoryType.VILLAGE, false, true, false)]
+	[InlineData("E4", TerrainModifier.TerritoryType.NONE, true, true, false)]
+	[InlineData("F3", TerrainModifier.TerritoryType.VILLAGE, true, true, false)]
+	public void BlitzEligibility(string from, TerrainModifier.TerritoryType terrain, bool assault, bool armour, bool possible)
+	{
+		ToAlliedCombat();
+		Area("E3").AddTerrainToArea(new TerrainCardData { name = "Place", terrainType = terrain });
+		OpenAttack(from, "E3", Units(from, true).ToArray());
+		Act(assault ? "tap Full Assault" : "tap Bombard");
+		if (assault)
+		{
+			CommitArmour(armour);
+		}
+		Assert.Equal(possible ? "Blitz move possible" : "", Asm.blitzPossibleLabel.text);
+	}
+
+	// The attacker's sixes in the armour round give blitz moves: the mech unit blitzes past E3 into D3.
+	[Fact]
+	public void AttackersArmourSixesGiveABlitz()
+	{
+		ToAlliedCombat();
+		Card mech = Units("E4", true).Single();
+		Units("E3", false).Single().data.cohesion = 9;
+		Area("E3").AddTerrainToArea(new TerrainCardData { name = "Place", terrainType = TerrainModifier.TerritoryType.VILLAGE });
+		OpenAttack("E4", "E3", mech);
+		Act("tap Full Assault");
+		CommitArmour(true);
+		UnityEngine.Random.Generator = new Dice(6);
+		Act("tap Commit");
+		Act("tap Commit");
+		Assert.True(Asm.blitzButton.activeSelf);
+		Act("tap Blitz");
+		Act("tap " + mech.name);
+		Act("tap Commit Blitz");
+		Act("tap D3");
+		Act("tap Yes");
+		Assert.Same(Area("D3"), mech.GetNutsGrid());
+	}
+}
