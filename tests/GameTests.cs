@@ -23,6 +23,7 @@ public class GameTests : IDisposable
 	{
 		UnityEngine.Random.Generator = dice;
 		GameSetupData.setupAlliedAI = false;
+		GameSetupData.randomiseAxisSetup = false;
 	}
 
 	static GamePhaseManager Gpm { get { return UnityEngine.Object.FindObjectOfType<GamePhaseManager>(); } }
@@ -234,6 +235,26 @@ public class GameTests : IDisposable
 		Assert.Equal(SupplyState.SupplyStates.American, to.GetSupplyState());
 	}
 
+	// Traffic jam (human German, randomised start): once one unit has left a jammed area, the others there stay.
+	[Fact]
+	public void TrafficJamLetsOneUnitOut()
+	{
+		GameSetupData.setupAlliedAI = true;
+		GameSetupData.randomiseAxisSetup = true;
+		NewGame();
+		NextTo(Phase.GERMAN_MOVEMENT);
+		Nuts_GridPosition jammed = Board.activeGrids.First(g => Units(g, false).Count(c => c.allowed) >= 2);
+		jammed.trafficJamIndicators.Add(new GameObject("Traffic Jam"));
+		Card first = Units(jammed, false).First(c => c.allowed);
+		Nuts_GridPosition to = first.gridsCanMove.First(g => (int)g.attachedData["MovementDistance"] == 1 && !g.canBypass);
+		Act("tap " + jammed.name);
+		Act("drag " + first.name + " to " + to.name);
+		Act("tap Yes");
+		Assert.Same(to, first.GetNutsGrid());
+		Assert.True(jammed.oneCardMovedOut);
+		Assert.All(Units(jammed, false), card => Assert.False(card.EvaluateIsMovable()));
+	}
+
 	// Job 19: pressing a card shows it on the big card; the weather indicator's tooltip shows while pressed.
 	[Fact]
 	public void PressedCardShowsOnTheBigCard()
@@ -271,7 +292,8 @@ public class GameTests : IDisposable
 	}
 
 	// Entering an area: enemies in the open make a meeting engagement, enemies all in a town may be encircled, a river
-	// stops German mechanized units unless a bridge stands, and an area reinforced this turn takes no more Allied units.
+	// stops German mechanized units unless a bridge stands, only German mechanized units move on into the sixth position,
+	// and an area reinforced this turn takes no more Allied units.
 	[Fact]
 	public void BlockingRules()
 	{
@@ -293,6 +315,10 @@ public class GameTests : IDisposable
 		Assert.True(river.IsBlocked(mech, false, false));
 		river.AddTerrainToArea(new TerrainCardData { name = "Bridge", terrainType = TerrainModifier.TerritoryType.NONE, isBridged = true });
 		Assert.False(river.IsBlocked(mech, false, false));
+
+		Assert.False(Board.sixthGrid.IsBlocked(mech, false, false));
+		Assert.True(Board.sixthGrid.IsBlocked(mech, false, true));
+		Assert.True(Board.sixthGrid.IsBlocked(allied, false, false));
 
 		Nuts_GridPosition home = allied.GetNutsGrid();
 		home.reinforcedToThisTurn = false;
