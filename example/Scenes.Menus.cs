@@ -31,7 +31,7 @@ public static partial class Scenes
 		GameObject root = Host.Make("UI Root");
 		Host.Make<ES2Init>("ES2Init", root);
 		Host.Make<GameSaveLoad>("GameSaveLoad", root);
-		GameSetupData setup = Host.Make<GameSetupData>("GameSetupData");
+		Host.Make<GameSetupData>("GameSetupData");
 		GameObject music = Host.Make("Music");
 		music.AddComponent<AudioSource>().clip = new AudioClip { name = "Menu Music", length = 120f };
 		music.AddComponent<MusicManager>();
@@ -51,9 +51,9 @@ public static partial class Scenes
 		Host.Button("Quit", panel[0], menu.QuitGame);
 
 		MapSelectionManager map = panel[1].AddComponent<MapSelectionManager>();
-		map.northSprite = Host.Button("North", panel[1], () => map.NorthSelected()).AddComponent<UISprite>();
-		map.southSprite = Host.Button("South", panel[1], () => map.SouthSelected()).AddComponent<UISprite>();
-		map.fullSprite = Host.Button("Full", panel[1], () => map.FullSelected()).AddComponent<UISprite>();
+		map.northSprite = Host.Button("North", panel[1], map.NorthSelected).AddComponent<UISprite>();
+		map.southSprite = Host.Button("South", panel[1], map.SouthSelected).AddComponent<UISprite>();
+		map.fullSprite = Host.Button("Full", panel[1], map.FullSelected).AddComponent<UISprite>();
 		Host.Button("Next", panel[1], menu.OpenSideChoice);
 		Host.Button("Back", panel[1], menu.OpenMainMenu);
 

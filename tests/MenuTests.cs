@@ -68,6 +68,7 @@ public class MenuTests : IDisposable
 		Act("tap Axis");
 		Act("tap Start Game");
 		Assert.Equal("Game", Scene);
+		Assert.True(UnityEngine.Object.FindObjectOfType<MusicManager>() != null);
 		Act("tap Objectives");
 		GameSetupManager setup = UnityEngine.Object.FindObjectOfType<GameSetupManager>();
 		Assert.True(setup.panel.activeSelf);
@@ -156,7 +157,7 @@ public class MenuTests : IDisposable
 	}
 
 	// Job 7: more games shows the page (sku in its url) when the connection probe passes, hides and shows it again on a
-	// tap, and Back returns to the menus; with no connection the connection problem panel shows instead.
+	// tap, and Back returns to the menus; with no connection the connection problem panel shows instead. Quit ends.
 	[Fact]
 	public void MoreGamesShowsThePageAndBackReturnsToTheMenus()
 	{
@@ -182,5 +183,8 @@ public class MenuTests : IDisposable
 		Act("tap More Games");
 		Assert.True(Shown("Connection Problem"));
 		Assert.False(UnityEngine.Object.FindObjectOfType<UniWebView>().isVisible);
+		Act("tap Back");
+		Act("tap Quit");
+		Assert.True(EngineHost.QuitRequested);
 	}
 }
