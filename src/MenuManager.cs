@@ -145,6 +145,10 @@ public class MenuManager : MonoBehaviour
 	public void LoadGame(int fileNumber)
 	{
 				GameSaveLoad saveLoader = FindObjectOfType<GameSaveLoad> ();
+				if (!saveLoader.FileExists(fileNumber))
+				{
+						return;
+				}
 				saveLoader.OnLoad(fileNumber);
 
 				GameSetupData.loadFromSave = true;
@@ -154,6 +158,10 @@ public class MenuManager : MonoBehaviour
 		public void LoadResume()
 		{
 				GameSaveLoad saveLoader = FindObjectOfType<GameSaveLoad> ();
+				if (!saveLoader.FileExists(0))
+				{
+						return;
+				}
 				saveLoader.OnLoad(0);
 				
 				GameSetupData.loadFromSave = true;

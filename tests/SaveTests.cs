@@ -153,6 +153,19 @@ public class SaveTests : IDisposable
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
+	// M2: Resume and a load slot with no save behind them leave the menu open (the game scene would read no save).
+	[Fact]
+	public void EmptySlotsLoadNothing()
+	{
+		Play.Scene("Menus");
+		Act("tap Resume");
+		Act("tap Load Game");
+		Act("tap Slot 1");
+		Assert.Equal(2, Application.loadedLevel);
+		Assert.False(GameSetupData.loadFromSave);
+		Assert.Equal(5, Menu.currentPanel);
+	}
+
 	// S1, S2: units in the dead cards and the sixth position keep their saved state (hits, in the sixth, the area they
 	// entered at, which a first-day reform reads).
 	[Fact]
