@@ -255,7 +255,7 @@ public class GameTests : IDisposable
 		Assert.All(Units(jammed, false), card => Assert.False(card.EvaluateIsMovable()));
 	}
 
-	// Job 19: pressing a card shows it on the big card; the weather indicator's tooltip shows while pressed.
+	// Job 19: pressing a card, or an area's town card, shows it on the big card; the weather tooltip shows while pressed.
 	[Fact]
 	public void PressedCardShowsOnTheBigCard()
 	{
@@ -267,6 +267,12 @@ public class GameTests : IDisposable
 		Assert.Equal(card.data.name, big.unitLabel.text);
 		Assert.Equal(card.data.infantry.ToString(), big.infantryLabel.text);
 		Assert.True(big.divisionDisplay.divisionSprites[card.data.division - 1].enabled);
+		TerrainCardData town = Board.activeGrids.SelectMany(g => g.gridPosition.cards.OfType<TerrainCardData>())
+			.First(t => t.terrainType == TerrainModifier.TerritoryType.CITY || t.terrainType == TerrainModifier.TerritoryType.TOWN);
+		Act("tap " + Board.getNutsGrid((int)town.entryPoint.x, (int)town.entryPoint.y).name);
+		Host.Act("press Population Card");
+		Assert.Equal(town.name, big.unitLabel.text);
+		Assert.Equal(town.terrainType.ToString(), big.locationTypeLabel.text);
 		GameObject weather = GameObject.Find("Weather");
 		weather.SendMessage("OnPress", true);
 		Assert.True(weather.GetComponent<SideTooltip>().panel.activeSelf);
