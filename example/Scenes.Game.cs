@@ -2,7 +2,6 @@
 // The order of creation is the scripts' execution order: the card lists and the board start before the decks are dealt,
 // and the decks before the phase manager and weather (which read the dealt cards on a load).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -86,7 +85,7 @@ public static partial class Scenes
 		GameObject smoke = ShotPrefab("ShotSmoke");
 
 		// The managers and panels (their Start runs in this order, after the board's).
-		MovementManager movement = Make<MovementManager>("MovementManager", root);
+		Make<MovementManager>("MovementManager", root);
 		GameObject list = Make("Card List", hud);
 		CardListManager cardList = Make<CardListManager>("CardListManager", root);
 		cardList.alliedHand = alliedHand;
