@@ -156,6 +156,32 @@ public class MenuTests : IDisposable
 		Assert.True(Shown("Section 15") && !Shown("Help"));
 	}
 
+	// The map choice: north and south each clear the other half; full plays both.
+	[Theory]
+	[InlineData("North", true, false)]
+	[InlineData("South", false, true)]
+	[InlineData("Full", true, true)]
+	public void MapChoiceSetsTheHalvesPlayed(string map, bool north, bool south)
+	{
+		Play.Scene("Menus");
+		Act("tap New Game");
+		Act("tap " + map);
+		Assert.Equal(new[] { north, south }, new[] { GameSetupData.setupPlayAsNorth, GameSetupData.setupPlayAsSouth });
+	}
+
+	// A link that leaves the more-games pages is stopped and opened in the browser; the store's own pages stay in the view.
+	[Fact]
+	public void MoreGamesOpensOutsideLinksInTheBrowser()
+	{
+		HttpClient.DefaultProxy = WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1");
+		Play.Scene("MoreGames");
+		MoreGamesController moreGames = UnityEngine.Object.FindObjectOfType<MoreGamesController>();
+		UniWebView view = UnityEngine.Object.FindObjectOfType<UniWebView>();
+		moreGames.OnReceivedMessage(view, "http://www.vendor.example/more-games/page2");
+		moreGames.OnReceivedMessage(view, "http://store.example/game");
+		Assert.Equal(new[] { "http://store.example/game" }, EngineHost.OpenedUrls);
+	}
+
 	// Job 7: more games shows the page (sku in its url) when the connection probe passes, hides and shows it again on a
 	// tap, and Back returns to the menus; with no connection the connection problem panel shows instead. Quit ends.
 	[Fact]
