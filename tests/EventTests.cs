@@ -1,0 +1,198 @@
+// Event cards (job 14) and map effects (job 15) in the Game scene as the start builds it (human Allied, German AI), played
+// through the user's acts on the shipped card data; then the card-rule expressions and preconditions they rest on.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Phase = GamePhaseManager.GamePhase;
+
+public class EventTests : IDisposable
+{
+	// A draw that takes the first card of the deck (Random.Range(0, n) gives 0).
+	class FirstPick : System.Random
+	{
+		public override int Next(int min, int max) { return min; }
+	}
+
+	public void Dispose()
+	{
+		UnityEngine.Random.Generator = new System.Random();
+	}
+
+	static GamePhaseManager Gpm { get { return UnityEngine.Object.FindObjectOfType<GamePhaseManager>(); } }
+	static GameGridManager Board { get { return UnityEngine.Object.FindObjectOfType<GameGridManager>(); } }
+	static DeckManagers Decks { get { return UnityEngine.Object.FindObjectOfType<DeckManagers>(); } }
+	static WeatherManager Weather { get { return UnityEngine.Object.FindObjectOfType<WeatherManager>(); } }
+
+	static void Act(string line)
+	{
+		Host.Act(line);
+		Host.Settle(120);
+	}
+
+	static void Next()
+	{
+		Act("tap Next");
+		if (GameObject.Find("Confirm Dialog") != null)
+		{
+			Act("tap Yes");
+		}
+	}
+
+	static void NextTo(Phase phase)
+	{
+		for (int i = 0; i < 10 && Gpm.phase != phase; i++)
+		{
+			Next();
+		}
+		Assert.Equal(phase, Gpm.phase);
+	}
+
+	// The deal or draw that ACT starts takes the named card from the top of DECK first.
+	static void DrawFirst(GridPosition deck, string name, Action act)
+	{
+		object card = deck.cards.First(o => (o as EventCardData)?.name == name);
+		deck.cards.Remove(card);
+		deck.cards.Insert(0, card);
+		UnityEngine.Random.Generator = new FirstPick();
+		act();
+		UnityEngine.Random.Generator = new System.Random(3);
+	}
+
+	// A new game (seeded die) with the named Allied event in the first hand.
+	static Card NewGameHolding(string eventName)
+	{
+		UnityEngine.Random.Generator = new System.Random(3);
+		Play.Scene("Game");
+		DrawFirst(Decks.playerDeckGrid, eventName, () => Act("tap Objectives"));
+		return EventIn(Decks.alliedHandGrid, eventName);
+	}
+
+	static Card EventIn(GridPosition area, string name)
+	{
+		return area.cards.OfType<Card>().First(c => !c.isUnit && c.eventData.name == name);
+	}
+
+	static List<Card> Units(Nuts_GridPosition grid, bool allied)
+	{
+		return grid.gridPosition.cards.OfType<Card>().Where(c => c.isUnit && c.data.isAllied == allied).ToList();
+	}
+
+	// Job 14: a battalion card drawn in the Allied draw highlights the areas of Allied units only; dropped on one, the
+	// user picks a unit there, which gains +1 armour and keeps the card with it.
+	[Fact]
+	public void BattalionCardPlayedOnAUnitRaisesItsArmour()
+	{
+		UnityEngine.Random.Generator = new System.Random(3);
+		Play.Scene("Game");
+		Act("tap Objectives");
+		NextTo(Phase.GERMAN_COMBAT);
+		DrawFirst(Decks.playerDeckGrid, "737th Tank Battalion", () => NextTo(Phase.AMERICAN_DRAW_AND_REINFORCEMENT));
+		Card card = EventIn(Decks.alliedHandGrid, "737th Tank Battalion");
+		Act("tap Events");
+		card.SendMessage("OnPress", true);
+		List<Nuts_GridPosition> lit = Board.activeGrids.Where(g => g.highlighted).ToList();
+		Assert.NotEmpty(lit);
+		Assert.All(Board.activeGrids, g => Assert.Equal(Units(g, true).Count > 0, lit.Contains(g)));
+
+		Nuts_GridPosition area = lit[0];
+		Act("drag " + card.name + " to " + area.name);
+		EventSelection panel = Gpm.eventSelection;
+		Assert.True(panel.gameObject.activeSelf);
+		Assert.Equal(Units(area, true), panel.table.GetComponentsInChildren<Card>());
+		Card unit = Units(area, true)[0];
+		int armour = unit.GetArmor();
+		Act("tap " + unit.name);
+		Act("tap Event Commit");
+		Assert.False(panel.gameObject.activeSelf);
+		Assert.Equal(armour + 1, unit.GetArmor());
+		Assert.Equal((armour + 1).ToString(), unit.armor.text);
+		Assert.DoesNotContain(card, Decks.alliedHandGrid.cards);
+		Assert.Same(area, card.GetNutsGrid());
+		Assert.Same(card, unit.cardModifier.statModifiers.Single().sourceCard);
+	}
+
+	// Job 15: Mud, played by the user in the German draw (anywhere on the map, confirmed), turns the weather to mud, and
+	// German mechanised units then get one move instead of two.
+	[Fact]
+	public void MudPlayedByTheUserSlowsMechanisedUnits()
+	{
+		Card mud = NewGameHolding("Mud");
+		Next();
+		Assert.Equal(Phase.GERMAN_DRAW_AND_REINFORCEMENT, Gpm.phase);
+		Assert.True(mud.allowed);
+		Card panzer = Board.activeGrids.SelectMany(g => Units(g, false)).First(c => c.data.mechanized);
+		panzer.ResetMovement();
+		Assert.Equal(2, panzer.movesThisTurn);
+
+		Act("tap Events");
+		Act("drag " + mud.name + " to D3");
+		Act("tap Yes");
+		Assert.True(Weather.mud);
+		Assert.Equal("icon_event_mud", Weather.weatherIndicator.spriteName);
+		Assert.True(mud == null);
+		panzer.ResetMovement();
+		Assert.Equal(1, panzer.movesThisTurn);
+	}
+
+	// Fuel Shortage, played by the user on a German division (picked in the division choice), makes its mech units foot
+	// units, shows in a fuel-shortage slot, and reaches a unit of that division placed later from the hand (M1).
+	[Fact]
+	public void FuelShortageMakesADivisionFootIncludingNewArrivals()
+	{
+		Card fuel = NewGameHolding("Fuel Shortage");
+		Next();
+		Assert.True(fuel.allowed);
+		Card panzer = fuel.validCards.OfType<Card>().First();
+		Assert.True(panzer.isMechanizedForMovement());
+		Act("tap Events");
+		Act("drag " + fuel.name + " to " + panzer.GetNutsGrid().name);
+		EventDivisionSelectionDisplay choice = Gpm.eventSelection.GetComponentsInChildren<EventDivisionSelectionDisplay>()
+			.Single(d => d.divisionDisplayed == panzer.data.division);
+		choice.SendMessage("OnPress", true);
+		Act("tap Event Commit");
+		Assert.False(panzer.isMechanizedForMovement());
+		Assert.True(GameObject.Find("Fuel Shortage 1") != null);
+		Assert.Equal(panzer.data.division, Board.fuelShortageManager.fuelShortageVisuals[0].selectedDivision);
+		Assert.Contains(fuel, Board.globalGrid.cards);
+
+		Assert.False(Board.famousGeneralInPlay);
+		Decks.LoadNewCard(panzer.data);
+		Card arrival = Decks.axisHandGrid.cards.OfType<Card>().Last();
+		Board.PlaceCard(arrival, panzer.GetNutsGrid());
+		Assert.False(arrival.isMechanizedForMovement());
+	}
+
+	// A famous general, played by the user on a division, backs its units (+1 infantry for Gavin) and shows in a general
+	// slot; the German "Suspicious MP detains General" dropped on that slot negates it (E4) and is used up.
+	[Fact]
+	public void FamousGeneralBacksItsDivisionUntilDetained()
+	{
+		Card gavin = NewGameHolding("Famous General: Gavin");
+		NextTo(Phase.AMERICAN_COMBAT);
+		Assert.True(gavin.allowed);
+		Card unit = gavin.validCards.OfType<Card>().First();
+		int infantry = unit.GetInfantry();
+		Act("tap Events");
+		Act("drag " + gavin.name + " to " + unit.GetNutsGrid().name);
+		Gpm.eventSelection.GetComponentsInChildren<EventDivisionSelectionDisplay>()
+			.Single(d => d.divisionDisplayed == unit.data.division).SendMessage("OnPress", true);
+		Act("tap Event Commit");
+		Assert.Equal(infantry + 1, unit.GetInfantry());
+		Assert.True(Board.famousGeneralInPlay);
+		GameObject slot = GameObject.Find("Famous General 1");
+		Assert.Same(gavin, slot.GetComponent<FamousGeneralVisuals>().famousGeneralCard);
+		Assert.Same(gavin, unit.GetFamousGeneralAttached());
+
+		Decks.LoadNewCard(Decks.opponentDeckGrid.cards.OfType<EventCardData>().First(e => e.name == "Suspicious MP detains General"));
+		Card mp = EventIn(Decks.axisHandGrid, "Suspicious MP detains General");
+		mp.OnDragDropRelease(slot, mp.transform.parent);
+		Host.Settle();
+		Assert.True(gavin.eventData.statModifierToPlay.negateFamousGeneral);
+		Assert.Equal(0.5f, slot.GetComponent<FamousGeneralVisuals>().famousGeneralSprite.alpha);
+		Assert.Null(unit.GetFamousGeneralAttached());
+		Assert.DoesNotContain(mp, Decks.axisHandGrid.cards);
+		Assert.True(mp == null);
+	}
+}
