@@ -182,8 +182,9 @@ public class MenuTests : IDisposable
 		Assert.Equal(new[] { "http://store.example/game" }, EngineHost.OpenedUrls);
 	}
 
-	// Job 7: more games shows the page (sku in its url) when the connection probe passes, hides and shows it again on a
-	// tap, and Back returns to the menus; with no connection the connection problem panel shows instead. Quit ends.
+	// Job 7: more games shows the page (sku in its url; on a 1280 x 720 screen the top 16 % left to the toolbar) when the
+	// connection probe passes, hides and shows it again on a tap, and Back returns to the menus; with no connection the
+	// connection problem panel shows instead. Quit ends.
 	[Fact]
 	public void MoreGamesShowsThePageAndBackReturnsToTheMenus()
 	{
@@ -197,6 +198,7 @@ public class MenuTests : IDisposable
 		UniWebView view = UnityEngine.Object.FindObjectOfType<UniWebView>();
 		Assert.Equal("http://www.vendor.example/more-games/?sku=0", view.url);
 		Assert.True(view.isVisible && !Shown("Connection Problem"));
+		Assert.Equal(new UniWebViewEdgeInsets(116, 5, 5, 5), view.insets);
 		Act("tap Toggle Page");
 		Assert.False(view.isVisible);
 		Act("tap Toggle Page");
