@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's Handheld full-screen movie player: playing a movie only records which one was asked for.
+// Stand-in for the Unity engine's Handheld full-screen movie player (a device): a movie "plays" for a set time on the
+// stand-in clock, during which the game waits, as the call blocks on a device; it records which one was asked for.
 namespace UnityEngine
 {
 	public enum FullScreenMovieControlMode
@@ -15,10 +16,12 @@ namespace UnityEngine
 	public static class Handheld
 	{
 		public static string LastMoviePlayed { get; set; }
+		public static float MovieSeconds { get; set; } = 3f;
 
 		public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode, FullScreenMovieScalingMode scalingMode)
 		{
 			LastMoviePlayed = path;
+			EngineHost.s_Time += MovieSeconds;
 			return true;
 		}
 	}
