@@ -119,4 +119,121 @@ public class AITests : IDisposable
 		Assert.Same(Board.deadCards, bait.GetGridPos());
 		Assert.Same(Board.deadCards, hit.GetGridPos());
 	}
+
+	// The scene's board (north map, columns D-F) without units, for the decisions below.
+	static void EmptyBoard()
+	{
+		Play.Scene("Game");
+		foreach (Nuts_GridPosition grid in Board.grids)
+		{
+			grid.gridPosition.cards.OfType<Card>().ToList().ForEach(c => grid.gridPosition.RemoveCardFromArea(c));
+		}
+	}
+
+	static int made;
+
+	static List<Card> Place(string area, int count, bool allied, bool mech = true, int division = 8)
+	{
+		return Enumerable.Range(0, count).Select(i =>
+		{
+			Card card = Decks.CreateCard(new CardData { id = "T" + made++, name = "Unit", isAllied = allied, mechanized = mech, division = division, infantry = 1, armor = 1, artillery = 1, cohesion = 3 }, Decks.sceneParent);
+			Board.PlaceCard(card, Area(area), false);
+			return card;
+		}).ToList();
+	}
+
+	static Card EventCard(string name)
+	{
+		return Decks.CreateCard(new EventCardData { id = "TE" + made++, name = name }, Decks.sceneParent);
+	}
+
+	static T Decide<T>(string method, params object[] args)
+	{
+		return (T)typeof(AI).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(UnityEngine.Object.FindObjectOfType<AI>(), args);
+	}
+
+	// Bridge Demolition: the highest intact bridge with German mech units right above it (an edge column only on run 5,
+	// never above run 2), more mech units on a tie. Traffic Jams: an area of at least 3 German units with a free area
+	// below it and no jam yet, most units plus run.
+	[Fact]
+	public void BridgeDemolitionAndTrafficJamsPickTheirArea()
+	{
+		EmptyBoard();
+		Place("D2", 2, false);
+		Place("E3", 1, false);
+		Place("F3", 3, false);
+		Place("E0", 2, false);
+		List<Nuts_GridPosition> bridges = new[] { "D3", "E4", "F4", "E1" }.Select(Area).ToList();
+		Assert.Equal("E4", Decide<Nuts_GridPosition>("EvaluateBridgeDemolitionChoices", bridges).name);
+		Area("E4").bridgeIsDestroyed = true;
+		Assert.Equal("D3", Decide<Nuts_GridPosition>("EvaluateBridgeDemolitionChoices", bridges).name);
+		Place("E2", 3, false);
+		bridges.Add(Area("E3"));
+		Assert.Equal("E3", Decide<Nuts_GridPosition>("EvaluateBridgeDemolitionChoices", bridges).name);
+		Place("F4", 1, false);
+		bridges.Add(Area("F5"));
+		Assert.Equal("F5", Decide<Nuts_GridPosition>("EvaluateBridgeDemolitionChoices", bridges).name);
+		Assert.Null(Decide<Nuts_GridPosition>("EvaluateBridgeDemolitionChoices", new List<Nuts_GridPosition>()));
+
+		EmptyBoard();
+		Place("D2", 3, false);
+		Place("E4", 3, false);
+		Place("F4", 4, false);
+		Place("F5", 1, true);
+		Place("D4", 2, false);
+		Card jams = EventCard("Traffic Jams!");
+		jams.validGridPos = new[] { "D2", "E4", "F4", "D4" }.Select(Area).ToList();
+		Assert.Equal("E4", Decide<Nuts_GridPosition>("EvaluateTrafficJamsChoices", jams).name);
+		Area("E4").trafficJamIndicators.Add(new GameObject("Jam"));
+		Assert.Equal("D2", Decide<Nuts_GridPosition>("EvaluateTrafficJamsChoices", jams).name);
+	}
+
+	// Looting and Fuel Shortage name the German mech division with the fewest Allied units between it and the far edge
+	// (division 0 and leg units left out); Fuel Shortage passes over a division that already has one. Suspicious MP takes
+	// the played Allied general (kept in the global grid) whose division has the most units.
+	[Fact]
+	public void EventsPickTheirDivision()
+	{
+		EmptyBoard();
+		Card eventCard = EventCard("Looting");
+		eventCard.validCards = Place("D1", 1, false, true, 8).Concat(Place("E2", 1, false, true, 9)).Concat(Place("F1", 1, false, false, 10))
+			.Concat(Place("F2", 1, false, true, 0)).Cast<object>().ToList();
+		Place("D3", 1, true);
+		Assert.Equal(9, Decide<int>("EvaluatePlayLooting", eventCard));
+		Assert.Equal(9, Decide<int>("EvaluatePlayFuelShortage", eventCard));
+		Card shortage = EventCard("Fuel Shortage");
+		shortage.eventSelectedDivision = 9;
+		UnityEngine.Object.FindObjectOfType<FuelShortageManager>().fuelShortageList.Add(shortage);
+		Assert.Equal(8, Decide<int>("EvaluatePlayFuelShortage", eventCard));
+
+		Place("E4", 2, true, false, 1);
+		Place("E5", 3, true, false, 2);
+		List<Card> generals = new List<Card>();
+		foreach (int division in new[] { 1, 2 })
+		{
+			Card general = EventCard("Famous General: Division " + division);
+			general.eventData.isAllied = true;
+			general.eventSelectedDivision = division;
+			Board.globalGrid.AddCardToArea(general);
+			generals.Add(general);
+		}
+		Assert.Same(generals[1], Decide<Card>("EvaluateSuspiciousMPChoices", EventCard("Suspicious MP")));
+	}
+
+	// Coordinated Attacks: the scores of two German mech stacks next to a target of five Allied units add up, so the
+	// combined attack can win, with both stacks' units and areas.
+	[Fact]
+	public void CoordinatedAttackAddsUpBothStacks()
+	{
+		EmptyBoard();
+		Place("E2", 5, true, false);
+		Dictionary<Nuts_GridPosition, List<object>> stacks = new[] { "D2", "F2" }.ToDictionary(Area, a => Place(a, 3, false).Cast<object>().ToList());
+		Card coordinated = EventCard("Coordinated Attacks");
+		coordinated.validGridPos = new List<Nuts_GridPosition> { Area("E2") };
+		object[] args = { coordinated, stacks, null, null, null, null, null, null };
+		typeof(AI).GetMethod("EvaluateToPlayCoordinatedAttackCombinations", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(UnityEngine.Object.FindObjectOfType<AI>(), args);
+		Assert.True((float)args[2] > float.MinValue);
+		Assert.Equal(stacks.Values.SelectMany(c => c).ToHashSet(), ((List<object>)args[3]).ToHashSet());
+		Assert.Equal(new[] { "D2", "F2" }, ((List<Nuts_GridPosition>)args[7]).Select(g => g.name).OrderBy(n => n));
+	}
 }
