@@ -18,6 +18,7 @@ public class EventTests : IDisposable
 	public void Dispose()
 	{
 		UnityEngine.Random.Generator = new System.Random();
+		GameSetupData.setupAlliedAI = false;
 	}
 
 	static GamePhaseManager Gpm { get { return UnityEngine.Object.FindObjectOfType<GamePhaseManager>(); } }
@@ -194,5 +195,123 @@ public class EventTests : IDisposable
 		Assert.Null(unit.GetFamousGeneralAttached());
 		Assert.DoesNotContain(mp, Decks.axisHandGrid.cards);
 		Assert.True(mp == null);
+	}
+
+	// One precondition line, parsed as a card's own (EntityListManager.ParseCard) and checked as the cards' are.
+	static bool Allows(string line, out List<Nuts_GridPosition> grids, out List<object> cards)
+	{
+		EntityListManager rules = UnityEngine.Object.FindObjectOfType<EntityListManager>();
+		Card card = Decks.alliedHandGrid.cards.OfType<Card>().First(c => !c.isUnit);
+		card.conditions.Clear();
+		rules.ParseCard(line, card);
+		return rules.EvaluateConditions(card.conditions, null, null, out grids, out cards);
+	}
+
+	static bool Allows(string line)
+	{
+		List<Nuts_GridPosition> grids;
+		List<object> cards;
+		return Allows(line, out grids, out cards);
+	}
+
+	// The rule language: * / % bind tighter than + -, both group left to right (E1), parentheses group; the six
+	// comparisons; TRUE and FALSE are variables from the context.
+	[Theory]
+	[InlineData("1+2*3 == 7", true)]
+	[InlineData("2*3+4 == 10", true)]
+	[InlineData("8-2-1 == 5", true)]
+	[InlineData("8/4/2 == 1", true)]
+	[InlineData("10-4+3 == 9", true)]
+	[InlineData("(1+2)*3 == 9", true)]
+	[InlineData("7 % 4 != 3", false)]
+	[InlineData("2 <= 1", false)]
+	[InlineData("2 >= 2", true)]
+	[InlineData("1 < 1", false)]
+	[InlineData("2 > 1", true)]
+	[InlineData("TRUE + FALSE == 1", true)]
+	[InlineData("TRUE > FALSE * 3", true)]
+	public void RuleExpression(string line, bool value)
+	{
+		NewGameHolding("Mud");
+		Assert.Equal(value, Allows(line));
+	}
+
+	// Functions with an argument (unitSide, currentWeather, attackDivisionCount: E2) or without one (locationRow,
+	// unitIsMech) pick the units and areas a card may go to; a failing precondition refuses the card outright.
+	[Fact]
+	public void FunctionsPickTheTargets()
+	{
+		NewGameHolding("Mud");
+		List<Nuts_GridPosition> grids;
+		List<object> cards;
+		List<Card> onBoard = Board.activeGrids.SelectMany(g => g.gridPosition.cards.OfType<Card>()).Where(c => c.isUnit).ToList();
+		Assert.True(Allows("unitSide(AXIS) == 1", out grids, out cards));
+		Assert.Equal(onBoard.Where(c => !c.isAllied), cards.Cast<Card>());
+		Assert.Equal(onBoard.Where(c => !c.isAllied).Select(c => c.GetNutsGrid()).Distinct().OrderBy(g => g.name), grids.OrderBy(g => g.name));
+		Assert.True(Allows("unitIsMech() == 1", out grids, out cards));
+		Assert.Equal(onBoard.Where(c => c.data.mechanized), cards.Cast<Card>());
+		Assert.True(Allows("locationRow() >= 3", out grids, out cards));
+		Assert.Equal(Board.activeGrids.Where(g => g.y >= 3), grids);
+
+		Assert.False(Allows("currentWeather(FOUL) == 1"));
+		Weather.SetWeatherClear(false);
+		Assert.True(Allows("currentWeather(FOUL) == 1"));
+
+		AttackSetupManager attack = UnityEngine.Object.FindObjectOfType<AttackSetupManager>();
+		attack.isAttackAllied = true;
+		attack.currentAttackers.AddRange(onBoard.Where(c => c.isAllied).GroupBy(c => c.data.division).Take(2).Select(g => g.First()));
+		Assert.True(Allows("attackDivisionCount(ALLIED) == 2"));
+	}
+
+	// Weather: foul weather ends mud and keeps it off; fog lies on one area (where currentWeather(FOGGY) holds), lifts
+	// there, and clears everywhere when the German draw ends.
+	[Fact]
+	public void WeatherRules()
+	{
+		NewGameHolding("Mud");
+		Next();
+		Weather.PlayMud();
+		Assert.True(Weather.mud);
+		Weather.SetWeatherClear(false);
+		Assert.False(Weather.mud);
+		Assert.Equal("icon_event_foulweather", Weather.weatherIndicator.spriteName);
+		Weather.PlayMud();
+		Assert.False(Weather.mud);
+
+		List<Nuts_GridPosition> grids;
+		List<object> cards;
+		Nuts_GridPosition area = Board.activeGrids.First(g => g.name == "D3");
+		CardListManager list = UnityEngine.Object.FindObjectOfType<CardListManager>();
+		Weather.PlaceHeavyFog(area, list.AddGridEventIndicator("Heavy Fog", "icon_event_heavyfog", area));
+		Assert.True(Allows("currentWeather(FOGGY) == 1", out grids, out cards));
+		Assert.Equal(new[] { area }, grids);
+		Assert.True(Weather.LiftFog(area));
+		Assert.False(Allows("currentWeather(FOGGY) == 1"));
+		Weather.PlaceHeavyFog(area, list.AddGridEventIndicator("Heavy Fog", "icon_event_heavyfog", area));
+		Next();
+		Assert.Equal(Phase.GERMAN_MOVEMENT, Gpm.phase);
+		Assert.False(Weather.FogAtLocation(area));
+	}
+
+	// An Allied AI's "Fog Lifts Suddenly!" lifts the fog over the area a German attack goes into, and is used up (E5).
+	[Fact]
+	public void AIFogLiftIsUsedUp()
+	{
+		GameSetupData.setupAlliedAI = true;
+		Play.Scene("Game");
+		Decks.LoadNewCard(Decks.opponentDeckGrid.cards.OfType<EventCardData>().First(e => e.name == "Fog Lifts Suddenly!"));
+		Card fogLifts = EventIn(Decks.alliedHandGrid, "Fog Lifts Suddenly!");
+		Nuts_GridPosition area = Board.activeGrids.First(g => g.gridPosition.cards.OfType<Card>().Any(c => c.isUnit && c.isAllied));
+		Weather.PlaceHeavyFog(area, new GameObject("Fog Indicator"));
+		AttackSetupManager attack = UnityEngine.Object.FindObjectOfType<AttackSetupManager>();
+		attack.defendingNutsGrid = area;
+		attack.defendingCardsList = new List<object>(Units(area, true));
+		Gpm.phase = Phase.GERMAN_COMBAT;
+		fogLifts.Refresh();
+		Gpm.GridWasAttacked(area, new List<object>(Units(area.gridAbove ?? area, false)));
+		Host.Settle();
+		Assert.False(Weather.FogAtLocation(area));
+		Assert.DoesNotContain(fogLifts, Decks.alliedHandGrid.cards);
+		Assert.True(fogLifts == null);
 	}
 }
