@@ -19,6 +19,18 @@ public class GameTests : IDisposable
 
 	readonly System.Random dice = UnityEngine.Random.Generator;
 
+	// A new game as the menus leave it by default, whatever an earlier test chose.
+	public GameTests()
+	{
+		GameSetupData.setupPlayAsNorth = true;
+		GameSetupData.setupPlayAsSouth = false;
+		GameSetupData.setupAlliedAI = false;
+		GameSetupData.randomiseAxisSetup = false;
+		GameSetupData.loadFromSave = false;
+		GameSetupData.endTurnOn = true;
+		AnimationSpeed.animMultiplier = 0.5f;
+	}
+
 	public void Dispose()
 	{
 		UnityEngine.Random.Generator = dice;
