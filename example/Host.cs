@@ -108,7 +108,7 @@ public static class Host
 		return Make(name, parent, active).AddComponent<T>();
 	}
 
-	// A button of the scene (a UIButton) and the handler it is wired to; a tap reaches it while it is shown.
+	// A button of the scene (a UIButton) and the handler it is wired to; a tap reaches it while it is shown and enabled.
 	static readonly List<KeyValuePair<GameObject, Action>> buttons = new List<KeyValuePair<GameObject, Action>>();
 
 	public static GameObject Button(string name, GameObject parent, Action handler)
@@ -215,7 +215,7 @@ public static class Host
 		string verb = parts[0].ToLowerInvariant();
 		string rest = parts.Length > 1 ? parts[1] : "";
 		Action<string> act;
-		KeyValuePair<GameObject, Action> button = buttons.FirstOrDefault(b => b.Key != null && b.Key.activeInHierarchy
+		KeyValuePair<GameObject, Action> button = buttons.FirstOrDefault(b => b.Key != null && b.Key.activeInHierarchy && b.Key.GetComponent<UIButton>().isEnabled
 			&& string.Equals(b.Key.name, rest, StringComparison.OrdinalIgnoreCase));
 		if (verb == "tap" && button.Key != null)
 		{

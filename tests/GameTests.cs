@@ -56,9 +56,13 @@ public class GameTests : IDisposable
 		Act("tap Objectives");
 	}
 
-	// Next, confirming the "remaining actions" prompt when it comes.
+	// Next, after the cohesion checks a cohesion phase asks for, confirming the "remaining actions" prompt when it comes.
 	static void Next()
 	{
+		if (GameObject.Find("Check Cohesion") != null)
+		{
+			Act("tap Check Cohesion");
+		}
 		Act("tap Next");
 		if (GameObject.Find("Confirm Dialog") != null)
 		{
