@@ -137,6 +137,25 @@ public class EventTests : IDisposable
 		Assert.Equal(1, panzer.movesThisTurn);
 	}
 
+	// Weather cards play themselves when their phase comes and they would change the weather: the German AI's Foul
+	// Weather from its fan, then the user's Weather Clears from the hand; while it is foul, Mud's precondition refuses it.
+	[Fact]
+	public void WeatherCardsPlayThemselves()
+	{
+		Card clears = NewGameHolding("Weather Clears");
+		DrawFirst(Decks.opponentDeckGrid, "Foul Weather", Next);
+		Card foul = EventIn(Decks.axisHandGrid, "Foul Weather");
+		NextTo(Phase.GERMAN_MOVEMENT);
+		Assert.False(Weather.WeatherClear);
+		Assert.Equal("icon_event_foulweather", Weather.weatherIndicator.spriteName);
+		Assert.True(foul == null);
+		Assert.False(Allows("currentWeather(FOUL) == 0"));
+		NextTo(Phase.AMERICAN_MOVEMENT);
+		Assert.True(Weather.WeatherClear);
+		Assert.Contains("Weather Clear", Weather.weatherIndicator.GetComponent<SideTooltip>().tooltipText.text);
+		Assert.True(clears == null);
+	}
+
 	// Fuel Shortage, played by the user on a German division (picked in the division choice), makes its mech units foot
 	// units, shows in a fuel-shortage slot, and reaches a unit of that division placed later from the hand (M1).
 	[Fact]
@@ -197,14 +216,11 @@ public class EventTests : IDisposable
 		Assert.True(mp == null);
 	}
 
-	// One precondition line, parsed as a card's own (EntityListManager.ParseCard) and checked as the cards' are.
+	// One precondition line, made into a card's conditions as the decks make them, and checked as the cards' are.
 	static bool Allows(string line, out List<Nuts_GridPosition> grids, out List<object> cards)
 	{
-		EntityListManager rules = UnityEngine.Object.FindObjectOfType<EntityListManager>();
-		Card card = Decks.alliedHandGrid.cards.OfType<Card>().First(c => !c.isUnit);
-		card.conditions.Clear();
-		rules.ParseCard(line, card);
-		return rules.EvaluateConditions(card.conditions, null, null, out grids, out cards);
+		Card card = Decks.CreateCard(new EventCardData { name = "Rule", preconditions = { line } }, Decks.sceneParent);
+		return UnityEngine.Object.FindObjectOfType<EntityListManager>().EvaluateConditions(card.conditions, null, null, out grids, out cards);
 	}
 
 	static bool Allows(string line)
@@ -232,7 +248,7 @@ public class EventTests : IDisposable
 	[InlineData("TRUE > FALSE * 3", true)]
 	public void RuleExpression(string line, bool value)
 	{
-		NewGameHolding("Mud");
+		Play.Scene("Game");
 		Assert.Equal(value, Allows(line));
 	}
 
