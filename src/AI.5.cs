@@ -658,7 +658,7 @@ public partial class AI : MonoBehaviour
 				{
 					foreach (Nuts_GridPosition gr in removeGridsA)
 					{
-						if (gridFScoresA.ContainsKey(gr))
+						if (gridFScoresA.ContainsKey(gr) && fCardsA[gr] != null)
 						{
 							combinedScore -= gridScoresA[gr];
 							foreach (object c in cardsA[gr])
@@ -720,7 +720,7 @@ public partial class AI : MonoBehaviour
 				{
 					foreach (Nuts_GridPosition gr in removeGridsT)
 					{
-						if (gridFScoresT.ContainsKey(gr))
+						if (gridFScoresT.ContainsKey(gr) && fCardsT[gr] != null)
 						{
 							combinedScore -= gridScoresT[gr];
 							foreach (object c in cardsT[gr])
@@ -780,7 +780,7 @@ public partial class AI : MonoBehaviour
 				{
 					foreach (Nuts_GridPosition gr in removeGridsC)
 					{
-						if (gridFScoresC.ContainsKey(gr))
+						if (gridFScoresC.ContainsKey(gr) && fCardsC[gr] != null)
 						{
 							combinedScore -= gridScoresC[gr];
 							foreach (object c in cardsC[gr])
