@@ -96,6 +96,7 @@ public class EventTests : IDisposable
 		List<Nuts_GridPosition> lit = Board.activeGrids.Where(g => g.highlighted).ToList();
 		Assert.NotEmpty(lit);
 		Assert.All(Board.activeGrids, g => Assert.Equal(Units(g, true).Count > 0, lit.Contains(g)));
+		Assert.Equal("Drag onto a highlighted area, then choose the unit.", GameObject.Find("Event Prompt").GetComponent<UILabel>().text);
 
 		Nuts_GridPosition area = lit[0];
 		Act("drag " + card.name + " to " + area.name);
