@@ -15,9 +15,11 @@ public class EventTests : IDisposable
 		public override int Next(int min, int max) { return min; }
 	}
 
+	readonly System.Random dice = UnityEngine.Random.Generator;
+
 	public void Dispose()
 	{
-		UnityEngine.Random.Generator = new System.Random();
+		UnityEngine.Random.Generator = dice;
 		GameSetupData.setupAlliedAI = false;
 	}
 
