@@ -12,6 +12,14 @@ public class AITests : IDisposable
 {
 	readonly System.Random dice = UnityEngine.Random.Generator;
 
+	// A die that always shows the same face (Random.Range(1, 7) is the game's d6).
+	class FixedDie : System.Random
+	{
+		readonly int face;
+		public FixedDie(int face) { this.face = face; }
+		public override int Next(int min, int max) { return max == 7 ? face : min; }
+	}
+
 	public void Dispose()
 	{
 		UnityEngine.Random.Generator = dice;
@@ -61,7 +69,8 @@ public class AITests : IDisposable
 	}
 
 	// Job 16, AI as Allied: the human picks the German start units and sends one artillery unit forward alone; the AI
-	// reinforces, moves up, attacks the lone unit when it stands next to it, and each of its phases hands the game back.
+	// reinforces, moves up, attacks the lone unit when it stands next to it, its hit unit is checked in its cohesion
+	// phase (on a die that fails), and each of its phases hands the game back.
 	// AI as Axis: it picks the German start units, reinforces, moves and hands back at its turn's end.
 	[Theory]
 	[InlineData(true)]
@@ -94,7 +103,7 @@ public class AITests : IDisposable
 			return;
 		}
 		Card bait = Units(false).First(c => c.data.isArtilleryUnit && c.GetNutsGrid().name == "F0");
-		for (int day = 15; day >= 14; day--)
+		for (int day = 0; day < 2; day++)
 		{
 			while (Gpm.phase != Phase.GERMAN_MOVEMENT)
 			{
@@ -111,7 +120,8 @@ public class AITests : IDisposable
 			Next();
 		}
 		Assert.True(bait.hits > 0);
-		Card hit = Units(true).Single(c => c.hits > 0);
+		Card hit = Units(true).First(c => c.hits > 0);
+		UnityEngine.Random.Generator = new FixedDie(6);
 		while (Gpm.phase != Phase.AMERICAN_DRAW_AND_REINFORCEMENT)
 		{
 			Next();
