@@ -125,6 +125,8 @@ public static partial class Scenes
 		AttackSetupManager attack = Make<AttackSetupManager>("AttackSetupManager", root);
 		attack.combatSetup = combat;
 		attack.listGrid = combat.AddComponent<UITable>();
+		attack.coordinatedCombatSetupUnits = Make("Coordinated Units", combat, false);
+		attack.coordinatedCombatSetupType = Make("Coordinated Type", combat, false);
 		attack.combatShotFirePrefab = fire;
 		attack.combatShotSmokePrefab = smoke;
 		attack.combatHitPrefab = Prefab<UISprite>("Hit").gameObject;
@@ -240,7 +242,6 @@ public static partial class Scenes
 		weather.weatherIndicator = Make<UISprite>("Weather", hud);
 		weather.weatherIndicator.gameObject.AddComponent<SideTooltip>().panel = Make("Weather Tooltip", hud, false);
 		weather.fogPrefab = Prefab<UISprite>("Fog").gameObject;
-		weather.WeatherClear = true;
 		ggm.weatherIndicatorLocation = weather.weatherIndicator.gameObject;
 
 		// The decks are dealt once the lists, board and panels have started.

@@ -28,6 +28,14 @@ public class CombatTests : IDisposable
 
 	static AttackSetupManager Asm { get { return UnityEngine.Object.FindObjectOfType<AttackSetupManager>(); } }
 	static GameGridManager Board { get { return UnityEngine.Object.FindObjectOfType<GameGridManager>(); } }
+	static DeckManagers Decks { get { return UnityEngine.Object.FindObjectOfType<DeckManagers>(); } }
+
+	// An event card of that name, made by the decks as they deal one.
+	static Card Event(string name, string id = "T")
+	{
+		return Decks.CreateCard(new EventCardData { id = id, name = name, effectSummary = "",
+			statModifierToPlay = new Stat_Modifier { sourceCardID = id } }, Decks.sceneParent);
+	}
 
 	static void Act(string line)
 	{
@@ -47,12 +55,12 @@ public class CombatTests : IDisposable
 
 	// A new game (seed 3) played by Next to the Allied combat: Allied units stand in F3 and E4, next to the German
 	// airborne unit in E3.
-	static void ToAlliedCombat()
+	static void ToAlliedCombat(Phase phase = Phase.AMERICAN_COMBAT)
 	{
 		UnityEngine.Random.Generator = new System.Random(3);
 		Play.Scene("Game");
 		Act("tap Objectives");
-		for (int i = 0; i < 12 && UnityEngine.Object.FindObjectOfType<GamePhaseManager>().phase != Phase.AMERICAN_COMBAT; i++)
+		for (int i = 0; i < 12 && UnityEngine.Object.FindObjectOfType<GamePhaseManager>().phase != phase; i++)
 		{
 			Act("tap Next");
 			if (GameObject.Find("Confirm Dialog") != null)
@@ -60,7 +68,7 @@ public class CombatTests : IDisposable
 				Act("tap Yes");
 			}
 		}
-		Assert.Equal(Phase.AMERICAN_COMBAT, UnityEngine.Object.FindObjectOfType<GamePhaseManager>().phase);
+		Assert.Equal(phase, UnityEngine.Object.FindObjectOfType<GamePhaseManager>().phase);
 	}
 
 	// The taps that open an attack from one area into another and pick its units.
@@ -76,11 +84,11 @@ public class CombatTests : IDisposable
 	}
 
 	// The armour toggle flips its shown state; the commitment is the game's (kept from the last combat).
-	static void CommitArmour(bool commit)
+	static void CommitArmour(bool commit, string toggle = "Commit Armor")
 	{
 		for (int i = 0; i < 2 && Asm.isCommitArmor != commit; i++)
 		{
-			Act("tap Commit Armor");
+			Act("tap " + toggle);
 		}
 		Assert.Equal(commit, Asm.isCommitArmor);
 	}
@@ -166,9 +174,9 @@ public class CombatTests : IDisposable
 		Assert.Equal(allowed, Asm.CanPlay(germans.First(c => c.data.division == next && !Asm.currentAttackers.Contains(c))));
 	}
 
-	// F3's infantry (3 infantry, 1 armour; no Allied artillery on the first day) against F2's panzers (1 infantry,
-	// 4 armour, +1 in F2's forest unless a river is its terrain): an assault fights all three, armour kept back counts 0 and halves the defender's; a bombardment fights
-	// with artillery only. A river before the defender halves the attacker's total infantry, armour committed or not.
+	// F3's infantry (3 infantry, 1 armour, no Allied artillery on day 1) against F2's panzers (1 infantry, 4 armour, +1 in
+	// F2's forest): an assault fights with all three, armour kept back counts 0 and halves the defender's, a bombardment
+	// fights with artillery only. A river halves the attacker's total infantry, armour committed or not.
 	[Theory]
 	[InlineData(true, true, false, 3, 1, 1, 5)]
 	[InlineData(true, false, false, 3, 0, 1, 2)]
@@ -190,7 +198,6 @@ public class CombatTests : IDisposable
 		Assert.Equal(new[] { 0, defenderInfantry, defenderArmor }, new[] { artillery, inf, arm });
 	}
 
-	// A bombardment ends after the artillery round.
 	[Fact]
 	public void BombardmentEndsAfterTheArtilleryRound()
 	{
@@ -212,12 +219,9 @@ public class CombatTests : IDisposable
 	{
 		ToAlliedCombat();
 		Card first = Units("F3", true).Single(), second = Units("E4", true).Single();
-		DeckManagers decks = UnityEngine.Object.FindObjectOfType<DeckManagers>();
 		for (int i = 0; i < battalions; i++)
 		{
-			Card battalion = decks.CreateCard(new EventCardData { id = "T" + i, name = "737th Tank Battalion", effectSummary = "",
-				statModifierToPlay = new Stat_Modifier { sourceCardID = "T" + i, armorChange = 1 } }, decks.sceneParent);
-			battalion.EventCardSelection(second);
+			Event("737th Tank Battalion", "T" + i).EventCardSelection(second);
 		}
 		HitManager hits = Asm.hitAssignScreen;
 		hits.Setup(hitCount, new List<object> { first, second }, hits.previousGrid, "");
@@ -299,5 +303,86 @@ public class CombatTests : IDisposable
 		Act("tap D3");
 		Act("tap Yes");
 		Assert.Same(Area("D3"), mech.GetNutsGrid());
+	}
+
+	// A unit dragged from the hand onto its entry, held by the enemy, attacks it alone and, winning, advances into it.
+	[Fact]
+	public void HandUnitAttacksIntoItsOccupiedEntryAndAdvances()
+	{
+		ToAlliedCombat(Phase.AMERICAN_DRAW_AND_REINFORCEMENT);
+		Act("tap Units");
+		Card card = Decks.alliedHandGrid.cards.OfType<Card>().First(c => c.isUnit && c.data.mechanized);
+		Nuts_GridPosition entry = Board.getNutsGrid((int)card.data.entryPoint.x, (int)card.data.entryPoint.y);
+		Units(entry.name, true).ForEach(c => Board.PlaceCard(c, Area("D4")));
+		Board.PlaceCard(Units("E3", false).Single(), entry);
+		entry.reinforcedToThisTurn = false;
+		card.EvaluateIsPlaceable(true);
+		Act("drag " + card.name + " to " + entry.name);
+		Act("tap Yes");
+		Assert.Equal(new object[] { card }, Asm.currentAttackers);
+		Act("tap Full Assault");
+		CommitArmour(true);
+		UnityEngine.Random.Generator = new Dice(6);
+		Fight();
+		Act("tap " + card.name);
+		Act("tap Event Commit");
+		Assert.Same(entry, card.GetNutsGrid());
+		Assert.False(card.inEventPanel);
+	}
+
+	// A coordinated attack from two areas (a famous general's division in F3 brings in E4): units of both areas are
+	// picked, the first Commit opens the attack type, and the combat runs.
+	[Fact]
+	public void CoordinatedAttackFromTwoAreas()
+	{
+		ToAlliedCombat();
+		Card a = Units("F3", true).Single(), b = Units("E4", true).Single();
+		Card general = Event("Famous General: Gavin");
+		general.eventData.playOn = EventCardData.PlayOn.Division;
+		Board.PlayFamousGeneralCard(general, a.data.division);
+		OpenAttack("F3", "E3", a, b);
+		Assert.True(Asm.coordinatedCombatSetupUnits.activeSelf);
+		Assert.Equal(new object[] { a, b }, Asm.currentAttackers);
+		Act("tap Commit");
+		Assert.True(Asm.coordinatedCombatSetupType.activeSelf);
+		Act("tap Coordinated Full Assault");
+		CommitArmour(true, "Coordinated Commit Armor");
+		Assert.Equal((a.GetArmor() + b.GetArmor()).ToString(), Asm.attackerArmorLabel.text);
+		UnityEngine.Random.Generator = new Dice(6);
+		Fight();
+		Assert.Empty(Units("E3", false));
+	}
+
+	// Attacks as the German AI sets them up: E3 and F2 (3 infantry) against F3, then against E4.
+	static string GermanInfantryAgainst(string area)
+	{
+		List<object> germans = new List<object>(Units("E3", false).Concat(Units("F2", false)));
+		Asm.combatAnalysis.ShowPanel(false, false, new List<object>(Units(area, true)), germans, Area(area), null, null, null, false);
+		Asm.SetupPanel();
+		Asm.AddAttackers(germans);
+		return Asm.attackerInfantryLabel.text;
+	}
+
+	// Fortified Position halves the German infantry attacking its area, and only there.
+	[Fact]
+	public void FortifiedPositionHalvesGermanInfantryOnlyWhereItStands()
+	{
+		ToAlliedCombat();
+		Area("F3").gridPosition.AddCardToArea(Event("Fortified Position"));
+		Assert.Equal("2", GermanInfantryAgainst("F3"));
+		Assert.Equal("3", GermanInfantryAgainst("E4"));
+	}
+
+	// The human's Friendly Fire, played in the event interrupt of a German attack, leaves the hand.
+	[Fact]
+	public void FriendlyFireLeavesTheHand()
+	{
+		ToAlliedCombat(Phase.GERMAN_COMBAT);
+		Card friendlyFire = Event("Friendly Fire");
+		Decks.alliedHandGrid.AddCardToArea(friendlyFire);
+		GermanInfantryAgainst("F3");
+		Asm.EventInterrupt();
+		friendlyFire.EventCardSelection(Units("E3", false).Single());
+		Assert.DoesNotContain(friendlyFire, Decks.alliedHandGrid.cards);
 	}
 }
