@@ -77,7 +77,7 @@ public class AITests : IDisposable
 	[InlineData(false)]
 	public void AIPlaysItsPhasesAndHandsBack(bool aiAllied)
 	{
-		UnityEngine.Random.Generator = new System.Random(3);
+		UnityEngine.Random.Generator = new System.Random(2);
 		GameSetupData.setupAlliedAI = aiAllied;
 		Play.Scene("Game");
 		Act("tap Objectives");

@@ -117,12 +117,13 @@ public class EventTests : IDisposable
 		Assert.Same(card, unit.cardModifier.statModifiers.Single().sourceCard);
 	}
 
-	// Job 15: Mud, played by the user in the German draw (anywhere on the map, confirmed), turns the weather to mud, and
-	// German mechanised units then get one move instead of two.
+	// Job 15: Mud, played by the user in the German draw (anywhere on the map, confirmed) once the weather has cleared
+	// (as Weather Clears leaves it), turns the weather to mud, and German mechanised units then get one move instead of two.
 	[Fact]
 	public void MudPlayedByTheUserSlowsMechanisedUnits()
 	{
 		Card mud = NewGameHolding("Mud");
+		Weather.SetWeatherClear(true);
 		Next();
 		Assert.Equal(Phase.GERMAN_DRAW_AND_REINFORCEMENT, Gpm.phase);
 		Assert.True(mud.allowed);
@@ -140,8 +141,9 @@ public class EventTests : IDisposable
 		Assert.Equal(1, panzer.movesThisTurn);
 	}
 
-	// Weather cards play themselves when their phase comes and they would change the weather: the German AI's Foul
-	// Weather from its fan, then the user's Weather Clears from the hand; while it is foul, Mud's precondition refuses it.
+	// Weather cards play themselves when their phase comes and they would change the weather: in the foul weather of the
+	// start (where Mud's precondition refuses it) the German AI keeps its Foul Weather, the user's Weather Clears plays
+	// from the hand, and the AI's Foul Weather then plays from its fan.
 	[Fact]
 	public void WeatherCardsPlayThemselves()
 	{
@@ -149,14 +151,16 @@ public class EventTests : IDisposable
 		DrawFirst(Decks.opponentDeckGrid, "Foul Weather", Next);
 		Card foul = EventIn(Decks.axisHandGrid, "Foul Weather");
 		NextTo(Phase.GERMAN_MOVEMENT);
-		Assert.False(Weather.WeatherClear);
 		Assert.Equal("icon_event_foulweather", Weather.weatherIndicator.spriteName);
-		Assert.True(foul == null);
+		Assert.Contains(foul, Decks.axisHandGrid.cards);
 		Assert.False(Allows("currentWeather(FOUL) == 0"));
 		NextTo(Phase.AMERICAN_MOVEMENT);
 		Assert.True(Weather.WeatherClear);
 		Assert.Contains("Weather Clear", Weather.weatherIndicator.GetComponent<SideTooltip>().tooltipText.text);
 		Assert.True(clears == null);
+		NextTo(Phase.GERMAN_MOVEMENT);
+		Assert.False(Weather.WeatherClear);
+		Assert.True(foul == null);
 	}
 
 	// Fuel Shortage, played by the user on a German division (picked in the division choice), makes its mech units foot
@@ -272,9 +276,9 @@ public class EventTests : IDisposable
 		Assert.True(Allows("locationRow() >= 3", out grids, out cards));
 		Assert.Equal(Board.activeGrids.Where(g => g.y >= 3), grids);
 
-		Assert.False(Allows("currentWeather(FOUL) == 1"));
-		Weather.SetWeatherClear(false);
 		Assert.True(Allows("currentWeather(FOUL) == 1"));
+		Weather.SetWeatherClear(true);
+		Assert.False(Allows("currentWeather(FOUL) == 1"));
 
 		AttackSetupManager attack = UnityEngine.Object.FindObjectOfType<AttackSetupManager>();
 		attack.isAttackAllied = true;
@@ -282,20 +286,22 @@ public class EventTests : IDisposable
 		Assert.True(Allows("attackDivisionCount(ALLIED) == 2"));
 	}
 
-	// Weather: foul weather ends mud and keeps it off; fog lies on one area (where currentWeather(FOGGY) holds), lifts
-	// there, and clears everywhere when the German draw ends.
+	// Weather: foul at the start, which keeps mud off; mud lies on clear weather, and foul weather ends it; fog lies on
+	// one area (where currentWeather(FOGGY) holds), lifts there, and clears everywhere when the German draw ends.
 	[Fact]
 	public void WeatherRules()
 	{
 		NewGameHolding("Mud");
 		Next();
+		Assert.False(Weather.WeatherClear);
+		Weather.PlayMud();
+		Assert.False(Weather.mud);
+		Weather.SetWeatherClear(true);
 		Weather.PlayMud();
 		Assert.True(Weather.mud);
 		Weather.SetWeatherClear(false);
 		Assert.False(Weather.mud);
 		Assert.Equal("icon_event_foulweather", Weather.weatherIndicator.spriteName);
-		Weather.PlayMud();
-		Assert.False(Weather.mud);
 
 		List<Nuts_GridPosition> grids;
 		List<object> cards;

@@ -292,7 +292,7 @@ public class GameTests : IDisposable
 		GameObject weather = GameObject.Find("Weather");
 		weather.SendMessage("OnPress", true);
 		Assert.True(weather.GetComponent<SideTooltip>().panel.activeSelf);
-		Assert.Contains("Weather Clear", weather.GetComponent<SideTooltip>().tooltipText.text);
+		Assert.Contains("Foul Weather", weather.GetComponent<SideTooltip>().tooltipText.text);
 	}
 
 	// Cohesion roll: passes at or under cohesion - (hits - 1); a 1 always passes, a 6 always fails unless ignored.
