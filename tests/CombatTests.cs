@@ -176,7 +176,7 @@ public class CombatTests : IDisposable
 
 	// F3's infantry (3 infantry, 1 armour, no Allied artillery on day 1) against F2's panzers (1 infantry, 4 armour, +1 in
 	// F2's forest): an assault fights with all three, armour kept back counts 0 and halves the defender's, a bombardment
-	// fights with artillery only. A river halves the attacker's total infantry, armour committed or not.
+	// fights with artillery only. A river halves the attacker's total infantry, armour committed or not. Cancel ends it.
 	[Theory]
 	[InlineData(true, true, false, 3, 1, 1, 5)]
 	[InlineData(true, false, false, 3, 0, 1, 2)]
@@ -196,6 +196,8 @@ public class CombatTests : IDisposable
 		Assert.Equal(new[] { 0, infantry, armor }, new[] { artillery, inf, arm });
 		Asm.CalculateTotalDefenderNumbers(Asm.defendingCardsList, assault, armour, false, out artillery, out inf, out arm);
 		Assert.Equal(new[] { 0, defenderInfantry, defenderArmor }, new[] { artillery, inf, arm });
+		Act("tap Cancel Combat");
+		Assert.Equal(Type.Complete, Asm.currentType);
 	}
 
 	[Fact]
