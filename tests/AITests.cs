@@ -1,64 +1,25 @@
 // The AI opponent (job 16) in the Game scene as the start builds it, on a seeded die, with the AI on either side; then
 // the decisions it rests on (reference ai.md, section 6), on the scene's board cleared of units.
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
-using UnityEngine;
-using Xunit;
-using Phase = GamePhaseManager.GamePhase;
 
-public class AITests : IDisposable
+public class AITests : GameTest
 {
-	readonly System.Random dice = UnityEngine.Random.Generator;
-
-	// A die that always shows the same face (Random.Range(1, 7) is the game's d6).
-	class FixedDie : System.Random
-	{
-		readonly int face;
-		public FixedDie(int face) { this.face = face; }
-		public override int Next(int min, int max) { return max == 7 ? face : min; }
-	}
-
-	public void Dispose()
-	{
-		UnityEngine.Random.Generator = dice;
-		GameSetupData.setupAlliedAI = false;
-	}
-
-	static GamePhaseManager Gpm { get { return UnityEngine.Object.FindObjectOfType<GamePhaseManager>(); } }
-	static GameGridManager Board { get { return UnityEngine.Object.FindObjectOfType<GameGridManager>(); } }
-	static DeckManagers Decks { get { return UnityEngine.Object.FindObjectOfType<DeckManagers>(); } }
-	static AttackSetupManager Combat { get { return UnityEngine.Object.FindObjectOfType<AttackSetupManager>(); } }
-
-	static void Act(string line)
+	// An act and the frames after it (the AI's turns take longer).
+	protected override void Act(string line)
 	{
 		Host.Act(line);
 		Host.Settle(300);
 	}
 
-	static List<Card> Units(bool allied)
-	{
-		return Board.activeGrids.SelectMany(g => g.gridPosition.cards.OfType<Card>()).Where(c => c.isUnit && c.data.isAllied == allied).ToList();
-	}
-
-	static Nuts_GridPosition Area(string name)
-	{
-		return Board.grids.First(g => g.name == name);
-	}
-
 	// The human's side of a phase change: Next (confirming its prompt), the steps of a combat the AI opened (commit,
 	// hits done), and the cohesion checks that hold Next back.
-	static void Next()
+	protected override void Next()
 	{
-		Act("tap Next");
-		if (GameObject.Find("Confirm Dialog") != null)
+		base.Next();
+		for (int i = 0; i < 20 && Asm.combatSetup.activeSelf && Asm.currentType != AttackSetupManager.Type.Complete; i++)
 		{
-			Act("tap Yes");
-		}
-		for (int i = 0; i < 20 && Combat.combatSetup.activeSelf && Combat.currentType != AttackSetupManager.Type.Complete; i++)
-		{
-			Act(Combat.commitButton.gameObject.activeSelf ? "tap Commit" : "tap Hits Done");
+			Act(Asm.commitButton.gameObject.activeSelf ? "tap Commit" : "tap Hits Done");
 		}
 		if (!Gpm.nextPhaseButton.isEnabled && GameObject.Find("Check Cohesion") != null)
 		{
@@ -77,10 +38,8 @@ public class AITests : IDisposable
 	[InlineData(false)]
 	public void AIPlaysItsPhasesAndHandsBack(bool aiAllied)
 	{
-		UnityEngine.Random.Generator = new System.Random(2);
 		GameSetupData.setupAlliedAI = aiAllied;
-		Play.Scene("Game");
-		Act("tap Objectives");
+		NewGame(2);
 		GameSetupManager setup = UnityEngine.Object.FindObjectOfType<GameSetupManager>();
 		while (setup.panel.activeSelf)
 		{
@@ -121,7 +80,7 @@ public class AITests : IDisposable
 		}
 		Assert.True(bait.hits > 0);
 		Card hit = Units(true).First(c => c.hits > 0);
-		UnityEngine.Random.Generator = new FixedDie(6);
+		UnityEngine.Random.Generator = new Dice(6);
 		while (Gpm.phase != Phase.AMERICAN_DRAW_AND_REINFORCEMENT)
 		{
 			Next();

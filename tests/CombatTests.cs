@@ -1,35 +1,9 @@
 // Combat (job 13) in the Game scene as the start builds it: a human attack from the user's taps to its result, and the
 // rules it rests on (attacker limits, assault against bombardment, hit assignment with Undo, terrain absorption, blitz).
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using UnityEngine;
-using Xunit;
-using Phase = GamePhaseManager.GamePhase;
 using Type = AttackSetupManager.Type;
 
-public class CombatTests : IDisposable
+public class CombatTests : GameTest
 {
-	// A die that shows the given faces, then always the last one (Random.Range(1, 7) is the game's d6).
-	class Dice : System.Random
-	{
-		readonly Queue<int> faces;
-		int face;
-		public Dice(params int[] faces) { this.faces = new Queue<int>(faces); face = faces.Last(); }
-		public override int Next(int min, int max) { return max != 7 ? min : faces.Count > 0 ? faces.Dequeue() : face; }
-	}
-
-	readonly System.Random dice = UnityEngine.Random.Generator;
-
-	public void Dispose()
-	{
-		UnityEngine.Random.Generator = dice;
-	}
-
-	static AttackSetupManager Asm { get { return UnityEngine.Object.FindObjectOfType<AttackSetupManager>(); } }
-	static GameGridManager Board { get { return UnityEngine.Object.FindObjectOfType<GameGridManager>(); } }
-	static DeckManagers Decks { get { return UnityEngine.Object.FindObjectOfType<DeckManagers>(); } }
-
 	// An event card of that name, made by the decks as they deal one.
 	static Card Event(string name, string id = "T")
 	{
@@ -37,42 +11,16 @@ public class CombatTests : IDisposable
 			statModifierToPlay = new Stat_Modifier { sourceCardID = id } }, Decks.sceneParent);
 	}
 
-	static void Act(string line)
-	{
-		Host.Act(line);
-		Host.Settle(120);
-	}
-
-	static Nuts_GridPosition Area(string name)
-	{
-		return Board.grids.First(g => g.name == name);
-	}
-
-	static List<Card> Units(string area, bool allied)
-	{
-		return Area(area).gridPosition.cards.OfType<Card>().Where(c => c.isUnit && c.data.isAllied == allied).ToList();
-	}
-
 	// A new game (seed 3) played by Next to the Allied combat: Allied units stand in F3 and E4, next to the German
 	// airborne unit in E3.
-	static void ToAlliedCombat(Phase phase = Phase.AMERICAN_COMBAT)
+	void ToAlliedCombat(Phase phase = Phase.AMERICAN_COMBAT)
 	{
-		UnityEngine.Random.Generator = new System.Random(3);
-		Play.Scene("Game");
-		Act("tap Objectives");
-		for (int i = 0; i < 12 && UnityEngine.Object.FindObjectOfType<GamePhaseManager>().phase != phase; i++)
-		{
-			Act("tap Next");
-			if (GameObject.Find("Confirm Dialog") != null)
-			{
-				Act("tap Yes");
-			}
-		}
-		Assert.Equal(phase, UnityEngine.Object.FindObjectOfType<GamePhaseManager>().phase);
+		NewGame();
+		NextTo(phase, 12);
 	}
 
 	// The taps that open an attack from one area into another and pick its units.
-	static void OpenAttack(string from, string into, params Card[] attackers)
+	void OpenAttack(string from, string into, params Card[] attackers)
 	{
 		Act("tap " + from);
 		Act("tap " + into);
@@ -84,7 +32,7 @@ public class CombatTests : IDisposable
 	}
 
 	// The armour toggle flips its shown state; the commitment is the game's (kept from the last combat).
-	static void CommitArmour(bool commit, string toggle = "Commit Armor")
+	void CommitArmour(bool commit, string toggle = "Commit Armor")
 	{
 		for (int i = 0; i < 2 && Asm.isCommitArmor != commit; i++)
 		{
@@ -94,7 +42,7 @@ public class CombatTests : IDisposable
 	}
 
 	// Commit, place hits and go on until the combat is over.
-	static void Fight()
+	void Fight()
 	{
 		for (int i = 0; i < 12 && Asm.currentType != Type.Complete; i++)
 		{
@@ -161,8 +109,7 @@ public class CombatTests : IDisposable
 	public void AttackerSelectionLimits(int[] chosen, int next, bool allowed)
 	{
 		ToAlliedCombat();
-		List<Card> germans = Board.activeGrids.SelectMany(g => g.gridPosition.cards.OfType<Card>())
-			.Where(c => c.isUnit && !c.data.isAllied && !c.data.isArtilleryUnit).ToList();
+		List<Card> germans = Units(false).Where(c => !c.data.isArtilleryUnit).ToList();
 		Asm.combatAnalysis.ShowPanel(false, false, new List<object>(Units("F3", true)), new List<object>(germans), Area("F3"), null, null, null, false);
 		Asm.SetupPanel();
 		foreach (int division in chosen)

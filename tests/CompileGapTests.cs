@@ -1,8 +1,5 @@
 // Rules that the compile-gap mends touch: the merged CardData read from XML, and the one-argument IsBlocked.
 using System.IO;
-using System.Linq;
-using UnityEngine;
-using Xunit;
 
 public class CompileGapTests
 {

@@ -1,55 +1,13 @@
 // Event cards (job 14) and map effects (job 15) in the Game scene as the start builds it (human Allied, German AI), played
 // through the user's acts on the shipped card data; then the card-rule expressions and preconditions they rest on.
 using System;
-using System.Collections.Generic;
-using System.Linq;
-using UnityEngine;
-using Xunit;
-using Phase = GamePhaseManager.GamePhase;
 
-public class EventTests : IDisposable
+public class EventTests : GameTest
 {
 	// A draw that takes the first card of the deck (Random.Range(0, n) gives 0).
 	class FirstPick : System.Random
 	{
 		public override int Next(int min, int max) { return min; }
-	}
-
-	readonly System.Random dice = UnityEngine.Random.Generator;
-
-	public void Dispose()
-	{
-		UnityEngine.Random.Generator = dice;
-		GameSetupData.setupAlliedAI = false;
-	}
-
-	static GamePhaseManager Gpm { get { return UnityEngine.Object.FindObjectOfType<GamePhaseManager>(); } }
-	static GameGridManager Board { get { return UnityEngine.Object.FindObjectOfType<GameGridManager>(); } }
-	static DeckManagers Decks { get { return UnityEngine.Object.FindObjectOfType<DeckManagers>(); } }
-	static WeatherManager Weather { get { return UnityEngine.Object.FindObjectOfType<WeatherManager>(); } }
-
-	static void Act(string line)
-	{
-		Host.Act(line);
-		Host.Settle(120);
-	}
-
-	static void Next()
-	{
-		Act("tap Next");
-		if (GameObject.Find("Confirm Dialog") != null)
-		{
-			Act("tap Yes");
-		}
-	}
-
-	static void NextTo(Phase phase)
-	{
-		for (int i = 0; i < 10 && Gpm.phase != phase; i++)
-		{
-			Next();
-		}
-		Assert.Equal(phase, Gpm.phase);
 	}
 
 	// The deal or draw that ACT starts takes the named card from the top of DECK first.
@@ -64,7 +22,7 @@ public class EventTests : IDisposable
 	}
 
 	// A new game (seeded die) with the named Allied event in the first hand.
-	static Card NewGameHolding(string eventName)
+	Card NewGameHolding(string eventName)
 	{
 		UnityEngine.Random.Generator = new System.Random(3);
 		Play.Scene("Game");
@@ -77,19 +35,12 @@ public class EventTests : IDisposable
 		return area.cards.OfType<Card>().First(c => !c.isUnit && c.eventData.name == name);
 	}
 
-	static List<Card> Units(Nuts_GridPosition grid, bool allied)
-	{
-		return grid.gridPosition.cards.OfType<Card>().Where(c => c.isUnit && c.data.isAllied == allied).ToList();
-	}
-
 	// Job 14: a battalion card drawn in the Allied draw highlights the areas of Allied units only; dropped on one, the
 	// user picks a unit there, which gains +1 armour and keeps the card with it.
 	[Fact]
 	public void BattalionCardPlayedOnAUnitRaisesItsArmour()
 	{
-		UnityEngine.Random.Generator = new System.Random(3);
-		Play.Scene("Game");
-		Act("tap Objectives");
+		NewGame();
 		NextTo(Phase.GERMAN_COMBAT);
 		DrawFirst(Decks.playerDeckGrid, "737th Tank Battalion", () => NextTo(Phase.AMERICAN_DRAW_AND_REINFORCEMENT));
 		Card card = EventIn(Decks.alliedHandGrid, "737th Tank Battalion");
@@ -127,7 +78,7 @@ public class EventTests : IDisposable
 		Next();
 		Assert.Equal(Phase.GERMAN_DRAW_AND_REINFORCEMENT, Gpm.phase);
 		Assert.True(mud.allowed);
-		Card panzer = Board.activeGrids.SelectMany(g => Units(g, false)).First(c => c.data.mechanized);
+		Card panzer = Units(false).First(c => c.data.mechanized);
 		panzer.ResetMovement();
 		Assert.Equal(2, panzer.movesThisTurn);
 
@@ -280,7 +231,7 @@ public class EventTests : IDisposable
 		Weather.SetWeatherClear(true);
 		Assert.False(Allows("currentWeather(FOUL) == 1"));
 
-		AttackSetupManager attack = UnityEngine.Object.FindObjectOfType<AttackSetupManager>();
+		AttackSetupManager attack = Asm;
 		attack.isAttackAllied = true;
 		attack.currentAttackers.AddRange(onBoard.Where(c => c.isAllied).GroupBy(c => c.data.division).Take(2).Select(g => g.First()));
 		Assert.True(Allows("attackDivisionCount(ALLIED) == 2"));
@@ -328,7 +279,7 @@ public class EventTests : IDisposable
 		Card fogLifts = EventIn(Decks.alliedHandGrid, "Fog Lifts Suddenly!");
 		Nuts_GridPosition area = Board.activeGrids.First(g => g.gridPosition.cards.OfType<Card>().Any(c => c.isUnit && c.isAllied));
 		Weather.PlaceHeavyFog(area, new GameObject("Fog Indicator"));
-		AttackSetupManager attack = UnityEngine.Object.FindObjectOfType<AttackSetupManager>();
+		AttackSetupManager attack = Asm;
 		attack.defendingNutsGrid = area;
 		attack.defendingCardsList = new List<object>(Units(area, true));
 		Gpm.phase = Phase.GERMAN_COMBAT;

@@ -1,24 +1,8 @@
 // The Game scene as the start builds it (GameSetupData's defaults: North map, human Allied, German AI), played through
 // the user's acts (taps, drags, Next) on the shipped card data, and the rules those jobs rest on.
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using UnityEngine;
-using Xunit;
-using Phase = GamePhaseManager.GamePhase;
 
-public class GameTests : IDisposable
+public class GameTests : GameTest
 {
-	// A die that always shows the same face (Random.Range(1, 7) is the game's d6).
-	class FixedDie : System.Random
-	{
-		readonly int face;
-		public FixedDie(int face) { this.face = face; }
-		public override int Next(int min, int max) { return max == 7 ? face : min; }
-	}
-
-	readonly System.Random dice = UnityEngine.Random.Generator;
-
 	// A new game as the menus leave it by default, whatever an earlier test chose.
 	public GameTests()
 	{
@@ -31,62 +15,20 @@ public class GameTests : IDisposable
 		AnimationSpeed.animMultiplier = 0.5f;
 	}
 
-	public void Dispose()
+	public override void Dispose()
 	{
-		UnityEngine.Random.Generator = dice;
-		GameSetupData.setupAlliedAI = false;
+		base.Dispose();
 		GameSetupData.randomiseAxisSetup = false;
 	}
 
-	static GamePhaseManager Gpm { get { return UnityEngine.Object.FindObjectOfType<GamePhaseManager>(); } }
-	static GameGridManager Board { get { return UnityEngine.Object.FindObjectOfType<GameGridManager>(); } }
-	static DeckManagers Decks { get { return UnityEngine.Object.FindObjectOfType<DeckManagers>(); } }
-
-	static void Act(string line)
-	{
-		Host.Act(line);
-		Host.Settle(120);
-	}
-
-	// A new game on a seeded die, its objectives panel closed (which sets up and deals).
-	static void NewGame(int seed = 3)
-	{
-		UnityEngine.Random.Generator = new System.Random(seed);
-		Play.Scene("Game");
-		Act("tap Objectives");
-	}
-
-	// Next, after the cohesion checks a cohesion phase asks for, confirming the "remaining actions" prompt when it comes.
-	static void Next()
+	// Next after the cohesion checks a cohesion phase asks for.
+	protected override void Next()
 	{
 		if (GameObject.Find("Check Cohesion") != null)
 		{
 			Act("tap Check Cohesion");
 		}
-		Act("tap Next");
-		if (GameObject.Find("Confirm Dialog") != null)
-		{
-			Act("tap Yes");
-		}
-	}
-
-	static void NextTo(Phase phase)
-	{
-		for (int i = 0; i < 10 && Gpm.phase != phase; i++)
-		{
-			Next();
-		}
-		Assert.Equal(phase, Gpm.phase);
-	}
-
-	static List<Card> Units(Nuts_GridPosition grid, bool allied)
-	{
-		return grid.gridPosition.cards.OfType<Card>().Where(c => c.isUnit && c.data.isAllied == allied).ToList();
-	}
-
-	static Nuts_GridPosition Area(string name)
-	{
-		return Board.grids.First(g => g.name == name);
+		base.Next();
 	}
 
 	// Job 8: the cards come from the XML, the Allied start units and terrain stand on the board, the AI picks the German
@@ -95,8 +37,8 @@ public class GameTests : IDisposable
 	public void NewGameDealsAndPlacesTheStartUnits()
 	{
 		NewGame();
-		Assert.All(new[] { "D0", "E0", "F0" }, name => Assert.Equal(5, Units(Area(name), false).Count));
-		List<Card> allied = Board.activeGrids.SelectMany(g => Units(g, true)).ToList();
+		Assert.All(new[] { "D0", "E0", "F0" }, name => Assert.Equal(5, Units(name, false).Count));
+		List<Card> allied = Units(true);
 		Assert.NotEmpty(allied);
 		Assert.All(allied, card => Assert.Same(card.GetGridPos(), card.GetNutsGrid().gridPosition));
 		Assert.Contains(Board.activeGrids, g => g.gridPosition.cards.OfType<TerrainCardData>().Any());
@@ -118,7 +60,7 @@ public class GameTests : IDisposable
 			offered.ForEach(card => Act("tap " + card.name));
 			Assert.NotNull(GameObject.Find("Continue"));
 			Act("tap Continue");
-			Assert.Equal(offered, Units(Area(column), false));
+			Assert.Equal(offered, Units(column, false));
 		}
 		Assert.NotEmpty(Decks.axisHandGrid.cards);
 	}
@@ -176,12 +118,12 @@ public class GameTests : IDisposable
 	{
 		NewGame();
 		NextTo(Phase.GERMAN_COMBAT);
-		Card unit = Board.activeGrids.SelectMany(g => Units(g, true)).First();
+		Card unit = Units(true).First();
 		unit.AddHit(false, false);
 		Next();
 		Assert.Equal(Phase.AMERICAN_COHESION, Gpm.phase);
 		Assert.False(Gpm.nextPhaseButton.isEnabled);
-		UnityEngine.Random.Generator = new FixedDie(6);
+		UnityEngine.Random.Generator = new Dice(6);
 		Act("tap Check Cohesion");
 		Assert.True(unit.cohesionFailed);
 		Assert.True(Gpm.nextPhaseButton.isEnabled);
@@ -195,19 +137,18 @@ public class GameTests : IDisposable
 	public void FirstDayInfantryEliminatedByTheHumanReforms()
 	{
 		NewGame();
-		Card card = Board.activeGrids.SelectMany(g => Units(g, true)).First(c => c.data.isInfantry && c.GetNutsGrid().y < 5);
+		Card card = Units(true).First(c => c.data.isInfantry && c.GetNutsGrid().y < 5);
 		Nuts_GridPosition entry = card.GetNutsGrid();
-		AttackSetupManager combat = UnityEngine.Object.FindObjectOfType<AttackSetupManager>();
-		combat.defendingCardsList = new List<object> { card };
-		combat.defendingNutsGrid = entry;
-		HitManager hits = combat.hitAssignScreen;
+		Asm.defendingCardsList = new List<object> { card };
+		Asm.defendingNutsGrid = entry;
+		HitManager hits = Asm.hitAssignScreen;
 		hits.Setup(0, new List<object> { card }, hits.previousGrid, "");
 		hits.cardsToDestroy.Add(card);
 		hits.Close();
 		Assert.Same(Board.deadCards, card.GetGridPos());
 		Assert.Contains(card, Gpm.alliedInfantryEliminatedFirstTurn);
 		NextTo(Phase.GERMAN_COMBAT);
-		UnityEngine.Random.Generator = new FixedDie(1);
+		UnityEngine.Random.Generator = new Dice(1);
 		Next();
 		Assert.Equal(Phase.AMERICAN_DRAW_AND_REINFORCEMENT, Gpm.phase);
 		Assert.Same(entry.gridBelow, card.GetNutsGrid());
@@ -237,7 +178,7 @@ public class GameTests : IDisposable
 	{
 		NewGame();
 		NextTo(Phase.AMERICAN_MOVEMENT);
-		Card card = Board.activeGrids.SelectMany(g => Units(g, true)).First(c => c.allowed);
+		Card card = Units(true).First(c => c.allowed);
 		Gpm.UpdateNextTurnStatus();
 		Assert.False(Gpm.nextPhaseHighlight.activeSelf);
 		Nuts_GridPosition from = card.GetNutsGrid();
@@ -306,10 +247,10 @@ public class GameTests : IDisposable
 	public void CohesionRoll(int cohesion, int hits, int roll, bool ignoreSix, bool passes)
 	{
 		Play.Scene("Game");
-		Card card = Board.activeGrids.SelectMany(g => Units(g, true)).First();
+		Card card = Units(true).First();
 		card.data.cohesion = cohesion;
 		card.hits = hits;
-		UnityEngine.Random.Generator = new FixedDie(roll);
+		UnityEngine.Random.Generator = new Dice(roll);
 		Assert.Equal(passes, CohesionCheck.DoCheck(card, ignoreSix));
 	}
 
@@ -320,7 +261,7 @@ public class GameTests : IDisposable
 	public void BlockingRules()
 	{
 		NewGame();
-		Card allied = Board.activeGrids.SelectMany(g => Units(g, true)).First();
+		Card allied = Units(true).First();
 		Nuts_GridPosition german = Area("D0");
 		Nuts_GridPosition.BlockType blocked;
 		german.IsBlocked(allied, false, out blocked, false);
@@ -330,7 +271,7 @@ public class GameTests : IDisposable
 		german.IsBlocked(allied, true, out blocked, false);
 		Assert.Equal(Nuts_GridPosition.BlockType.OTHER, blocked);
 
-		Card mech = Units(Area("E0"), false).First(c => c.data.mechanized);
+		Card mech = Units("E0", false).First(c => c.data.mechanized);
 		Nuts_GridPosition river = Board.activeGrids.First(g => g.gridPosition.cards.Count == 0);
 		Assert.False(river.IsBlocked(mech, false, false));
 		river.AddTerrainToArea(new TerrainCardData { name = "River", terrainType = TerrainModifier.TerritoryType.RIVER });

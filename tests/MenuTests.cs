@@ -1,28 +1,19 @@
 // The intro, the menus and the more-games page as the start builds them, played through the user's acts, and the rules
 // those jobs rest on. Each test leaves the setup choices (statics carried into the Game scene) and the proxy as it found them.
-using System;
-using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Reflection;
-using UnityEngine;
-using Xunit;
 
-public class MenuTests : IDisposable
+public class MenuTests : GameTest
 {
 	readonly IWebProxy proxy = HttpClient.DefaultProxy;
 
-	public void Dispose()
+	public override void Dispose()
 	{
-		GameSetupData.setupAlliedAI = GameSetupData.setupPlayAsSouth = GameSetupData.randomiseAxisSetup = false;
+		base.Dispose();
+		GameSetupData.setupPlayAsSouth = GameSetupData.randomiseAxisSetup = false;
 		GameSetupData.setupPlayAsNorth = true;
 		HttpClient.DefaultProxy = WebRequest.DefaultWebProxy = proxy;
-	}
-
-	static void Act(string line)
-	{
-		Host.Act(line);
-		Host.Settle(120);
 	}
 
 	static bool Shown(string name)
@@ -81,9 +72,9 @@ public class MenuTests : IDisposable
 		Act("tap Axis");
 		Act("tap Randomised Start");
 		Act("tap Objectives");
-		Assert.Equal(new[] { 5, 5, 5 }, UnityEngine.Object.FindObjectOfType<GameGridManager>().grids.Skip(3).Take(3).Select(a => a.gridPosition.cards.Count));
+		Assert.Equal(new[] { 5, 5, 5 }, Board.grids.Skip(3).Take(3).Select(a => a.gridPosition.cards.Count));
 		Act("tap Next");
-		Assert.Equal(GamePhaseManager.GamePhase.GERMAN_DRAW_AND_REINFORCEMENT, UnityEngine.Object.FindObjectOfType<GamePhaseManager>().phase);
+		Assert.Equal(Phase.GERMAN_DRAW_AND_REINFORCEMENT, Gpm.phase);
 	}
 
 	// Job 4: the map radio buttons and the side cards set the choices carried into the game; a held tooltip shows.

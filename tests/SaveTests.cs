@@ -1,57 +1,26 @@
 // Settings, save slots, load and resume through the Menus and Game scenes that the start builds, and the save rules.
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using UnityEngine;
-using Xunit;
-using Phase = GamePhaseManager.GamePhase;
 
-public class SaveTests : IDisposable
+public class SaveTests : GameTest
 {
-	readonly System.Random dice = UnityEngine.Random.Generator;
 	readonly float speed = AnimationSpeed.animMultiplier;
 
 	// The statics a load or a settings change leaves behind are put back to their start values for the next test.
-	public void Dispose()
+	public override void Dispose()
 	{
-		UnityEngine.Random.Generator = dice;
+		base.Dispose();
 		GameSetupData.loadFromSave = false;
 		GameSetupData.soundOn = GameSetupData.musicOn = GameSetupData.endTurnOn = true;
 		GameSetupData.animChoice = 1;
 		AnimationSpeed.animMultiplier = speed;
 	}
 
-	static GamePhaseManager Gpm { get { return UnityEngine.Object.FindObjectOfType<GamePhaseManager>(); } }
-	static GameGridManager Board { get { return UnityEngine.Object.FindObjectOfType<GameGridManager>(); } }
-	static DeckManagers Decks { get { return UnityEngine.Object.FindObjectOfType<DeckManagers>(); } }
 	static MenuManager Menu { get { return UnityEngine.Object.FindObjectOfType<MenuManager>(); } }
 
 	// An act and the frames after it (twice: a level load at the end of the frames needs one more for the new scene's Start).
-	static void Act(string line)
+	protected override void Act(string line)
 	{
-		Host.Act(line);
+		base.Act(line);
 		Host.Settle(120);
-		Host.Settle(120);
-	}
-
-	static void NewGame()
-	{
-		UnityEngine.Random.Generator = new System.Random(3);
-		Play.Scene("Game");
-		Act("tap Objectives");
-	}
-
-	static void NextTo(Phase phase)
-	{
-		for (int i = 0; i < 10 && Gpm.phase != phase; i++)
-		{
-			Act("tap Next");
-			if (GameObject.Find("Confirm Dialog") != null)
-			{
-				Act("tap Yes");
-			}
-		}
-		Assert.Equal(phase, Gpm.phase);
 	}
 
 	static string Ids(GridPosition area)
