@@ -7,13 +7,9 @@ using UnityEngine;
 public class UniWebView : MonoBehaviour
 {
 	public delegate void LoadBeginDelegate(UniWebView webView, string loadingUrl);
-	public delegate void LoadCompleteDelegate(UniWebView webView, bool success, string errorMessage);
-	public delegate bool WebViewShouldCloseDelegate(UniWebView webView);
 	public delegate UniWebViewEdgeInsets InsetsForScreenOreitationDelegate(UniWebView webView, UniWebViewOrientation orientation);
 
 	public event LoadBeginDelegate OnLoadBegin;
-	public event LoadCompleteDelegate OnLoadComplete;
-	public event WebViewShouldCloseDelegate OnWebViewShouldClose;
 	public event InsetsForScreenOreitationDelegate InsetsForScreenOreitation;
 
 	public string url { get; set; }
@@ -26,7 +22,6 @@ public class UniWebView : MonoBehaviour
 	public void Load()
 	{
 		OnLoadBegin?.Invoke(this, url);
-		OnLoadComplete?.Invoke(this, true, null);
 		if (autoShowWhenLoadComplete)
 			Show();
 	}
@@ -45,13 +40,6 @@ public class UniWebView : MonoBehaviour
 	public void Hide()
 	{
 		isVisible = false;
-	}
-
-	// The user closing the page (the native back/close button).
-	public void Close()
-	{
-		if (OnWebViewShouldClose == null || OnWebViewShouldClose(this))
-			isVisible = false;
 	}
 
 	public void SetTransparentBackground(bool transparent) { transparentBackground = transparent; }

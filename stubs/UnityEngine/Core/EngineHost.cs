@@ -117,10 +117,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static void RunFrames(int n) { for (int i = 0; i < n; i++) Frame(); }
-
-		public static void RunSeconds(float s) { RunFrames((int)Math.Ceiling(s / DeltaTime - Epsilon)); }
-
 		public static bool Busy
 		{
 			get

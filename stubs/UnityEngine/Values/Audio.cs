@@ -4,7 +4,6 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		[field: SerializeField] public AudioClip clip { get; set; }
-		[field: SerializeField] public float volume { get; set; } = 1f;
 		[field: SerializeField] public bool loop { get; set; }
 		[field: SerializeField] public bool mute { get; set; }
 
@@ -40,10 +39,6 @@ namespace UnityEngine
 			playing = false;
 			paused = false;
 			playedBefore = 0f;
-		}
-
-		public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
-		{
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Quaternion: rotations from Euler angles or an angle and axis (Unity's Z, X, Y order), back to Euler angles, and Slerp for tweens.
+// Stand-in for the Unity engine's Quaternion: rotations from Euler angles or an angle and axis (Unity's Z, X, Y order) and Slerp for tweens.
 using System;
 
 namespace UnityEngine
@@ -27,24 +27,6 @@ namespace UnityEngine
 
 		public static Quaternion Euler(float x, float y, float z) =>
 			AngleAxis(y, new Vector3(0f, 1f, 0f)) * AngleAxis(x, new Vector3(1f, 0f, 0f)) * AngleAxis(z, new Vector3(0f, 0f, 1f));
-
-		public Vector3 eulerAngles
-		{
-			get
-			{
-				float sx = 2f * (w * x - y * z);
-				float ex = Math.Abs(sx) >= 1f ? (float)Math.CopySign(Math.PI / 2, sx) : (float)Math.Asin(sx);
-				float ey = (float)Math.Atan2(2f * (w * y + x * z), 1f - 2f * (x * x + y * y));
-				float ez = (float)Math.Atan2(2f * (w * z + x * y), 1f - 2f * (x * x + z * z));
-				return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
-			}
-		}
-
-		static float Wrap(float deg)
-		{
-			deg %= 360f;
-			return deg < 0f ? deg + 360f : deg;
-		}
 
 		public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
 		{
