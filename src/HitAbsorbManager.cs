@@ -9,8 +9,8 @@ public class HitAbsorbManager : MonoBehaviour
 
     /// <summary>
     /// Shows the first total indicators and hides the rest; of those shown, the first absorbed are
-    /// greyed out as used. A city, town or village (populated) shows populatedSpriteName, other
-    /// terrain terrainSpriteName.
+    /// greyed out as used. A city, town or village (populated) shows the town icon, other terrain
+    /// the terrain icon.
     /// </summary>
     public void UpdateAbsorbedHits(int absorbed, int total, bool populated)
     {
@@ -19,7 +19,14 @@ public class HitAbsorbManager : MonoBehaviour
             if (i < total)
             {
                 absorbIndicators[i].enabled = true;
-                absorbIndicators[i].spriteName = populated ? populatedSpriteName : terrainSpriteName;
+                if (populated)
+                {
+                    absorbIndicators[i].spriteName = "map_icon_town";
+                }
+                else
+                {
+                    absorbIndicators[i].spriteName = "map_icon_terrain";
+                }
                 absorbIndicators[i].color = i < absorbed ? Color.grey : Color.white;
             }
             else
@@ -31,7 +38,5 @@ public class HitAbsorbManager : MonoBehaviour
     }
 
     public List<UISprite> absorbIndicators;
-    public string populatedSpriteName;
-    public string terrainSpriteName;
 
 }
