@@ -1399,7 +1399,10 @@ public class Card : MonoBehaviour
           localWeatherManager.LiftFog(attackSetupManager.defendingNutsGrid);
           attackSetupManager.UpdateStats();
           GridPosition fogCardGrid = GetGridPos();
-          if (fogCardGrid != null) fogCardGrid.RemoveCardFromArea(this);
+          if (fogCardGrid != null)
+          {
+            fogCardGrid.RemoveCardFromArea(this);
+          }
           gameObject.SetActive(false);
           Destroy(gameObject);
         }
@@ -2984,7 +2987,10 @@ public class Card : MonoBehaviour
             if (attackSetupManager.inEventInterruptPanel)
             {
               GridPosition handGrid = GetGridPos();
-              if (handGrid != null) handGrid.RemoveCardFromArea(this);
+              if (handGrid != null)
+              {
+                handGrid.RemoveCardFromArea(this);
+              }
               attackSetupManager.SetCardToFriendlyFire(selectedCard, this, true);
               attackSetupManager.UpdateAttackNumbers();
               attackSetupManager.UpdateDefenderNumbers();
@@ -3001,8 +3007,6 @@ public class Card : MonoBehaviour
             }
             if (attackSetupManager.inEventInterruptPanel)
             {
-              GridPosition handGrid = GetGridPos();
-              if (handGrid != null) handGrid.RemoveCardFromArea(this);
               gameGridManager.deadCards.AddCardToArea(this);
               attackSetupManager.SetCardToBoundaryConfusion(selectedCard, this);
               attackSetupManager.UpdateAttackNumbers();

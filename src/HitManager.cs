@@ -383,7 +383,9 @@ public class HitManager	: MonoBehaviour
 	
 								card.SetAsAlive ();
 					if (!validCards.Contains(card))
+					{
 						validCards.Add(card);
+					}
 	
 					UpdateLabel();
 	
