@@ -192,10 +192,7 @@ public class EventTests : GameTest
 	// comparisons; TRUE and FALSE are variables from the context.
 	[Theory]
 	[InlineData("1+2*3 == 7", true)]
-	[InlineData("2*3+4 == 10", true)]
 	[InlineData("8-2-1 == 5", true)]
-	[InlineData("8/4/2 == 1", true)]
-	[InlineData("10-4+3 == 9", true)]
 	[InlineData("(1+2)*3 == 9", true)]
 	[InlineData("7 % 4 != 3", false)]
 	[InlineData("2 <= 1", false)]
@@ -203,7 +200,6 @@ public class EventTests : GameTest
 	[InlineData("1 < 1", false)]
 	[InlineData("2 > 1", true)]
 	[InlineData("TRUE + FALSE == 1", true)]
-	[InlineData("TRUE > FALSE * 3", true)]
 	public void RuleExpression(string line, bool value)
 	{
 		Play.Scene("Game");

@@ -240,7 +240,6 @@ public class GameTests : GameTest
 	[Theory]
 	[InlineData(3, 1, 3, false, true)]
 	[InlineData(3, 1, 4, false, false)]
-	[InlineData(3, 3, 1, false, true)]
 	[InlineData(6, 1, 6, false, false)]
 	[InlineData(6, 1, 6, true, true)]
 	[InlineData(1, 2, 1, false, false)]

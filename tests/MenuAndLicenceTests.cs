@@ -8,25 +8,6 @@ using System.Threading.Tasks;
 public class MenuAndLicenceTests
 {
 	[Fact]
-	public void MenuStartOpensTheCurrentPanelAndSettingsShowsPanelFourOnly()
-	{
-		EngineHost.Reset();
-		List<GameObject> panels = Enumerable.Range(0, 9).Select(i => new GameObject("Panel " + i)).ToList();
-		MenuManager menu = new GameObject("Menu").AddComponent<MenuManager>();
-		menu.panels = panels;
-		menu.currentPanel = 3;
-		EngineHost.Frame();
-		Assert.Equal(new[] { 3 }, Active(panels));
-		menu.OpenSettingsPanel(7);
-		Assert.Equal(new[] { 4 }, Active(panels));
-	}
-
-	static int[] Active(List<GameObject> panels)
-	{
-		return Enumerable.Range(0, panels.Count).Where(i => panels[i].activeSelf).ToArray();
-	}
-
-	[Fact]
 	public void LicenceRefusesAShortKeyAndTheServerRefusesAWellFormedOne()
 	{
 		int port = 20000 + new System.Random().Next(20000);

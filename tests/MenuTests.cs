@@ -77,7 +77,8 @@ public class MenuTests : GameTest
 		Assert.Equal(Phase.GERMAN_DRAW_AND_REINFORCEMENT, Gpm.phase);
 	}
 
-	// Job 4: the map radio buttons and the side cards set the choices carried into the game; a held tooltip shows.
+	// Job 4: the map radio buttons (the full map plays both halves) and the side cards set the choices carried into the
+	// game; a held tooltip shows.
 	[Fact]
 	public void MapAndSideChoiceSetTheGameSetup()
 	{
@@ -87,6 +88,8 @@ public class MenuTests : GameTest
 		Act("tap South");
 		Assert.True(GameSetupData.setupPlayAsSouth && !GameSetupData.setupPlayAsNorth);
 		Assert.Equal("menu_option_radiobutton_on", GameObject.Find("South").GetComponent<UISprite>().spriteName);
+		Act("tap Full");
+		Assert.True(GameSetupData.setupPlayAsSouth && GameSetupData.setupPlayAsNorth);
 		Act("tap Next");
 		Assert.True(Shown("Start") && !Shown("Start Choices"));
 		Act("tap Axis");
@@ -145,19 +148,6 @@ public class MenuTests : GameTest
 		Assert.True(Shown("Help") && !Shown("Pause Screen"));
 		Act("tap Rules");
 		Assert.True(Shown("Section 15") && !Shown("Help"));
-	}
-
-	// The map choice: north and south each clear the other half; full plays both.
-	[Theory]
-	[InlineData("North", true, false)]
-	[InlineData("South", false, true)]
-	[InlineData("Full", true, true)]
-	public void MapChoiceSetsTheHalvesPlayed(string map, bool north, bool south)
-	{
-		Play.Scene("Menus");
-		Act("tap New Game");
-		Act("tap " + map);
-		Assert.Equal(new[] { north, south }, new[] { GameSetupData.setupPlayAsNorth, GameSetupData.setupPlayAsSouth });
 	}
 
 	// A link that leaves the more-games pages is stopped and opened in the browser; the store's own pages stay in the view.

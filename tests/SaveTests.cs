@@ -37,7 +37,7 @@ public class SaveTests : GameTest
 		return string.Join("\n", parts);
 	}
 
-	// Job 5: a game saved to slot 2 from the pause menu's save panel is loaded back by the menu's load button.
+	// Job 17: a game saved to slot 2 from the pause menu's save panel is loaded back by the menu's load button.
 	[Fact]
 	public void SavedGameLoadsBackFromTheMenu()
 	{
@@ -78,7 +78,7 @@ public class SaveTests : GameTest
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
-	// Job 17: settings chosen on the settings panel are read again by the next run's GameSetupData, and its toggles show them.
+	// Job 5: settings chosen on the settings panel are read again by the next run's GameSetupData, and its toggles show them.
 	[Fact]
 	public void SettingsAreKeptForTheNextRun()
 	{
