@@ -113,8 +113,16 @@ public static class Host
 
 	public static GameObject Button(string name, GameObject parent, Action handler)
 	{
-		GameObject button = Make(name, parent);
-		button.AddComponent<UIButton>();
+		return Button(Make(name, parent), handler);
+	}
+
+	// An object of the scene that is a button (a toggle, a sprite, the game's own button object).
+	public static GameObject Button(GameObject button, Action handler)
+	{
+		if (button.GetComponent<UIButton>() == null)
+		{
+			button.AddComponent<UIButton>();
+		}
 		buttons.Add(new KeyValuePair<GameObject, Action>(button, handler));
 		return button;
 	}
@@ -186,13 +194,13 @@ public static class Host
 		left.Add(new KeyValuePair<Component, string>(component, field));
 	}
 
-	// A drag of one object onto another ("drag CARD to AREA"), as NGUI delivers it: press, drag start, hover, release.
+	// A drag of one object onto another ("drag CARD to AREA"), as NGUI delivers it: press, drag start, the frames while
+	// the card is carried, hover over the surface shown then, release.
 	static void Drag(string rest)
 	{
 		int to = rest.LastIndexOf(" to ", StringComparison.Ordinal);
 		GameObject item = to < 0 ? null : GameObject.Find(rest.Substring(0, to));
-		GameObject surface = to < 0 ? null : GameObject.Find(rest.Substring(to + 4));
-		if (item == null || surface == null)
+		if (item == null)
 		{
 			Console.WriteLine("(nothing to drag: " + rest + ")");
 			return;
@@ -200,8 +208,17 @@ public static class Host
 		UICamera.currentTouch = new UICamera.MouseOrTouch { current = item };
 		item.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 		item.SendMessage("OnDragStart", SendMessageOptions.DontRequireReceiver);
-		UICamera.hoveredObject = surface;
-		surface.SendMessage("OnDragOver", item, SendMessageOptions.DontRequireReceiver);
+		Settle();
+		GameObject surface = GameObject.Find(rest.Substring(to + 4));
+		if (surface == null)
+		{
+			Console.WriteLine("(nothing to drop on: " + rest.Substring(to + 4) + ")");
+		}
+		else
+		{
+			UICamera.hoveredObject = surface;
+			surface.SendMessage("OnDragOver", item, SendMessageOptions.DontRequireReceiver);
+		}
 		item.SendMessage("OnDragEnd", SendMessageOptions.DontRequireReceiver);
 		item.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 		UICamera.hoveredObject = null;

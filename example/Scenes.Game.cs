@@ -121,10 +121,14 @@ public static partial class Scenes
 		}
 		Make<BigCardDisplay>("BigCardDisplay", hud);
 
-		GameObject combat = Make("Combat Setup", root);
+		GameObject combat = Make("Combat Setup", root, false);
 		AttackSetupManager attack = Make<AttackSetupManager>("AttackSetupManager", root);
 		attack.combatSetup = combat;
-		attack.listGrid = combat.AddComponent<UITable>();
+		attack.listGrid = cardList.listTable;
+		attack.commitButton = Host.Button("Commit", combat, attack.CommitToBattle).GetComponent<UIButton>();
+		attack.cancelLabel = Host.Button("Cancel Combat", combat, attack.CancelCombat);
+		attack.blitzButton = Host.Button("Blitz", combat, attack.BlitzButtonPressed);
+		Host.Button("Combat Summary", combat, attack.ToggleCombatSummary);
 		attack.coordinatedCombatSetupUnits = Make("Coordinated Units", combat, false);
 		attack.coordinatedCombatSetupType = Make("Coordinated Type", combat, false);
 		attack.combatShotFirePrefab = fire;
@@ -169,30 +173,36 @@ public static partial class Scenes
 		attack.hitAssignScreen.panel = hits;
 		attack.hitAssignScreen.table = hits.AddComponent<UITable>();
 		attack.hitAssignScreen.previousGrid = Make<UITable>("Hit Source", hits);
-		attack.hitContinueButton = attack.hitAssignScreen.hitContinueButton = Make<UIButton>("Hits Done", hits);
+		attack.hitContinueButton = attack.hitAssignScreen.hitContinueButton = Host.Button("Hits Done", hits, attack.CommitToBattle).GetComponent<UIButton>();
+		Host.Button("Undo Hits", hits, attack.hitAssignScreen.Undo);
 		GameObject blitz = Make("Blitz Setup", root, false);
 		attack.blitzSelection = Make<BlitzSelection>("BlitzSelection", root);
 		attack.blitzSelection.blitzSetupPanel = blitz;
 		attack.blitzSelection.table = blitz.AddComponent<UITable>();
-		attack.blitzSelection.originalTable = Make<UITable>("Blitz Source", blitz);
-		attack.blitzSelection.blitzCommitButton = Make("Commit Blitz", blitz);
+		attack.blitzSelection.originalTable = cardList.listTable;
+		attack.blitzSelection.blitzCommitButton = Host.Button("Commit Blitz", blitz, attack.blitzSelection.CommitBlitz);
+		Host.Button("Cancel Blitz", blitz, attack.blitzSelection.CancelBlitz);
 		CombatAnalysisPanel analysis = Make<CombatAnalysisPanel>("CombatAnalysis", root);
 		analysis.panel = analysis.gameObject.AddComponent<UIPanel>();
-		analysis.button = Make<UISprite>("Attack", analysis.gameObject).gameObject;
+		analysis.button = Host.Button("Attack", analysis.gameObject, () => attack.SetupPanel());
+		analysis.button.AddComponent<UISprite>();
 		attack.combatAnalysis = analysis;
 		attack.combatSummaryPanel = Make<CombatSummaryPanelManager>("Combat Summary", root);
 		attack.combatSummaryPanel.defenderLabelPrefab = label;
+		attack.combatSummaryPanel.originalTable = cardList.listTable;
 		attack.combatSummaryPanel.gameObject.AddComponent<UIPanel>();
 		attack.defenderHitAbsorbManager = Make<HitAbsorbManager>("HitAbsorbManager", combat);
 		attack.defenderHitAbsorbManager.absorbIndicators = Enumerable.Range(1, 5).Select(i => Make<UISprite>("Absorb" + i, combat)).ToList();
 		attack.airstrikeIndicatorManager = Make<AirstrikeIndicatorManager>("AirstrikeIndicatorManager", combat);
 		attack.airstrikeIndicatorManager.airstrikeIndicators = Enumerable.Range(1, 4).Select(i => Make<UISprite>("Airstrike" + i, combat)).ToList();
-		CoordinatedAttackManager coordinated = Make<CoordinatedAttackManager>("CoordinatedAttackManager", root);
+		CoordinatedAttackManager coordinated = Make<CoordinatedAttackManager>("CoordinatedAttackManager", root, false);
+		coordinated.confirmButton = Host.Button("Coordinated Confirm", coordinated.gameObject, coordinated.ConfirmPressed);
+		Host.Button("Coordinated Back", attack.coordinatedCombatSetupType, attack.MoveBackToCoordinatedUnitSelection);
 		EventSelection events = Make<EventSelection>("Event Selection", root, false);
 		events.table = events.gameObject.AddComponent<UITable>();
 		events.originalTable = cardList.listTable;
-		events.eventCommitButton = Make("Event Commit", events.gameObject);
-		events.eventCancelButton = Make("Event Cancel", events.gameObject);
+		events.eventCommitButton = Host.Button("Event Commit", events.gameObject, events.CommitToSelection);
+		events.eventCancelButton = Host.Button("Event Cancel", events.gameObject, events.CancelEventSelection);
 		events.bridgeChoice = Make<EventChoiceSelectionDisplay>("Bridge Choice", events.gameObject).gameObject;
 		events.divisionSelectionPrefab = Prefab<EventDivisionSelectionDisplay>("DivisionChoice").gameObject;
 		events.choiceSelectionPrefab = Prefab<EventChoiceSelectionDisplay>("Choice").gameObject;
@@ -220,7 +230,7 @@ public static partial class Scenes
 		firstTurnReform.panel = reform;
 		firstTurnReform.root = root;
 		firstTurnReform.table = reform.AddComponent<UITable>();
-		firstTurnReform.previousTable = Make<UITable>("Reform Source", reform);
+		firstTurnReform.previousTable = cardList.listTable;
 		ObjectivesPanelManager objectives = Make<ObjectivesPanelManager>("Objectives", root, false);
 		objectives.gameObject.AddComponent<ObjectivesPress>();
 		Nuts_ConfirmDialog confirm = Make<Nuts_ConfirmDialog>("Confirm Dialog", root, false);
@@ -233,14 +243,15 @@ public static partial class Scenes
 		}
 		PauseScreenManager pause = Make<PauseScreenManager>("Pause Screen", root, false);
 		pause.savePanel = Make<SavePanel>("Save Panel", root, false);
-		GameHelp(root, hud, combat, pause);
 		CohesionCheckManager cohesion = Make<CohesionCheckManager>("CohesionCheckManager", root);
 		cohesion.cohesionCheckObject = Make("Cohesion Check", hud);
 		ggm.cohesionCheckButton = Host.Button("Check Cohesion", cohesion.cohesionCheckObject, ggm.StartCohesionChecks);
 		ggm.cohesionCheckButton.SetActive(false);
 		WeatherManager weather = Make<WeatherManager>("WeatherManager", root);
 		weather.weatherIndicator = Make<UISprite>("Weather", hud);
-		weather.weatherIndicator.gameObject.AddComponent<SideTooltip>().panel = Make("Weather Tooltip", hud, false);
+		SideTooltip weatherTooltip = weather.weatherIndicator.gameObject.AddComponent<SideTooltip>();
+		weatherTooltip.panel = Make("Weather Tooltip", hud, false);
+		weatherTooltip.tooltipText = Make<UILabel>("Weather Tooltip Text", weatherTooltip.panel);
 		weather.fogPrefab = Prefab<UISprite>("Fog").gameObject;
 		ggm.weatherIndicatorLocation = weather.weatherIndicator.gameObject;
 
@@ -276,6 +287,7 @@ public static partial class Scenes
 		gpm.resultScreenManager = result;
 		gpm.skorzenySelectionPanel = Make("Skorzeny Selection", root, false);
 		gpm.capturedFuelSelectionTitle = Make("Captured Fuel Selection", root, false);
+		GameHelp(root, hud, combat, pause); // the help reads the phase that the phase manager restores on a load
 		AI ai = Make<AI>("AI", root);
 		ai.alliedHand = alliedHand;
 		ai.axisHand = axisHand;
@@ -312,37 +324,24 @@ public static partial class Scenes
 		}
 		Host.On("Units", cardList.ShowUnitHand);
 		Host.On("Events", cardList.ShowEventHand);
-		Host.On("Commit", attack.CommitToBattle);
-		Host.On("Cancel Combat", attack.CancelCombat);
-		Host.On("Blitz", attack.BlitzButtonPressed);
-		Host.On("Commit Blitz", attack.blitzSelection.CommitBlitz);
-		Host.On("Cancel Blitz", attack.blitzSelection.CancelBlitz);
-		Host.On("Hits Done", attack.CommitToBattle);
-		Host.On("Undo Hits", attack.hitAssignScreen.Undo);
-		Host.On("Attack", () => attack.SetupPanel());
-		Host.On("Combat Summary", attack.ToggleCombatSummary);
-		Host.On("Coordinated Back", attack.MoveBackToCoordinatedUnitSelection);
-		Host.On("Coordinated Confirm", coordinated.ConfirmPressed);
 		foreach (UIToggle mode in new[] { attack.fullAssaultToggle, attack.bombardBombardToggle, attack.coordinatedFullAssaultToggle, attack.coordinatedBombardToggle })
 		{
-			Host.On(mode.name, () => { mode.Set(true); attack.UpdateAttackTypeToggle(mode); });
+			Host.Button(mode.gameObject, () => { mode.Set(true); attack.UpdateAttackTypeToggle(mode); });
 		}
 		foreach (UIToggle armor in new[] { attack.armorCommitedToggle, attack.coordinatedArmorCommittedToggle })
 		{
-			Host.On(armor.name, () => { armor.Set(!armor.value); armor.GetComponent<UpdateArmorCommitedToggle>().UpdateToggle(); });
+			Host.Button(armor.gameObject, () => { armor.Set(!armor.value); armor.GetComponent<UpdateArmorCommitedToggle>().UpdateToggle(); });
 		}
-		Host.On("Event Commit", events.CommitToSelection);
-		Host.On("Event Cancel", events.CancelEventSelection);
 		Host.On("Pause", pause.OnDisplay);
-		Host.On("Resume", pause.OnResume);
-		Host.On("Save", pause.OnSave);
-		Host.On("Home", pause.OnHome);
-		Host.On("Surrender", pause.OnSurrender);
-		Host.On("Save 1", pause.savePanel.OnSaveOne);
-		Host.On("Save 2", pause.savePanel.OnSaveTwo);
-		Host.On("Save 3", pause.savePanel.OnSaveThree);
-		Host.On("Save 4", pause.savePanel.OnSaveFour);
-		Host.On("Close Save", pause.savePanel.HidePanel);
+		Host.Button("Resume", pause.gameObject, pause.OnResume);
+		Host.Button("Save", pause.gameObject, pause.OnSave);
+		Host.Button("Home", pause.gameObject, pause.OnHome);
+		Host.Button("Surrender", pause.gameObject, pause.OnSurrender);
+		Host.Button("Save 1", pause.savePanel.gameObject, pause.savePanel.OnSaveOne);
+		Host.Button("Save 2", pause.savePanel.gameObject, pause.savePanel.OnSaveTwo);
+		Host.Button("Save 3", pause.savePanel.gameObject, pause.savePanel.OnSaveThree);
+		Host.Button("Save 4", pause.savePanel.gameObject, pause.savePanel.OnSaveFour);
+		Host.Button("Close Save", pause.savePanel.gameObject, pause.savePanel.HidePanel);
 	}
 
 	static GameObject Make(string name, GameObject parent = null, bool active = true)
