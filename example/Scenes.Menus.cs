@@ -205,7 +205,7 @@ public static partial class Scenes
 	}
 
 	// The "MoreGames" scene: the more-games page in a web view, its show/hide toggle, the connection problem panel and
-	// the way back.
+	// the way back. A link followed in the shown page ("type URL") is loaded by the web view.
 	public static void MoreGames()
 	{
 		GameObject root = Host.Make("UI Root");
@@ -214,5 +214,14 @@ public static partial class Scenes
 		moreGames.connectionProb = Host.Make("Connection Problem", root, false);
 		Host.Make<UILabel>("Connection Problem Label", moreGames.connectionProb).text = "No internet connection.";
 		Host.Button("Back", root, moreGames.OnBack);
+		Host.On("type", link =>
+		{
+			UniWebView view = UnityEngine.Object.FindObjectOfType<UniWebView>();
+			if (view.isVisible)
+			{
+				view.url = link;
+				view.Load();
+			}
+		});
 	}
 }
