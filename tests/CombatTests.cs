@@ -51,15 +51,19 @@ public class CombatTests : GameTest
 		Assert.Equal(Type.Complete, Asm.currentType);
 	}
 
-	// Job 13: F3 attacks E3. The analysis shows the defender, the listed unit is added, a full assault with armour is
-	// committed; the dice kill the defender and put one hit on the attacker, which the human places (undone and placed
-	// again); the summary shows, and the attacker advances into the emptied area.
+	// Job 13: F3 attacks E3 (Attack and Commit take no tap before an attack is open). The analysis shows the defender,
+	// the listed unit is added, a full assault with armour is committed; the dice kill the defender and put one hit on
+	// the attacker, which the human places (undone and placed again); the summary shows, and the attacker's card, on the
+	// screen again, advances it into the emptied area.
 	[Fact]
 	public void HumanAttackRunsFromTheTapsToTheAdvance()
 	{
 		ToAlliedCombat();
 		Card attacker = Units("F3", true).Single();
 		Card defender = Units("E3", false).Single();
+		Act("tap Attack");
+		Act("tap Commit");
+		Assert.False(Asm.combatSetup.activeSelf);
 		Act("tap F3");
 		Act("tap E3");
 		CombatAnalysisPanel analysis = Asm.combatAnalysis;
@@ -93,6 +97,7 @@ public class CombatTests : GameTest
 		Act("tap Hits Done");
 		Assert.Equal(Type.Complete, Asm.currentType);
 		Assert.Same(Board.deadCards, defender.GetGridPos());
+		Assert.NotNull(GameObject.Find(attacker.name));
 
 		Act("tap " + attacker.name);
 		Act("tap Event Commit");
@@ -231,7 +236,8 @@ public class CombatTests : GameTest
 		Assert.Equal(possible ? "Blitz move possible" : "", Asm.blitzPossibleLabel.text);
 	}
 
-	// The attacker's sixes in the armour round give blitz moves: the mech unit blitzes past E3 into D3.
+	// The attacker's sixes in the armour round give blitz moves: the mech unit blitzes past E3 into D3, and its card
+	// shows in D3's list after the combat.
 	[Fact]
 	public void AttackersArmourSixesGiveABlitz()
 	{
@@ -252,6 +258,9 @@ public class CombatTests : GameTest
 		Act("tap D3");
 		Act("tap Yes");
 		Assert.Same(Area("D3"), mech.GetNutsGrid());
+		Fight();
+		Act("tap D3");
+		Assert.NotNull(GameObject.Find(mech.name));
 	}
 
 	// A unit dragged from the hand onto its entry, held by the enemy, attacks it alone and, winning, advances into it.

@@ -132,7 +132,7 @@ public class GameTests : GameTest
 	}
 
 	// F1 and the first-turn reform: Allied infantry that the human's own hit assignment eliminates on day 1 goes to the
-	// dead cards; at the first American draw it reforms on a 1, one run behind its entry area.
+	// dead cards; at the first American draw it reforms on a 1, one run behind its entry area, and its card shows there.
 	[Fact]
 	public void FirstDayInfantryEliminatedByTheHumanReforms()
 	{
@@ -152,6 +152,8 @@ public class GameTests : GameTest
 		Next();
 		Assert.Equal(Phase.AMERICAN_DRAW_AND_REINFORCEMENT, Gpm.phase);
 		Assert.Same(entry.gridBelow, card.GetNutsGrid());
+		Act("tap " + entry.gridBelow.name);
+		Assert.NotNull(GameObject.Find(card.name));
 	}
 
 	// Job 11: the Allied draw tops up the hand, and a unit dragged from the hand onto its entry area is placed there.
@@ -172,7 +174,7 @@ public class GameTests : GameTest
 	}
 
 	// Job 12: a unit dragged to a neighbouring area moves there, claims its supply, and the Next highlight (P3) shows
-	// whether units can still move.
+	// whether units can still move; a unit dragged onto its area's population slot takes the town's terrain.
 	[Fact]
 	public void UnitMovesToANeighbourAndClaimsItsSupply()
 	{
@@ -190,6 +192,10 @@ public class GameTests : GameTest
 		Assert.Same(to, card.GetNutsGrid());
 		Assert.True(card.movedThisTurn);
 		Assert.Equal(SupplyState.SupplyStates.American, to.GetSupplyState());
+		Card townUnit = Units(true).First(c => c.GetNutsGrid().populationType != TerrainModifier.TerritoryType.NONE);
+		Act("tap " + townUnit.GetNutsGrid().name);
+		Act("drag " + townUnit.name + " to PopulationCollider");
+		Assert.Equal(townUnit.GetNutsGrid().populationType, townUnit.terrainType);
 	}
 
 	// Traffic jam (human German, randomised start): once one unit has left a jammed area, the others there stay.
@@ -212,7 +218,8 @@ public class GameTests : GameTest
 		Assert.All(Units(jammed, false), card => Assert.False(card.EvaluateIsMovable()));
 	}
 
-	// Job 19: pressing a card, or an area's town card, shows it on the big card; the weather tooltip shows while pressed.
+	// Job 19: pressing a card, or an area's town card, shows it on the big card; the weather tooltip's text shows while
+	// Weather is held.
 	[Fact]
 	public void PressedCardShowsOnTheBigCard()
 	{
@@ -230,13 +237,13 @@ public class GameTests : GameTest
 		Host.Act("press Population Card");
 		Assert.Equal(town.name, big.unitLabel.text);
 		Assert.Equal(town.terrainType.ToString(), big.locationTypeLabel.text);
-		GameObject weather = GameObject.Find("Weather");
-		weather.SendMessage("OnPress", true);
-		Assert.True(weather.GetComponent<SideTooltip>().panel.activeSelf);
-		Assert.Contains("Foul Weather", weather.GetComponent<SideTooltip>().tooltipText.text);
+		Act("press Weather");
+		Assert.Contains("Foul Weather", GameObject.Find("Weather Tooltip Text").GetComponent<UILabel>().text);
+		Act("release Weather");
+		Assert.Null(GameObject.Find("Weather Tooltip Text"));
 	}
 
-	// Cohesion roll: passes at or under cohesion - (hits - 1); a 1 always passes, a 6 always fails unless ignored.
+	// Cohesion roll: passes at or under cohesion - (hits - 1), never at 0 or less; a 6 always fails unless ignored.
 	[Theory]
 	[InlineData(3, 1, 3, false, true)]
 	[InlineData(3, 1, 4, false, false)]

@@ -150,22 +150,10 @@ public class MenuTests : GameTest
 		Assert.True(Shown("Section 15") && !Shown("Help"));
 	}
 
-	// A link that leaves the more-games pages is stopped and opened in the browser; the store's own pages stay in the view.
-	[Fact]
-	public void MoreGamesOpensOutsideLinksInTheBrowser()
-	{
-		HttpClient.DefaultProxy = WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1");
-		Play.Scene("MoreGames");
-		MoreGamesController moreGames = UnityEngine.Object.FindObjectOfType<MoreGamesController>();
-		UniWebView view = UnityEngine.Object.FindObjectOfType<UniWebView>();
-		moreGames.OnReceivedMessage(view, "http://www.vendor.example/more-games/page2");
-		moreGames.OnReceivedMessage(view, "http://store.example/game");
-		Assert.Equal(new[] { "http://store.example/game" }, EngineHost.OpenedUrls);
-	}
-
 	// Job 7: more games shows the page (sku in its url; on a 1280 x 720 screen the top 16 % left to the toolbar) when the
-	// connection probe passes, hides and shows it again on a tap, and Back returns to the menus; with no connection the
-	// connection problem panel shows instead. Quit ends.
+	// connection probe passes, hides and shows it again on a tap; a link that leaves the more-games pages opens in the
+	// browser, the others stay in the view; Back returns to the menus; with no connection the connection problem panel
+	// shows instead. Quit ends.
 	[Fact]
 	public void MoreGamesShowsThePageAndBackReturnsToTheMenus()
 	{
@@ -184,6 +172,9 @@ public class MenuTests : GameTest
 		Assert.False(view.isVisible);
 		Act("tap Toggle Page");
 		Assert.True(view.isVisible);
+		Act("type http://www.vendor.example/more-games/page2");
+		Act("type http://store.example/game");
+		Assert.Equal(new[] { "http://store.example/game" }, EngineHost.OpenedUrls);
 		Act("tap Back");
 		Assert.Equal("Menus", Scene);
 		Assert.True(Shown("Main Menu"));

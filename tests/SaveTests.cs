@@ -37,7 +37,8 @@ public class SaveTests : GameTest
 		return string.Join("\n", parts);
 	}
 
-	// Job 17: a game saved to slot 2 from the pause menu's save panel is loaded back by the menu's load button.
+	// Job 17: a game saved to slot 2 from the pause menu's save panel is loaded back by the menu's load button, with its
+	// phase's hint.
 	[Fact]
 	public void SavedGameLoadsBackFromTheMenu()
 	{
@@ -75,6 +76,7 @@ public class SaveTests : GameTest
 		Assert.Equal(1, loaded.hits);
 		Assert.True(loaded.movedThisTurn);
 		Assert.True(loaded.attackedThisTurn);
+		Assert.Equal("Select a grid to view units. Drag from list onto board to move.", GameObject.Find("Instruction").GetComponent<UILabel>().text);
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
