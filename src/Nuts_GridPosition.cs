@@ -1438,8 +1438,8 @@ public class Nuts_GridPosition : MonoBehaviour {
 
 	/// <summary>
 	/// Units that failed a bugout retreat one row to y+1 when that square exists and does not block
-	/// them. The row is read from the first failed card, and nothing moves from row 5 or above. The
-	/// failed list is not cleared here.
+	/// them. The row is read from the first failed card, and nothing moves from row 5 or above. Those
+	/// that fall back leave the failed list and lose their failed mark; the others stay on it.
 	/// </summary>
 	public IEnumerator ShowBugoutFailed(float seconds) {
 		ShowCohesionCheckFailed();
@@ -1462,8 +1462,10 @@ public class Nuts_GridPosition : MonoBehaviour {
 				yield break;
 			}
 
-			foreach (Card alliedCard in cardsFailedCohesionCheck) {
+			foreach (Card alliedCard in new List<object>(cardsFailedCohesionCheck)) {
 				if (!gridBehind.IsBlocked(alliedCard, false, false, false)) {
+					cardsFailedCohesionCheck.Remove(alliedCard);
+					alliedCard.cohesionFailed = false;
 					ggm.PlaceCard(alliedCard, gridBehind, false);
 				}
 			}

@@ -131,6 +131,24 @@ public class GameTests : GameTest
 		Assert.Same(Board.deadCards, unit.GetGridPos());
 	}
 
+	// Job 10, seed 13: the AI's Bug Out Fever on F3, then on F4, sends Infantry Regiment 63 back to F5; it is no failed
+	// unit of the areas it left, so when it passes the next American cohesion check it stays in F5.
+	[Fact]
+	public void UnitThatFellBackAfterBugOutFeverStays()
+	{
+		NewGame(13);
+		NextTo(Phase.AMERICAN_COMBAT);
+		Next();
+		NextTo(Phase.GERMAN_COMBAT);
+		Card unit = Units("F5", true).Single(c => c.id == "N001");
+		Assert.False(unit.cohesionFailed);
+		unit.AddHit(false, false);
+		Next();
+		UnityEngine.Random.Generator = new Dice(1);
+		Next();
+		Assert.Contains(unit, Units("F5", true));
+	}
+
 	// F1 and the first-turn reform: Allied infantry that the human's own hit assignment eliminates on day 1 goes to the
 	// dead cards; at the first American draw it reforms on a 1, one run behind its entry area, and its card shows there.
 	[Fact]
