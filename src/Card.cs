@@ -492,6 +492,7 @@ public class Card : MonoBehaviour
     {
       foreach (Stat_Modifier modifer in cardModifier.statModifiers)
       {
+        if (modifer.negateFamousGeneral) continue;
         returnValue = Mathf.FloorToInt((returnValue + modifer.armorChange) * modifer.armorMultiplier);
 
         if (modifer.reduceToZero == false && returnValue < 1)
@@ -521,6 +522,7 @@ public class Card : MonoBehaviour
     {
       foreach (Stat_Modifier modifer in cardModifier.statModifiers)
       {
+        if (modifer.negateFamousGeneral) continue;
         returnValue = Mathf.FloorToInt((returnValue + modifer.infantryChange) * modifer.infantryMultiplier);
 
         if (modifer.reduceToZero == false && returnValue < 1)
@@ -547,6 +549,7 @@ public class Card : MonoBehaviour
     {
       foreach (Stat_Modifier modifer in cardModifier.statModifiers)
       {
+        if (modifer.negateFamousGeneral) continue;
         returnValue = Mathf.FloorToInt((returnValue + modifer.artilleryChange) * modifer.artilleryMultiplier);
         if (modifer.reduceToZero == false && returnValue < 1)
         {
@@ -585,6 +588,7 @@ public class Card : MonoBehaviour
     {
       foreach (Stat_Modifier modifer in cardModifier.statModifiers)
       {
+        if (modifer.negateFamousGeneral) continue;
         returnValue = Mathf.FloorToInt((returnValue + modifer.cohesionChange) * modifer.cohesionMultiplier);
         if (modifer.reduceToZero == false && returnValue < 1)
         {

@@ -174,6 +174,30 @@ public class EventTests : GameTest
 		Assert.True(mp == null);
 	}
 
+	// Axis game (seed 2): the Allied AI plays Clarke (+1 armour) on Infantry Regiment 63's division at the end of its
+	// combat; the user's Suspicious MP, dragged onto his slot in the German movement, detains him and the +1 goes.
+	[Fact]
+	public void DetainedGeneralAddsNothing()
+	{
+		GameSetupData.setupAlliedAI = true;
+		NewGame(2);
+		GameSetupManager setup = UnityEngine.Object.FindObjectOfType<GameSetupManager>();
+		while (setup.panel.activeSelf)
+		{
+			setup.validCards.OfType<Card>().OrderBy(c => !c.data.isArtilleryUnit).Take(5).ToList().ForEach(c => Act("tap " + c.name));
+			Act("tap Continue");
+		}
+		Decks.LoadNewCard(Decks.opponentDeckGrid.cards.OfType<EventCardData>().First(e => e.name == "Famous General: Clarke"));
+		NextTo(Phase.AMERICAN_COMBAT);
+		Card unit = Units(true).Single(c => c.data.name == "Placeholder Infantry Regiment 63");
+		Assert.Equal("Famous General: Clarke", unit.GetFamousGeneralAttached().eventData.name);
+		int armour = unit.GetArmor();
+		NextTo(Phase.GERMAN_MOVEMENT);
+		Act("tap Events");
+		Act("drag " + EventIn(Decks.axisHandGrid, "Suspicious MP detains General").name + " to Famous General 1");
+		Assert.Equal((armour - 1).ToString(), unit.armor.text);
+	}
+
 	// One precondition line, made into a card's conditions as the decks make them, and checked as the cards' are.
 	static bool Allows(string line, out List<Nuts_GridPosition> grids, out List<object> cards)
 	{
