@@ -17,6 +17,7 @@ public class ToggleTooltip : MonoBehaviour
         // reference to a destroyed object.
         gpm.nextPhaseStartNotifier += NewPhase;
         tooltipLabel.text = "American side draws 7 cards total on the first turn for each sector ( North and South ), excluding any terrain cards drawn which are played automatically\nGerman side draws 13 cards on the first turn for each sector ( North and South ).";
+        NewPhase(true);
     }
 
     private void OnDestroy()

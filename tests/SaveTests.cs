@@ -38,7 +38,7 @@ public class SaveTests : GameTest
 	}
 
 	// Job 17: a game saved to slot 2 from the pause menu's save panel is loaded back by the menu's load button, with its
-	// phase's hint.
+	// phase's hint and phase help.
 	[Fact]
 	public void SavedGameLoadsBackFromTheMenu()
 	{
@@ -77,6 +77,8 @@ public class SaveTests : GameTest
 		Assert.True(loaded.movedThisTurn);
 		Assert.True(loaded.attackedThisTurn);
 		Assert.Equal("Select a grid to view units. Drag from list onto board to move.", GameObject.Find("Instruction").GetComponent<UILabel>().text);
+		Act("press Phase Help");
+		Assert.StartsWith("Select any square", GameObject.Find("Phase Help Text").GetComponent<UILabel>().text);
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
