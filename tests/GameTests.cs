@@ -18,7 +18,8 @@ public class GameTests : GameTest
 	public override void Dispose()
 	{
 		base.Dispose();
-		GameSetupData.randomiseAxisSetup = false;
+		GameSetupData.setupPlayAsSouth = GameSetupData.randomiseAxisSetup = false;
+		GameSetupData.setupPlayAsNorth = true;
 	}
 
 	// Next after the cohesion checks a cohesion phase asks for.
@@ -172,6 +173,30 @@ public class GameTests : GameTest
 		Assert.Same(entry.gridBelow, card.GetNutsGrid());
 		Act("tap " + entry.gridBelow.name);
 		Assert.NotNull(GameObject.Find(card.name));
+	}
+
+	// Job 8, South map, human German, randomised start: the start infantry stands in A1, next to the German units in A0,
+	// which attack it on day 1 and eliminate it; at the first American draw it reforms (on a 1) one run behind, in A2.
+	[Fact]
+	public void GermanFirstDayAttackReachesTheSouthStartInfantry()
+	{
+		GameSetupData.setupPlayAsNorth = false;
+		GameSetupData.setupPlayAsSouth = GameSetupData.setupAlliedAI = GameSetupData.randomiseAxisSetup = true;
+		NewGame();
+		NextTo(Phase.GERMAN_COMBAT);
+		Card infantry = Units("A1", true).Single();
+		Act("tap A0");
+		Act("tap A1");
+		Act("tap Attack");
+		Units("A0", false).ForEach(card => Act("tap " + card.name));
+		Act("tap Full Assault");
+		UnityEngine.Random.Generator = new Dice(6);
+		Act("tap Commit");
+		Act("tap Commit");
+		Assert.Contains(infantry, Gpm.alliedInfantryEliminatedFirstTurn);
+		UnityEngine.Random.Generator = new Dice(1);
+		Next();
+		Assert.Contains(infantry, Units("A2", true));
 	}
 
 	// Job 11: the Allied draw tops up the hand, and a unit dragged from the hand onto its entry area is placed there.
