@@ -492,7 +492,10 @@ public class Card : MonoBehaviour
     {
       foreach (Stat_Modifier modifer in cardModifier.statModifiers)
       {
-        if (modifer.negateFamousGeneral) continue;
+        if (modifer.negateFamousGeneral)
+        {
+          continue;
+        }
         returnValue = Mathf.FloorToInt((returnValue + modifer.armorChange) * modifer.armorMultiplier);
 
         if (modifer.reduceToZero == false && returnValue < 1)
@@ -522,7 +525,10 @@ public class Card : MonoBehaviour
     {
       foreach (Stat_Modifier modifer in cardModifier.statModifiers)
       {
-        if (modifer.negateFamousGeneral) continue;
+        if (modifer.negateFamousGeneral)
+        {
+          continue;
+        }
         returnValue = Mathf.FloorToInt((returnValue + modifer.infantryChange) * modifer.infantryMultiplier);
 
         if (modifer.reduceToZero == false && returnValue < 1)
@@ -549,7 +555,10 @@ public class Card : MonoBehaviour
     {
       foreach (Stat_Modifier modifer in cardModifier.statModifiers)
       {
-        if (modifer.negateFamousGeneral) continue;
+        if (modifer.negateFamousGeneral)
+        {
+          continue;
+        }
         returnValue = Mathf.FloorToInt((returnValue + modifer.artilleryChange) * modifer.artilleryMultiplier);
         if (modifer.reduceToZero == false && returnValue < 1)
         {
@@ -588,7 +597,10 @@ public class Card : MonoBehaviour
     {
       foreach (Stat_Modifier modifer in cardModifier.statModifiers)
       {
-        if (modifer.negateFamousGeneral) continue;
+        if (modifer.negateFamousGeneral)
+        {
+          continue;
+        }
         returnValue = Mathf.FloorToInt((returnValue + modifer.cohesionChange) * modifer.cohesionMultiplier);
         if (modifer.reduceToZero == false && returnValue < 1)
         {
