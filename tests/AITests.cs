@@ -40,13 +40,7 @@ public class AITests : GameTest
 	{
 		GameSetupData.setupAlliedAI = aiAllied;
 		NewGame(2);
-		GameSetupManager setup = UnityEngine.Object.FindObjectOfType<GameSetupManager>();
-		while (setup.panel.activeSelf)
-		{
-			List<Card> offered = setup.validCards.OfType<Card>().OrderBy(c => !c.data.isArtilleryUnit).Take(5).ToList();
-			offered.ForEach(c => Act("tap " + c.name));
-			Act("tap Continue");
-		}
+		PickStartUnits();
 		Assert.Equal(new[] { 5, 5, 5 }, new[] { "D0", "E0", "F0" }.Select(a => Area(a).GetFriendlyUnitCount(false)));
 		int allied = Units(true).Count, axis = Units(false).Count;
 		if (!aiAllied)

@@ -181,12 +181,7 @@ public class EventTests : GameTest
 	{
 		GameSetupData.setupAlliedAI = true;
 		NewGame(2);
-		GameSetupManager setup = UnityEngine.Object.FindObjectOfType<GameSetupManager>();
-		while (setup.panel.activeSelf)
-		{
-			setup.validCards.OfType<Card>().OrderBy(c => !c.data.isArtilleryUnit).Take(5).ToList().ForEach(c => Act("tap " + c.name));
-			Act("tap Continue");
-		}
+		PickStartUnits();
 		Decks.LoadNewCard(Decks.opponentDeckGrid.cards.OfType<EventCardData>().First(e => e.name == "Famous General: Clarke"));
 		NextTo(Phase.AMERICAN_COMBAT);
 		Card unit = Units(true).Single(c => c.data.name == "Placeholder Infantry Regiment 63");

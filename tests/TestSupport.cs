@@ -85,6 +85,17 @@ public abstract class GameTest : IDisposable
 		Act("tap Objectives");
 	}
 
+	// The human German's start units: in each column the first five offered (artillery first), then Continue.
+	protected void PickStartUnits()
+	{
+		GameSetupManager setup = UnityEngine.Object.FindObjectOfType<GameSetupManager>();
+		while (setup.panel.activeSelf)
+		{
+			setup.validCards.OfType<Card>().OrderBy(c => !c.data.isArtilleryUnit).Take(5).ToList().ForEach(c => Act("tap " + c.name));
+			Act("tap Continue");
+		}
+	}
+
 	protected static Nuts_GridPosition Area(string name)
 	{
 		return Board.grids.First(g => g.name == name);
