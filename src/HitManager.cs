@@ -106,6 +106,12 @@ public class HitManager	: MonoBehaviour
 						autoAssignedHits++;
 				}
 			}
+
+			// With no card to take hits the panel can only close, as it does once the pool empties in AddHit.
+			if (validCards.Count == 0)
+			{
+				hitContinueButton.gameObject.SetActive(true);
+			}
 			
 			UpdateLabel ();
 	}

@@ -331,6 +331,27 @@ public class CombatTests : GameTest
 		Assert.Equal("3", GermanInfantryAgainst("E4"));
 	}
 
+	// Seed 18, human Allied: on day 13 the German AI's Panzer Scare sends D5's lone defender out of the defence, and the
+	// artillery hits open the hit panel with no card; Hits Done shows, closes it and the AI's next attack opens.
+	[Fact]
+	public void HitPanelWithNoUnitToHitCloses()
+	{
+		NewGame(18);
+		for (int i = 0; i < 15; i++)
+		{
+			Next();
+		}
+		Assert.Equal("Defending grid D5", Asm.combatTitleLabel.text);
+		Act("tap Commit");
+		Act("tap Commit");
+		HitManager hits = Asm.hitAssignScreen;
+		Assert.True(hits.isEnabled);
+		Assert.Empty(hits.validCards);
+		Act("tap Hits Done");
+		Assert.False(hits.isEnabled);
+		Assert.Equal("Defending grid F3", Asm.combatTitleLabel.text);
+	}
+
 	// The human's Friendly Fire, played in the event interrupt of a German attack, leaves the hand.
 	[Fact]
 	public void FriendlyFireLeavesTheHand()
