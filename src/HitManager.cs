@@ -106,12 +106,6 @@ public class HitManager	: MonoBehaviour
 						autoAssignedHits++;
 				}
 			}
-
-			// With no card to take hits the panel can only close, as it does once the pool empties in AddHit.
-			if (validCards.Count == 0)
-			{
-				hitContinueButton.gameObject.SetActive(true);
-			}
 			
 			UpdateLabel ();
 	}
@@ -215,7 +209,8 @@ public class HitManager	: MonoBehaviour
 							}
 							else
 							{
-								hitContinueButton.gameObject.SetActive(false);
+								// With no card to take hits the panel can only close, as AddHit lets it once the pool empties.
+								hitContinueButton.gameObject.SetActive(validCards.Count == 0);
 	
 										foreach (object obj in validCards)
 								{
