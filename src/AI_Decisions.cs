@@ -670,7 +670,7 @@ public partial class AI : MonoBehaviour
         if (units != null && units.Count > 0)
         {
             // The loop walks backwards, so the first entries of currentBestMove come from the end
-            // of units. RemoveAt(0) below relies on this order.
+            // of units.
             for (int i = units.Count - 1; i >= 0; i--)
             {
                 Card card = units[i] as Card;
@@ -710,8 +710,7 @@ public partial class AI : MonoBehaviour
             }
         }
         // For each exposed origin, one unit is pulled back from the advance. A unit matched by
-        // FindLeg is preferred, otherwise the first entry of the list, which may not be from that
-        // square. RemoveAt(0) throws if the list is already empty.
+        // FindLeg is preferred, otherwise the first advancing unit from that square.
         foreach (var peps in peopleToMoveOut)
         {
             List<object> pepsInGrid = peps.gridPosition.cards.Intersect(units).ToList();
@@ -724,7 +723,11 @@ public partial class AI : MonoBehaviour
                 }
                 else
                 {
-                    currentBestMove.RemoveAt(0);
+                    object heldBack = pepsInGrid.Find(p => currentBestMove.Contains(p as Card));
+                    if (heldBack != null)
+                    {
+                        currentBestMove.Remove((Card)heldBack);
+                    }
                 }
             }
         }

@@ -183,6 +183,20 @@ public class AITests : GameTest
 		Assert.Same(generals[1], Decide<Card>("EvaluateSuspiciousMPChoices", EventCard("Suspicious MP")));
 	}
 
+	// After a won attack the units that score better in the taken area advance, but an origin area next to Allied units
+	// keeps one of its own, and units from other areas still go.
+	[Fact]
+	public void AdvanceKeepsAUnitInAnExposedArea()
+	{
+		EmptyBoard();
+		List<Card> exposed = Place("E0", 2, false);
+		Card covered = Place("D1", 1, false)[0];
+		Place("F0", 1, true);
+		List<Card> advancing = UnityEngine.Object.FindObjectOfType<AI>().SelectAdvanceCards(exposed.Append(covered).Cast<object>().ToList(), Area("D0"));
+		Assert.Contains(covered, advancing);
+		Assert.Single(exposed.Except(advancing));
+	}
+
 	// Coordinated Attacks: the scores of two German mech stacks next to a target of five Allied units add up, so the
 	// combined attack can win, with both stacks' units and areas.
 	[Fact]
