@@ -80,7 +80,8 @@ public class CallToken {
 					// stay inside one raw parameter string.
 					if(parenCount == 0){
 						// The last parameter is not trimmed here, unlike those ended by a comma.
-						retVal.Add(definition.Substring( startPos, c-startPos ));
+						if (retVal.Count > 0 || definition.Substring( startPos, c-startPos ).Trim().Length > 0)
+							retVal.Add(definition.Substring( startPos, c-startPos ));
 						myState = State.kHadCloseParen;
 					} else {
 						parenCount --;
@@ -109,7 +110,7 @@ public class CallToken {
 			case State.kHadOpenParenAndNonWhitespace:
 				if (inputChar == ')') {
 					if(parenCount == 0){
-						retVal.Add(definition.Substring( startPos, c-startPos ));
+						retVal.Add(definition.Substring( startPos, c-startPos ).Trim());
 						myState = State.kHadCloseParen;
 					} else {
 						parenCount --;
@@ -120,6 +121,7 @@ public class CallToken {
 						substr = substr.Trim();
 						retVal.Add(substr);
 						startPos = c+1;
+						myState = State.kHadOpenParen;
 					}
 				} else if (inputChar == '(') {
 					// sub function starting
