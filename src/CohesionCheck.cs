@@ -34,7 +34,7 @@ public class CohesionCheck : MonoBehaviour
         //Units always have their baseCohesion
         if (card.isUnit)
         {
-            return card.GetCohesion() - (card.hits - 1);
+            return card.GetCohesion() - Mathf.Max(0, card.hits - 1);
         }
         else
         {

@@ -286,9 +286,11 @@ public class GameTests : GameTest
 		Assert.Null(GameObject.Find("Weather Tooltip Text"));
 	}
 
-	// Cohesion roll: passes at or under cohesion - (hits - 1), never at 0 or less; a 6 always fails unless ignored.
+	// Cohesion roll: passes at or under cohesion less each hit after the first, never at 0 or less; a 6 always fails unless
+	// ignored.
 	[Theory]
 	[InlineData(3, 1, 3, false, true)]
+	[InlineData(3, 0, 4, false, false)]
 	[InlineData(3, 1, 4, false, false)]
 	[InlineData(6, 1, 6, false, false)]
 	[InlineData(6, 1, 6, true, true)]
