@@ -8,6 +8,8 @@ public class DisableForMobile : MonoBehaviour {
 
     void Start() {
         // Start runs after Awake, so this object's Awake calls still happen first.
-        gameObject.SetActive(false);
+        if (Application.isMobilePlatform) {
+            gameObject.SetActive(false);
+        }
     }
 }

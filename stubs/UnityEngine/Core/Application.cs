@@ -7,6 +7,9 @@ namespace UnityEngine
 	{
 		public static bool isEditor { get { return false; } }
 
+		// This stand-in runs as a desktop build.
+		public static bool isMobilePlatform { get { return false; } }
+
 		public static int loadedLevel { get { return EngineHost.SceneNames.IndexOf(EngineHost.s_LoadedLevelName); } }
 
 		public static string persistentDataPath { get { return EngineHost.PersistentDataPath; } }
