@@ -1076,6 +1076,7 @@ public class GameGridManager : MonoBehaviour {
 		if(card.eventData.statModifierToPlay != null && associatedCards != null && associatedCards.Count > 0){
 			foreach(Card cardItem in associatedCards) {
 				cardItem.AddCardModifier(card.eventData.statModifierToPlay);
+				cardItem.RefreshStats();
 			}
 		}
 	}
