@@ -46,11 +46,13 @@ public class GameSetupManager : MonoBehaviour
     {
         randomiseSetup = GameSetupData.randomiseAxisSetup;
 
-        // playingNorth and playingSouth are only updated in the else branch. On the full map they
-        // keep whatever an earlier call set, and playingFull decides instead.
+        // On the full map playingNorth and playingSouth are cleared, and playingFull decides
+        // instead.
         if (GameSetupData.setupPlayAsNorth && GameSetupData.setupPlayAsSouth)
         {
             playingFull = true;
+            playingNorth = false;
+            playingSouth = false;
         }
         else
         {
