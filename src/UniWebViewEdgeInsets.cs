@@ -39,10 +39,10 @@ public class UniWebViewEdgeInsets
 	/// Compares by value through Equals rather than by reference.
 	/// </summary>
 	public static bool operator == (UniWebViewEdgeInsets inset1, UniWebViewEdgeInsets inset2) {
-		return inset1.Equals(inset2);
+		return Equals(inset1, inset2);
 	}
 
 	public static bool operator != (UniWebViewEdgeInsets inset1, UniWebViewEdgeInsets inset2) {
-		return !inset1.Equals(inset2);
+		return !Equals(inset1, inset2);
 	}
 }
