@@ -11,7 +11,7 @@ public struct UniWebViewMessage {
 			var tempString = string.Empty;
 			// Since path and args parts can container "://", so all the other parts is appended to to second part of the rest of message.
 			for (var i = 1; i < parts.Length; i++) {
-				tempString = tempString + parts[i];
+				tempString = tempString + (i > 1 ? "://" : "") + parts[i];
 			}
 			var subParts = tempString.Split('?');
 
