@@ -1,4 +1,4 @@
-// The AI opponent (job 16) in the Game scene as the start builds it, on a seeded die, with the AI on either side; then
+// The AI opponent in the Game scene as the start builds it, on a seeded die, with the AI on either side; then
 // the decisions it rests on (reference ai.md, section 6), on the scene's board cleared of units.
 using System;
 using System.Reflection;
@@ -29,7 +29,7 @@ public class AITests : GameTest
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
-	// Job 16, AI as Allied: the human picks the German start units and sends one artillery unit forward alone; the AI
+	// AI as Allied: the human picks the German start units and sends one artillery unit forward alone; the AI
 	// reinforces, moves up, attacks the lone unit when it stands next to it, its hit unit is checked in its cohesion
 	// phase (on a die that fails), and each of its phases hands the game back.
 	// AI as Axis: it picks the German start units, reinforces, moves and hands back at its turn's end.

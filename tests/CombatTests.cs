@@ -1,4 +1,4 @@
-// Combat (job 13) in the Game scene as the start builds it: a human attack from the user's taps to its result, and the
+// Combat in the Game scene as the start builds it: a human attack from the user's taps to its result, and the
 // rules it rests on (attacker limits, assault against bombardment, hit assignment with Undo, terrain absorption, blitz).
 using Type = AttackSetupManager.Type;
 
@@ -51,7 +51,7 @@ public class CombatTests : GameTest
 		Assert.Equal(Type.Complete, Asm.currentType);
 	}
 
-	// Job 13: F3 attacks E3 (Attack and Commit take no tap before an attack is open). The analysis shows the defender,
+	// F3 attacks E3 (Attack and Commit take no tap before an attack is open). The analysis shows the defender,
 	// the listed unit is added, a full assault with armour is committed; the dice kill the defender and put one hit on
 	// the attacker, which the human places (undone and placed again); the summary shows, and the attacker's card, on the
 	// screen again, advances it into the emptied area.

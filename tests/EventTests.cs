@@ -1,4 +1,4 @@
-// Event cards (job 14) and map effects (job 15) in the Game scene as the start builds it (human Allied, German AI), played
+// Event cards and map effects in the Game scene as the start builds it (human Allied, German AI), played
 // through the user's acts on the shipped card data; then the card-rule expressions and preconditions they rest on.
 using System;
 
@@ -35,7 +35,7 @@ public class EventTests : GameTest
 		return area.cards.OfType<Card>().First(c => !c.isUnit && c.eventData.name == name);
 	}
 
-	// Job 14: a battalion card drawn in the Allied draw highlights the areas of Allied units only; dropped on one, the
+	// A battalion card drawn in the Allied draw highlights the areas of Allied units only; dropped on one, the
 	// user picks a unit there, which gains +1 armour and keeps the card with it.
 	[Fact]
 	public void BattalionCardPlayedOnAUnitRaisesItsArmour()
@@ -68,7 +68,7 @@ public class EventTests : GameTest
 		Assert.Same(card, unit.cardModifier.statModifiers.Single().sourceCard);
 	}
 
-	// Job 15: Mud, played by the user in the German draw (anywhere on the map, confirmed) once the weather has cleared
+	// Mud, played by the user in the German draw (anywhere on the map, confirmed) once the weather has cleared
 	// (as Weather Clears leaves it), turns the weather to mud, and German mechanised units then get one move instead of two.
 	[Fact]
 	public void MudPlayedByTheUserSlowsMechanisedUnits()
@@ -115,7 +115,7 @@ public class EventTests : GameTest
 	}
 
 	// Fuel Shortage, played by the user on a German division (picked in the division choice), makes its mech units foot
-	// units, shows in a fuel-shortage slot, and reaches a unit of that division placed later from the hand (M1).
+	// units, shows in a fuel-shortage slot, and reaches a unit of that division placed later from the hand.
 	[Fact]
 	public void FuelShortageMakesADivisionFootIncludingNewArrivals()
 	{
@@ -143,7 +143,7 @@ public class EventTests : GameTest
 	}
 
 	// A famous general, played by the user on a division, backs its units (+1 infantry for Gavin) and shows in a general
-	// slot; the German "Suspicious MP detains General" dropped on that slot negates it (E4) and is used up.
+	// slot; the German "Suspicious MP detains General" dropped on that slot negates it and is used up.
 	[Fact]
 	public void FamousGeneralBacksItsDivisionUntilDetained()
 	{
@@ -207,7 +207,7 @@ public class EventTests : GameTest
 		return Allows(line, out grids, out cards);
 	}
 
-	// The rule language: * / % bind tighter than + -, both group left to right (E1), parentheses group; the six
+	// The rule language: * / % bind tighter than + -, both group left to right, parentheses group; the six
 	// comparisons; TRUE and FALSE are variables from the context.
 	[Theory]
 	[InlineData("1+2*3 == 7", true)]
@@ -225,7 +225,7 @@ public class EventTests : GameTest
 		Assert.Equal(value, Allows(line));
 	}
 
-	// Functions with an argument (unitSide, currentWeather, attackDivisionCount: E2) or without one (locationRow,
+	// Functions with an argument (unitSide, currentWeather, attackDivisionCount) or without one (locationRow,
 	// unitIsMech) pick the units and areas a card may go to; a failing precondition refuses the card outright.
 	[Fact]
 	public void FunctionsPickTheTargets()
@@ -284,7 +284,7 @@ public class EventTests : GameTest
 		Assert.False(Weather.FogAtLocation(area));
 	}
 
-	// An Allied AI's "Fog Lifts Suddenly!" lifts the fog over the area a German attack goes into, and is used up (E5).
+	// An Allied AI's "Fog Lifts Suddenly!" lifts the fog over the area a German attack goes into, and is used up.
 	[Fact]
 	public void AIFogLiftIsUsedUp()
 	{

@@ -32,7 +32,7 @@ public class GameTests : GameTest
 		base.Next();
 	}
 
-	// Job 8: the cards come from the XML, the Allied start units and terrain stand on the board, the AI picks the German
+	// The cards come from the XML, the Allied start units and terrain stand on the board, the AI picks the German
 	// start units column by column and both hands are dealt.
 	[Fact]
 	public void NewGameDealsAndPlacesTheStartUnits()
@@ -48,7 +48,7 @@ public class GameTests : GameTest
 		Assert.False(Board.grids[0].gameObject.activeSelf);
 	}
 
-	// Job 8, human German: the start units are tapped column by column; Continue shows at 5 picks with artillery.
+	// Human German: the start units are tapped column by column; Continue shows at 5 picks with artillery.
 	[Fact]
 	public void GermanPlayerPicksTheStartUnitsColumnByColumn()
 	{
@@ -66,7 +66,7 @@ public class GameTests : GameTest
 		Assert.NotEmpty(Decks.axisHandGrid.cards);
 	}
 
-	// Job 9: the phases run in order, a day passes after the American combat, and the last day ends in the result screen.
+	// The phases run in order, a day passes after the American combat, and the last day ends in the result screen.
 	[Fact]
 	public void PhasesAndDaysRunToTheResultScreen()
 	{
@@ -90,7 +90,7 @@ public class GameTests : GameTest
 		Assert.True(UnityEngine.Object.FindObjectOfType<ResultScreenManager>().americanVictory.activeSelf);
 	}
 
-	// M2: the AI's moves tell the cards that a card moved, as the human's do.
+	// The AI's moves tell the cards that a card moved, as the human's do.
 	[Fact]
 	public void AiMovesRaiseCardMoved()
 	{
@@ -102,7 +102,7 @@ public class GameTests : GameTest
 		Assert.All(moved, card => Assert.False(card.data.isAllied));
 	}
 
-	// X2: a second game deals by its own side, not the side of the game before it.
+	// A second game deals by its own side, not the side of the game before it.
 	[Fact]
 	public void SecondGameTakesItsOwnSide()
 	{
@@ -113,7 +113,7 @@ public class GameTests : GameTest
 		Assert.Contains(Decks.playerDeckGrid.cards, card => card is Card && !((Card)card).data.isAllied);
 	}
 
-	// Job 10: a hit unit is checked in its side's cohesion phase; a failed roll sends it to the dead cards at Next.
+	// A hit unit is checked in its side's cohesion phase; a failed roll sends it to the dead cards at Next.
 	[Fact]
 	public void FailedCohesionCheckEliminatesTheUnit()
 	{
@@ -132,7 +132,7 @@ public class GameTests : GameTest
 		Assert.Same(Board.deadCards, unit.GetGridPos());
 	}
 
-	// Job 10, seed 13: the AI's Bug Out Fever on F3, then on F4, sends Infantry Regiment 63 back to F5; it is no failed
+	// Seed 13: the AI's Bug Out Fever on F3, then on F4, sends Infantry Regiment 63 back to F5; it is no failed
 	// unit of the areas it left, so when it passes the next American cohesion check it stays in F5.
 	[Fact]
 	public void UnitThatFellBackAfterBugOutFeverStays()
@@ -150,7 +150,7 @@ public class GameTests : GameTest
 		Assert.Contains(unit, Units("F5", true));
 	}
 
-	// F1 and the first-turn reform: Allied infantry that the human's own hit assignment eliminates on day 1 goes to the
+	// The first-turn reform: Allied infantry that the human's own hit assignment eliminates on day 1 goes to the
 	// dead cards; at the first American draw it reforms on a 1, one run behind its entry area, and its card shows there.
 	[Fact]
 	public void FirstDayInfantryEliminatedByTheHumanReforms()
@@ -175,7 +175,7 @@ public class GameTests : GameTest
 		Assert.NotNull(GameObject.Find(card.name));
 	}
 
-	// Job 8, South map, human German, randomised start: the start infantry stands in A1, next to the German units in A0,
+	// South map, human German, randomised start: the start infantry stands in A1, next to the German units in A0,
 	// which attack it on day 1 and eliminate it; at the first American draw it reforms (on a 1) one run behind, in A2.
 	[Fact]
 	public void GermanFirstDayAttackReachesTheSouthStartInfantry()
@@ -199,7 +199,7 @@ public class GameTests : GameTest
 		Assert.Contains(infantry, Units("A2", true));
 	}
 
-	// Job 11: the Allied draw tops up the hand, and a unit dragged from the hand onto its entry area is placed there.
+	// The Allied draw tops up the hand, and a unit dragged from the hand onto its entry area is placed there.
 	[Fact]
 	public void DrawnUnitIsPlacedAtItsEntry()
 	{
@@ -216,7 +216,7 @@ public class GameTests : GameTest
 		Assert.Equal(8, Decks.alliedHandGrid.Count());
 	}
 
-	// Job 12: a unit dragged to a neighbouring area moves there, claims its supply, and the Next highlight (P3) shows
+	// A unit dragged to a neighbouring area moves there, claims its supply, and the Next highlight shows
 	// whether units can still move; a unit dragged onto its area's population slot takes the town's terrain.
 	[Fact]
 	public void UnitMovesToANeighbourAndClaimsItsSupply()
@@ -261,7 +261,7 @@ public class GameTests : GameTest
 		Assert.All(Units(jammed, false), card => Assert.False(card.EvaluateIsMovable()));
 	}
 
-	// Job 19: pressing a card, or an area's town card, shows it on the big card; the weather tooltip's text shows while
+	// Pressing a card, or an area's town card, shows it on the big card; the weather tooltip's text shows while
 	// Weather is held.
 	[Fact]
 	public void PressedCardShowsOnTheBigCard()

@@ -26,7 +26,7 @@ public class MenuTests : GameTest
 		get { return Host.Levels[Application.loadedLevel]; }
 	}
 
-	// Job 2: the intro movie plays on the stand-in clock, then the next level (the menus) loads; Skip cuts it short.
+	// The intro movie plays on the stand-in clock, then the next level (the menus) loads; Skip cuts it short.
 	[Fact]
 	public void IntroPlaysThenTheMenusComeUpAndSkipEndsItEarly()
 	{
@@ -42,7 +42,7 @@ public class MenuTests : GameTest
 		Assert.True(Time.time < 1f);
 	}
 
-	// Job 3: a new game; the first side choice plays the tutorial instead (and stores that it did), the second opens the
+	// A new game; the first side choice plays the tutorial instead (and stores that it did), the second opens the
 	// side panel; as Axis the game deals and asks for the start units column by column. A randomised start places them.
 	[Fact]
 	public void NewGameAsAxisPlaysTheTutorialOnceThenDealsAndAsksForTheStartUnits()
@@ -77,7 +77,7 @@ public class MenuTests : GameTest
 		Assert.Equal(Phase.GERMAN_DRAW_AND_REINFORCEMENT, Gpm.phase);
 	}
 
-	// Job 4: the map radio buttons (the full map plays both halves) and the side cards set the choices carried into the
+	// The map radio buttons (the full map plays both halves) and the side cards set the choices carried into the
 	// game; a held tooltip shows.
 	[Fact]
 	public void MapAndSideChoiceSetTheGameSetup()
@@ -105,7 +105,7 @@ public class MenuTests : GameTest
 		Assert.False(GameSetupData.setupAlliedAI);
 	}
 
-	// Job 6: a help video plays through the handheld player, the help pages turn, and the rules sections fill their labels.
+	// A help video plays through the handheld player, the help pages turn, and the rules sections fill their labels.
 	[Fact]
 	public void HelpVideosPagesAndRulesText()
 	{
@@ -150,7 +150,7 @@ public class MenuTests : GameTest
 		Assert.True(Shown("Section 15") && !Shown("Help"));
 	}
 
-	// Job 7: more games shows the page (sku in its url; on a 1280 x 720 screen the top 16 % left to the toolbar) when the
+	// More games shows the page (sku in its url; on a 1280 x 720 screen the top 16 % left to the toolbar) when the
 	// connection probe passes, hides and shows it again on a tap; a link that leaves the more-games pages opens in the
 	// browser, the others stay in the view; Back returns to the menus; with no connection the connection problem panel
 	// shows instead. Quit ends.

@@ -37,7 +37,7 @@ public class SaveTests : GameTest
 		return string.Join("\n", parts);
 	}
 
-	// Job 17: a game saved to slot 2 from the pause menu's save panel is loaded back by the menu's load button, with its
+	// A game saved to slot 2 from the pause menu's save panel is loaded back by the menu's load button, with its
 	// phase's hint and phase help.
 	[Fact]
 	public void SavedGameLoadsBackFromTheMenu()
@@ -82,7 +82,7 @@ public class SaveTests : GameTest
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
-	// Job 5: settings chosen on the settings panel are read again by the next run's GameSetupData, and its toggles show them.
+	// Settings chosen on the settings panel are read again by the next run's GameSetupData, and its toggles show them.
 	[Fact]
 	public void SettingsAreKeptForTheNextRun()
 	{
@@ -108,7 +108,7 @@ public class SaveTests : GameTest
 		Assert.Equal(new[] { false, false, true }, new[] { panel.slowToggle, panel.mediumToggle, panel.fastToggle }.Select(t => t.value));
 	}
 
-	// Job 18: Home in the pause menu keeps the game in the resume slot and opens the menu, whose Resume brings it back.
+	// Home in the pause menu keeps the game in the resume slot and opens the menu, whose Resume brings it back.
 	[Fact]
 	public void HomeKeepsTheGameForResume()
 	{
@@ -126,7 +126,7 @@ public class SaveTests : GameTest
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
-	// M2: Resume and a load slot with no save behind them leave the menu open (the game scene would read no save).
+	// Resume and a load slot with no save behind them leave the menu open (the game scene would read no save).
 	[Fact]
 	public void EmptySlotsLoadNothing()
 	{
@@ -139,7 +139,7 @@ public class SaveTests : GameTest
 		Assert.Equal(5, Menu.currentPanel);
 	}
 
-	// S1, S2: units in the dead cards and the sixth position keep their saved state (hits, in the sixth, the area they
+	// Units in the dead cards and the sixth position keep their saved state (hits, in the sixth, the area they
 	// entered at, which a first-day reform reads).
 	[Fact]
 	public void DeadAndSixthUnitsKeepTheirState()
