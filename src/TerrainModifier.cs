@@ -117,17 +117,17 @@ public class TerrainModifier : MonoBehaviour
     /// A threshold of 6 yields 0 chance and 0 yields 1; values outside 0..6 give chances outside
     /// 0..1.
     /// </summary>
-    public float defenderArtilleryHitChance => 1f - (float)defenderArtilleryHitThreshold / 6f;
+    public float defenderArtilleryHitChance => 1f - defenderArtilleryHitThreshold / 6f;
 
-    public float defenderArmorHitChance => 1f - (float)defenderArmorHitThreshold / 6f;
+    public float defenderArmorHitChance => 1f - defenderArmorHitThreshold / 6f;
 
-    public float defenderInfantryHitChance => 1f - (float)defenderInfantryHitThreshold / 6f;
+    public float defenderInfantryHitChance => 1f - defenderInfantryHitThreshold / 6f;
 
-    public float attackerArtilleryHitChance => 1f - (float)attackerArtilleryHitThreshold / 6f;
+    public float attackerArtilleryHitChance => 1f - attackerArtilleryHitThreshold / 6f;
 
-    public float attackerArmorHitChance => 1f - (float)attackerArmorHitThreshold / 6f;
+    public float attackerArmorHitChance => 1f - attackerArmorHitThreshold / 6f;
 
-    public float attackerInfantryHitChance => 1f - (float)attackerInfantryHitThreshold / 6f;
+    public float attackerInfantryHitChance => 1f - attackerInfantryHitThreshold / 6f;
 
     /// <summary>
     /// A zero input stays zero so a missing value is not raised to the minimum; any other result is
@@ -139,12 +139,12 @@ public class TerrainModifier : MonoBehaviour
         {
             return 0;
         }
-        int num = Mathf.FloorToInt((float)(valueIn + attackerUnitInfantryChange) * attackerUnitInfantryMultiplier);
-        if (num < 1)
+        int modifiedValue = Mathf.FloorToInt((valueIn + attackerUnitInfantryChange) * attackerUnitInfantryMultiplier);
+        if (modifiedValue < 1)
         {
-            num = 1;
+            modifiedValue = 1;
         }
-        return num;
+        return modifiedValue;
     }
 
     public int attackerArmorModify(int valueIn)
@@ -153,12 +153,12 @@ public class TerrainModifier : MonoBehaviour
         {
             return 0;
         }
-        int num = Mathf.FloorToInt((float)(valueIn + attackerUnitArmorChange) * attackerUnitArmorMultiplier);
-        if (num < 1)
+        int modifiedValue = Mathf.FloorToInt((valueIn + attackerUnitArmorChange) * attackerUnitArmorMultiplier);
+        if (modifiedValue < 1)
         {
-            num = 1;
+            modifiedValue = 1;
         }
-        return num;
+        return modifiedValue;
     }
 
     public int attackerArtilleryModify(int valueIn)
@@ -167,12 +167,12 @@ public class TerrainModifier : MonoBehaviour
         {
             return 0;
         }
-        int num = Mathf.FloorToInt((float)(valueIn + attackerUnitArtilleryChange) * attackerUnitArtilleryMultiplier);
-        if (num < 1)
+        int modifiedValue = Mathf.FloorToInt((valueIn + attackerUnitArtilleryChange) * attackerUnitArtilleryMultiplier);
+        if (modifiedValue < 1)
         {
-            num = 1;
+            modifiedValue = 1;
         }
-        return num;
+        return modifiedValue;
     }
 
     /// <summary>
@@ -185,12 +185,12 @@ public class TerrainModifier : MonoBehaviour
         {
             return 0;
         }
-        int num = Mathf.FloorToInt((float)(valueIn + attackerSquadInfantryChange) * attackerSquadInfantryMultiplier);
-        if (num < 1)
+        int modifiedValue = Mathf.FloorToInt((valueIn + attackerSquadInfantryChange) * attackerSquadInfantryMultiplier);
+        if (modifiedValue < 1)
         {
-            num = 1;
+            modifiedValue = 1;
         }
-        return num;
+        return modifiedValue;
     }
 
     public int attackerTotalArmorModify(int valueIn)
@@ -199,12 +199,12 @@ public class TerrainModifier : MonoBehaviour
         {
             return 0;
         }
-        int num = Mathf.FloorToInt((float)(valueIn + attackerSquadArmorChange) * attackerSquadArmorMultiplier);
-        if (num < 1)
+        int modifiedValue = Mathf.FloorToInt((valueIn + attackerSquadArmorChange) * attackerSquadArmorMultiplier);
+        if (modifiedValue < 1)
         {
-            num = 1;
+            modifiedValue = 1;
         }
-        return num;
+        return modifiedValue;
     }
 
     /// <summary>
@@ -217,12 +217,12 @@ public class TerrainModifier : MonoBehaviour
         {
             return 0;
         }
-        int num = Mathf.FloorToInt((float)(valueIn + attackerSquadArtilleryChange) * attackerSquadArtilleryMultiplier);
-        if (num < 1 && attackerSquadArtilleryMultiplier != 0f)
+        int modifiedValue = Mathf.FloorToInt((valueIn + attackerSquadArtilleryChange) * attackerSquadArtilleryMultiplier);
+        if (modifiedValue < 1 && attackerSquadArtilleryMultiplier != 0f)
         {
-            num = 1;
+            modifiedValue = 1;
         }
-        return num;
+        return modifiedValue;
     }
 
     public int defenderInfantryModify(int valueIn)
@@ -231,12 +231,12 @@ public class TerrainModifier : MonoBehaviour
         {
             return 0;
         }
-        int num = Mathf.FloorToInt((float)(valueIn + defenderUnitInfantryChange) * defenderUnitInfantryMultiplier);
-        if (num < 1)
+        int modifiedValue = Mathf.FloorToInt((valueIn + defenderUnitInfantryChange) * defenderUnitInfantryMultiplier);
+        if (modifiedValue < 1)
         {
-            num = 1;
+            modifiedValue = 1;
         }
-        return num;
+        return modifiedValue;
     }
 
     public int defenderArmorModify(int valueIn)
@@ -245,12 +245,12 @@ public class TerrainModifier : MonoBehaviour
         {
             return 0;
         }
-        int num = Mathf.FloorToInt((float)(valueIn + defenderUnitArmorChange) * defenderUnitArmorMultiplier);
-        if (num < 1)
+        int modifiedValue = Mathf.FloorToInt((valueIn + defenderUnitArmorChange) * defenderUnitArmorMultiplier);
+        if (modifiedValue < 1)
         {
-            num = 1;
+            modifiedValue = 1;
         }
-        return num;
+        return modifiedValue;
     }
 
     public int defenderArtilleryModify(int valueIn)
@@ -259,12 +259,12 @@ public class TerrainModifier : MonoBehaviour
         {
             return 0;
         }
-        int num = Mathf.FloorToInt((float)(valueIn + defenderUnitArtilleryChange) * defenderUnitArtilleryMultiplier);
-        if (num < 1)
+        int modifiedValue = Mathf.FloorToInt((valueIn + defenderUnitArtilleryChange) * defenderUnitArtilleryMultiplier);
+        if (modifiedValue < 1)
         {
-            num = 1;
+            modifiedValue = 1;
         }
-        return num;
+        return modifiedValue;
     }
 
     public int defenderTotalInfantryModify(int valueIn)
@@ -273,12 +273,12 @@ public class TerrainModifier : MonoBehaviour
         {
             return 0;
         }
-        int num = Mathf.FloorToInt((float)(valueIn + defenderSquadInfantryChange) * defenderSquadInfantryMultiplier);
-        if (num < 1)
+        int modifiedValue = Mathf.FloorToInt((valueIn + defenderSquadInfantryChange) * defenderSquadInfantryMultiplier);
+        if (modifiedValue < 1)
         {
-            num = 1;
+            modifiedValue = 1;
         }
-        return num;
+        return modifiedValue;
     }
 
     public int defenderTotalArmorModify(int valueIn)
@@ -287,12 +287,12 @@ public class TerrainModifier : MonoBehaviour
         {
             return 0;
         }
-        int num = Mathf.FloorToInt((float)(valueIn + defenderSquadArmorChange) * defenderSquadArmorMultiplier);
-        if (num < 1)
+        int modifiedValue = Mathf.FloorToInt((valueIn + defenderSquadArmorChange) * defenderSquadArmorMultiplier);
+        if (modifiedValue < 1)
         {
-            num = 1;
+            modifiedValue = 1;
         }
-        return num;
+        return modifiedValue;
     }
 
     /// <summary>
@@ -305,12 +305,12 @@ public class TerrainModifier : MonoBehaviour
         {
             return 0;
         }
-        int num = Mathf.FloorToInt((float)(valueIn + defenderSquadArtilleryChange) * defenderSquadArtilleryMultiplier);
-        if (num < 1 && defenderSquadArtilleryMultiplier != 0f)
+        int modifiedValue = Mathf.FloorToInt((valueIn + defenderSquadArtilleryChange) * defenderSquadArtilleryMultiplier);
+        if (modifiedValue < 1 && defenderSquadArtilleryMultiplier != 0f)
         {
-            num = 1;
+            modifiedValue = 1;
         }
-        return num;
+        return modifiedValue;
     }
 
     /// <summary>
@@ -356,33 +356,31 @@ public class TerrainModifier : MonoBehaviour
         attackerArmorHitThreshold = 4;
         defenderSquadChanges.Clear();
         attackerSquadChanges.Clear();
-        // flag = ridge, flag2 = river the defender does not own, flag3 = forest, flag4 = town,
-        // flag5 = city, flag6 = village, flag7 = fog at the defending grid.
-        bool flag = false;
-        bool flag2 = false;
-        bool flag3 = false;
-        bool flag4 = false;
-        bool flag5 = false;
-        bool flag6 = false;
-        bool flag7 = false;
-        Dictionary<int, int> dictionary = new Dictionary<int, int>();
+        bool onRidge = false;
+        bool onRiver = false;
+        bool inForest = false;
+        bool inTown = false;
+        bool inCity = false;
+        bool inVillage = false;
+        bool inFog = false;
+        Dictionary<int, int> attackerDivisionCounts = new Dictionary<int, int>();
         if (attackerCards != null)
         {
             foreach (Card attackerCard in attackerCards)
             {
-                if (dictionary.ContainsKey(attackerCard.data.division))
+                if (attackerDivisionCounts.ContainsKey(attackerCard.data.division))
                 {
-                    dictionary[attackerCard.data.division]++;
+                    attackerDivisionCounts[attackerCard.data.division]++;
                     continue;
                 }
-                dictionary.Add(attackerCard.data.division, 1);
+                attackerDivisionCounts.Add(attackerCard.data.division, 1);
             }
         }
         // Division 0 never counts. Each division with 3 or more attacking cards adds +1
         // separately, so two such divisions give +2.
-        foreach (KeyValuePair<int, int> item in dictionary)
+        foreach (KeyValuePair<int, int> divisionCount in attackerDivisionCounts)
         {
-            if (item.Key != 0 && item.Value >= 3)
+            if (divisionCount.Key != 0 && divisionCount.Value >= 3)
             {
                 attackerSquadArmorChange++;
                 attackerSquadInfantryChange++;
@@ -392,16 +390,16 @@ public class TerrainModifier : MonoBehaviour
         // When several populated terrains are present, the last defending card processed decides
         // defenderAbsorbTerritory.
         defenderAbsorbTerritory = TerritoryType.NONE;
-        Dictionary<int, int> dictionary2 = new Dictionary<int, int>();
+        Dictionary<int, int> defenderDivisionCounts = new Dictionary<int, int>();
         foreach (Card defenderCard in defenderCards)
         {
-            if (dictionary2.ContainsKey(defenderCard.data.division))
+            if (defenderDivisionCounts.ContainsKey(defenderCard.data.division))
             {
-                dictionary2[defenderCard.data.division]++;
+                defenderDivisionCounts[defenderCard.data.division]++;
             }
             else
             {
-                dictionary2.Add(defenderCard.data.division, 1);
+                defenderDivisionCounts.Add(defenderCard.data.division, 1);
             }
             switch (defenderCard.terrainType)
             {
@@ -412,59 +410,59 @@ public class TerrainModifier : MonoBehaviour
                     // contain "our" river.
                     if (!defendingGrid.ContainsOurRiver())
                     {
-                        flag2 = true;
+                        onRiver = true;
                     }
                     break;
                 case TerritoryType.FOREST:
-                    flag3 = true;
+                    inForest = true;
                     break;
                 case TerritoryType.RIDGE:
-                    flag = true;
+                    onRidge = true;
                     break;
                 case TerritoryType.CITY:
-                    flag5 = true;
+                    inCity = true;
                     defenderAbsorbTerritory = TerritoryType.CITY;
                     break;
                 case TerritoryType.TOWN:
-                    flag4 = true;
+                    inTown = true;
                     defenderAbsorbTerritory = TerritoryType.TOWN;
                     break;
                 case TerritoryType.VILLAGE:
-                    flag6 = true;
+                    inVillage = true;
                     defenderAbsorbTerritory = TerritoryType.VILLAGE;
                     break;
             }
         }
         // Fog is resolved before the city rule below because it cancels the city's first-hit
         // absorption.
-        flag7 = weatherManager.FogAtLocation(defendingGrid);
-        if (flag7)
+        inFog = weatherManager.FogAtLocation(defendingGrid);
+        if (inFog)
         {
             defenderUnitArmorChange--;
             defenderSquadChanges.Add("Heavy Fog\nEach units armor -1\nNegates first hit bonus for cities");
         }
         // Defenders need only 2 cards of one division for the integrity bonus, against 3 for
         // attackers.
-        foreach (KeyValuePair<int, int> item2 in dictionary2)
+        foreach (KeyValuePair<int, int> divisionCount in defenderDivisionCounts)
         {
-            if (item2.Key != 0 && item2.Value >= 2)
+            if (divisionCount.Key != 0 && divisionCount.Value >= 2)
             {
                 defenderSquadArmorChange++;
                 defenderSquadInfantryChange++;
                 defenderSquadChanges.Add("Divisional integrity (2+ of the same defending division)\n+1 Total armor and infantry if at least one already present");
             }
         }
-        if (flag)
+        if (onRidge)
         {
             defenderSquadArmorMultiplier *= 2f;
             defenderSquadChanges.Add("Total armor doubled when on ridge");
         }
-        if (flag3)
+        if (inForest)
         {
             defenderUnitArmorChange++;
             defenderSquadChanges.Add("Each units armor +1 when on forest");
         }
-        if (flag3)
+        if (inForest)
         {
             // Ridge halves again further down, so forest plus ridge leaves attacker total armor at
             // 0.25x.
@@ -487,27 +485,27 @@ public class TerrainModifier : MonoBehaviour
         {
             defenderSquadChanges.Add("German artillery hit chance 1/6th attacking units in forestAmerican artillery hit chance 1/3rd\nArmor hit chance 1/3rd\nInfantry hit chance 1/6th\n");
         }
-        if (flag2)
+        if (onRiver)
         {
             attackerSquadInfantryMultiplier /= 2f;
             attackerSquadChanges.Add("Total infantry halved against units on river");
         }
-        if (flag)
+        if (onRidge)
         {
             attackerUnitArtilleryChange--;
             attackerSquadChanges.Add("Each units artillery -1 attacking units on ridge");
             attackerSquadArmorMultiplier /= 2f;
             attackerSquadChanges.Add("Total armor is halved attacking units on ridge");
         }
-        if (flag4)
+        if (inTown)
         {
             // Town and village absorption only set flags to true, so overlapping terrains combine.
             defenderAbsorbsFirstHit = true;
             defenderSquadChanges.Add("Town absorbs first hit");
         }
-        if (flag5)
+        if (inCity)
         {
-            if (!flag7)
+            if (!inFog)
             {
                 defenderSquadChanges.Add("City absorbs 1st, 3rd and 5th hit");
                 defenderAbsorbsFirstHit = true;
@@ -519,7 +517,7 @@ public class TerrainModifier : MonoBehaviour
             defenderAbsorbsThirdHit = true;
             defenderAbsorbsFifthHit = true;
         }
-        if (flag6)
+        if (inVillage)
         {
             defenderSquadChanges.Add("Village absorbs 1st and 3rd hit");
             defenderAbsorbsFirstHit = true;
