@@ -50,42 +50,42 @@ public class TestFan : MonoBehaviour
     /// </summary>
     public void UpdateHandDisplay()
     {
-        float num = totalFanAngleDegrees / (float)(numberOfCards + 1);
-        float num2 = highestAngle - num;
+        float angleStep = totalFanAngleDegrees / (numberOfCards + 1);
+        float angle = highestAngle - angleStep;
         for (int i = 0; i < numberOfCards; i++)
         {
             if (i < cards.Count)
             {
-                UISprite uISprite = cards[i];
-                uISprite.gameObject.SetActive(true);
-                uISprite.gameObject.transform.rotation = Quaternion.AngleAxis(num2, Vector3.forward);
-                uISprite.depth = startDepth - i;
+                UISprite sprite = cards[i];
+                sprite.gameObject.SetActive(true);
+                sprite.gameObject.transform.rotation = Quaternion.AngleAxis(angle, Vector3.forward);
+                sprite.depth = startDepth - i;
             }
             else
             {
-                GameObject gameObject = NGUITools.AddChild(parent, prefab);
-                UISprite uISprite2 = gameObject.GetComponent<UISprite>();
-                if (uISprite2 != null)
+                GameObject spriteObject = NGUITools.AddChild(parent, prefab);
+                UISprite newSprite = spriteObject.GetComponent<UISprite>();
+                if (newSprite != null)
                 {
                     // The backs show the AI's side, since this fan is the opponent's hand.
                     if (AI.isAllied)
                     {
-                        uISprite2.spriteName = "card_back_usa";
+                        newSprite.spriteName = "card_back_usa";
                     }
                     else
                     {
-                        uISprite2.spriteName = "card_back_germany";
+                        newSprite.spriteName = "card_back_germany";
                     }
-                    gameObject.SetActive(true);
-                    uISprite2.width = spriteToCopy.width;
-                    uISprite2.height = spriteToCopy.height;
-                    gameObject.transform.localPosition = fanPosition.transform.localPosition;
-                    gameObject.transform.rotation = Quaternion.AngleAxis(num2, Vector3.forward);
-                    uISprite2.depth = startDepth - i;
-                    cards.Add(uISprite2);
+                    spriteObject.SetActive(true);
+                    newSprite.width = spriteToCopy.width;
+                    newSprite.height = spriteToCopy.height;
+                    spriteObject.transform.localPosition = fanPosition.transform.localPosition;
+                    spriteObject.transform.rotation = Quaternion.AngleAxis(angle, Vector3.forward);
+                    newSprite.depth = startDepth - i;
+                    cards.Add(newSprite);
                 }
             }
-            num2 -= num;
+            angle -= angleStep;
         }
     }
 
@@ -98,17 +98,17 @@ public class TestFan : MonoBehaviour
         }
         // The last card in the list is taken, and numberOfCards is decreased to keep the count in
         // step with the list.
-        UISprite uISprite = cards[cards.Count - 1];
+        UISprite sprite = cards[cards.Count - 1];
         cards.RemoveAt(cards.Count - 1);
         numberOfCards--;
-        uISprite.pivot = UIWidget.Pivot.Center;
-        float num = 1f * AnimationSpeed.animMultiplier;
-        float num2 = 3f;
-        TweenPosition tweenPosition = TweenPosition.Begin(uISprite.gameObject, num, bigCardDisplayPosition.transform.localPosition);
+        sprite.pivot = UIWidget.Pivot.Center;
+        float duration = 1f * AnimationSpeed.animMultiplier;
+        float scale = 3f;
+        TweenPosition tweenPosition = TweenPosition.Begin(sprite.gameObject, duration, bigCardDisplayPosition.transform.localPosition);
         tweenPosition.method = UITweener.Method.EaseOut;
-        TweenScale tweenScale = TweenScale.Begin(uISprite.gameObject, num, new Vector3(num2, num2, 1f));
+        TweenScale tweenScale = TweenScale.Begin(sprite.gameObject, duration, new Vector3(scale, scale, 1f));
         tweenScale.method = UITweener.Method.EaseIn;
-        StartCoroutine(DisplayCardAfterDelay(uISprite, actualCard, nutsGridPosition, num));
+        StartCoroutine(DisplayCardAfterDelay(sprite, actualCard, nutsGridPosition, duration));
     }
 
     private IEnumerator DisplayCardAfterDelay(UISprite cardSprite, Card actualCard, Nuts_GridPosition gridPos, float seconds)
@@ -119,14 +119,14 @@ public class TestFan : MonoBehaviour
         }
         yield return new WaitForSeconds(seconds);
         GameObject newCardObject = NGUITools.AddChild(parent, bigCardPrefab);
-        UIWidget componentInChildren = newCardObject.GetComponentInChildren<UIWidget>();
+        UIWidget cardWidget = newCardObject.GetComponentInChildren<UIWidget>();
         // Scales the big card so it matches the tweened small sprite; the value appears to assume
         // a 340-unit-tall big card, with 3 being the scale tween's target.
-        float num = (float)cardSprite.height * 3f / 340f;
-        componentInChildren.gameObject.transform.localScale = new Vector3(num, num, 1f);
+        float scale = cardSprite.height * 3f / 340f;
+        cardWidget.gameObject.transform.localScale = new Vector3(scale, scale, 1f);
         newCardObject.transform.localPosition = cardSprite.gameObject.transform.localPosition;
-        BigCardDisplay component = newCardObject.GetComponent<BigCardDisplay>();
-        component.ShowCard(actualCard, true);
+        BigCardDisplay bigCardDisplay = newCardObject.GetComponent<BigCardDisplay>();
+        bigCardDisplay.ShowCard(actualCard, true);
         // The fan sprite is destroyed only after its position has been copied to the big card.
         UnityEngine.Object.Destroy(cardSprite.gameObject);
         float duration = 1f * AnimationSpeed.animMultiplier;
@@ -158,17 +158,17 @@ public class TestFan : MonoBehaviour
         {
             return;
         }
-        UISprite uISprite = cards[cards.Count - 1];
+        UISprite sprite = cards[cards.Count - 1];
         cards.RemoveAt(cards.Count - 1);
         numberOfCards--;
-        uISprite.pivot = UIWidget.Pivot.Center;
-        float num = 1f * AnimationSpeed.animMultiplier;
-        float num2 = 3f;
-        TweenPosition tweenPosition = TweenPosition.Begin(uISprite.gameObject, num, bigCardDisplayPosition.transform.localPosition);
+        sprite.pivot = UIWidget.Pivot.Center;
+        float duration = 1f * AnimationSpeed.animMultiplier;
+        float scale = 3f;
+        TweenPosition tweenPosition = TweenPosition.Begin(sprite.gameObject, duration, bigCardDisplayPosition.transform.localPosition);
         tweenPosition.method = UITweener.Method.EaseOut;
-        TweenScale tweenScale = TweenScale.Begin(uISprite.gameObject, num, new Vector3(num2, num2, 1f));
+        TweenScale tweenScale = TweenScale.Begin(sprite.gameObject, duration, new Vector3(scale, scale, 1f));
         tweenScale.method = UITweener.Method.EaseIn;
-        StartCoroutine(DisplayEventCardAfterDelay(uISprite, actualCard, placeToPlayTo, num, playActionCompleted));
+        StartCoroutine(DisplayEventCardAfterDelay(sprite, actualCard, placeToPlayTo, duration, playActionCompleted));
     }
 
     /// <summary>
@@ -179,12 +179,12 @@ public class TestFan : MonoBehaviour
     {
         yield return new WaitForSeconds(seconds);
         GameObject newCardObject = NGUITools.AddChild(parent, bigCardPrefab);
-        UIWidget componentInChildren = newCardObject.GetComponentInChildren<UIWidget>();
-        float num = (float)cardSprite.height * 3f / 340f;
-        componentInChildren.gameObject.transform.localScale = new Vector3(num, num, 1f);
+        UIWidget cardWidget = newCardObject.GetComponentInChildren<UIWidget>();
+        float scale = cardSprite.height * 3f / 340f;
+        cardWidget.gameObject.transform.localScale = new Vector3(scale, scale, 1f);
         newCardObject.transform.localPosition = cardSprite.gameObject.transform.localPosition;
-        BigCardDisplay component = newCardObject.GetComponent<BigCardDisplay>();
-        component.ShowCard(actualCard, true);
+        BigCardDisplay bigCardDisplay = newCardObject.GetComponent<BigCardDisplay>();
+        bigCardDisplay.ShowCard(actualCard, true);
         UnityEngine.Object.Destroy(cardSprite.gameObject);
         float duration = 1f * AnimationSpeed.animMultiplier;
         float scaleAmount = 0.25f;
