@@ -35,38 +35,38 @@ public class AttackIntoOccupied : MonoBehaviour
     /// </summary>
     private void DoChecks()
     {
-        float num = 3f;
+        float delay = 3f;
         if (!this.temporarilyIgnoreAnimationSpeed)
         {
-            num *= AnimationSpeed.animMultiplier;
+            delay *= AnimationSpeed.animMultiplier;
         }
         if (this.index < this.cardsToReform.Count)
         {
             Card card = this.cardsToReform[this.index];
             // Random.Range with ints excludes its upper bound, so this is a six-sided roll from 1
             // to 6. Only a 1 reforms the card, a 1 in 6 chance.
-            int num2 = UnityEngine.Random.Range(1, 7);
-            if (num2 == 1)
+            int roll = UnityEngine.Random.Range(1, 7);
+            if (roll == 1)
             {
                 this.reformed.Add(card);
-                base.StartCoroutine(this.ShowSuccessAfterWait(num, card));
+                base.StartCoroutine(this.ShowSuccessAfterWait(delay, card));
             }
             else
             {
                 this.failed.Add(card);
-                base.StartCoroutine(this.ShowFailedAfterWait(num, card));
+                base.StartCoroutine(this.ShowFailedAfterWait(delay, card));
             }
             this.index++;
             return;
         }
         if (this.failed.Count > 0)
         {
-            base.StartCoroutine(this.DestroyFailedAfterWait(num));
+            base.StartCoroutine(this.DestroyFailedAfterWait(delay));
             return;
         }
         if (this.reformed.Count > 0)
         {
-            base.StartCoroutine(this.PlaceCardsAfterWait(num));
+            base.StartCoroutine(this.PlaceCardsAfterWait(delay));
             return;
         }
         this.ClosePanel();
