@@ -102,6 +102,12 @@ public class HitManager	: MonoBehaviour
 				// AddHit then refuses further hits.
 				while (hitsToAllocate > 0 && validCards.Count > 0)
 				{
+						// AddHit refuses every hit on a card at zero cohesion or less, so the panel can only close.
+						if (CohesionCheck.ValueForCard(lastCard) <= 0)
+						{
+								hitContinueButton.gameObject.SetActive(true);
+								break;
+						}
 						AddHit (lastCard);
 						autoAssignedHits++;
 				}

@@ -352,6 +352,25 @@ public class CombatTests : GameTest
 		Assert.Equal("Defending grid F3", Asm.combatTitleLabel.text);
 	}
 
+	// A sole unit that Propaganda Leaflets have brought to zero cohesion takes none of the hits, and Hits Done shows.
+	[Fact]
+	public void HitPanelWithASoleUnitAtZeroCohesionCanClose()
+	{
+		ToAlliedCombat();
+		Card unit = Units("F3", true).Single();
+		for (int i = 0; CohesionCheck.ValueForCard(unit) > 0; i++)
+		{
+			Card leaflets = Event("Propaganda Leaflets", "L" + i);
+			leaflets.eventData.statModifierToPlay.cohesionChange = -1;
+			leaflets.EventCardSelection(unit);
+		}
+		HitManager hits = Asm.hitAssignScreen;
+		hits.Setup(2, new List<object> { unit }, hits.previousGrid, "");
+		Assert.True(System.Threading.Tasks.Task.Run(() => hits.isEnabled = true).Wait(10000));
+		Assert.Equal(new[] { 0, 2 }, new[] { unit.hits, hits.hitsToAllocate });
+		Assert.True(hits.hitContinueButton.gameObject.activeSelf);
+	}
+
 	// The human's Friendly Fire, played in the event interrupt of a German attack, leaves the hand.
 	[Fact]
 	public void FriendlyFireLeavesTheHand()
