@@ -350,7 +350,7 @@ public partial class AI : MonoBehaviour
                         // the comparison.
                         if (score > double.MinValue)
                         {
-                            gridsScoreComparison.Add(gridToConsider, score);
+                            gridsScoreComparison[gridToConsider] = score;
                         }
                     }
 
