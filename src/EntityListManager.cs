@@ -29,7 +29,8 @@ public class EntityListManager : MonoBehaviour {
 	public void ParseCard(string stringToParse, Card card){
 		LogicExpr expr = Parse(stringToParse);
 
-		if( expr != null && card != null ){
+		// A side that did not parse leaves the condition out, as a string that is not one comparison does.
+		if( expr != null && card != null && ((Evaluator)expr.left).isValid() && ((Evaluator)expr.right).isValid() ){
 			ArithExpr.NotifierType type = expr.findNotifierType();
 
 			// A weather condition is stored both as a notifier and as a condition. Other notifier

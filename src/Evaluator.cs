@@ -44,7 +44,7 @@ public class Evaluator : ArithExpr {
 		foreach(string token in tokens) {
 			float value;
 			// ?: token is a number
-			if( float.TryParse(token, out value) ){
+			if( float.TryParse(token, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value) ){
 				postfixQueue.Add ( new ArithConst(value) );
 			// ?: token is an operator
 			} else if( token.Length == 1 ) {
@@ -83,6 +83,7 @@ public class Evaluator : ArithExpr {
 					}						
 				} else {
 					Debug.LogError("Can't parse '"+theExpression+"': Unrecognised operator '"+token+"'.");			
+					valid = false;
 				}
 			// ?: Token is not a single character.
 			} else if( token.Length > 1 ) {
@@ -98,6 +99,7 @@ public class Evaluator : ArithExpr {
 						postfixQueue.Add( new ArithVariable(variableName));
 					} else {
 						Debug.LogError("Can't parse '"+theExpression+"': Unrecognised token '"+token+";.");		
+						valid = false;
 					}
 				}
 			}
@@ -115,8 +117,12 @@ public class Evaluator : ArithExpr {
 			if( entry.GetType().IsSubclassOf(typeof(ArithExpr) ) ){
 				evalStack.Add( entry);
 			} else {
-				if( evalStack.Count < 2 ){
+				// A leading minus has one value under it and negates it, as in "-1" or "-1 + 2".
+				if( evalStack.Count == 1 && entry.ToString() == "-" ){
+					evalStack[0] = new ArithDifference(new ArithConst(0), evalStack[0] as ArithExpr);
+				} else if( evalStack.Count < 2 ){
 					Debug.LogError("Can't parse '"+theExpression+"': Too few input values.");	
+					valid = false;
 				} else {
 					ArithExpr rightOp = evalStack[evalStack.Count-1] as ArithExpr;
 					evalStack.RemoveAt(evalStack.Count-1);
@@ -157,9 +163,12 @@ public class Evaluator : ArithExpr {
 		if( evalStack.Count > 1) {
 			Debug.LogError("Can't parse '"+theExpression+"': Too many input values.");	
 		}
-		// With an empty evaluation stack this index throws, and any extra values beyond the first
-		// are dropped.
-		expression = evalStack[0] as ArithExpr;
+		// Any extra values beyond the first are dropped. With none, the expression is invalid.
+		if( evalStack.Count > 0 ){
+			expression = evalStack[0] as ArithExpr;
+		} else {
+			valid = false;
+		}
 	}
 
 	public bool isValid () {

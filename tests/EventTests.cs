@@ -1,6 +1,7 @@
 // Event cards and map effects in the Game scene as the start builds it (human Allied, German AI), played
 // through the user's acts on the shipped card data; then the card-rule expressions and preconditions they rest on.
 using System;
+using System.Globalization;
 
 public class EventTests : GameTest
 {
@@ -207,8 +208,9 @@ public class EventTests : GameTest
 		return Allows(line, out grids, out cards);
 	}
 
-	// The rule language: * / % bind tighter than + -, both group left to right, parentheses group; the six
-	// comparisons; TRUE and FALSE are variables from the context.
+	// The rule language: * / % bind tighter than + -, both group left to right, parentheses group, a leading minus
+	// negates; numbers have a decimal point whatever the culture; the six comparisons; TRUE and FALSE are variables
+	// from the context.
 	[Theory]
 	[InlineData("1+2*3 == 7", true)]
 	[InlineData("8-2-1 == 5", true)]
@@ -219,10 +221,33 @@ public class EventTests : GameTest
 	[InlineData("1 < 1", false)]
 	[InlineData("2 > 1", true)]
 	[InlineData("TRUE + FALSE == 1", true)]
+	[InlineData("1 - 3 == -2", true)]
+	[InlineData("1.5 * 2 == 3", true)]
 	public void RuleExpression(string line, bool value)
 	{
 		Play.Scene("Game");
-		Assert.Equal(value, Allows(line));
+		CultureInfo culture = CultureInfo.CurrentCulture, comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+		comma.NumberFormat.NumberDecimalSeparator = ",";
+		comma.NumberFormat.NumberGroupSeparator = ".";
+		CultureInfo.CurrentCulture = comma;
+		try
+		{
+			Assert.Equal(value, Allows(line));
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
+	}
+
+	// A precondition with a side that does not read (empty, an unknown name) is left out, as a line that is not one
+	// comparison is, and the card is still made.
+	[Fact]
+	public void UnreadablePreconditionsAreLeftOut()
+	{
+		Play.Scene("Game");
+		Card card = Decks.CreateCard(new EventCardData { name = "Rule", preconditions = { "== 1", "ab1 + 1 == 2", "1 == 2 == 3", "2 > 1" } }, Decks.sceneParent);
+		Assert.Single(card.conditions);
 	}
 
 	// Functions with an argument (unitSide, currentWeather, attackDivisionCount) or without one (locationRow,
