@@ -3868,8 +3868,8 @@ public class Card : MonoBehaviour
       if (!madeSabotageIntoDeadZone)
       {
         gamePhase.MovingFromGrid(GetNutsGrid());
-        gamePhase.MovingIntoGrid(newNutsGrid);
         gameGridManager.PlaceCard(this, newNutsGrid, true);
+        gamePhase.MovingIntoGrid(newNutsGrid);
         gamePhase.CardMoved(this);
       }
 

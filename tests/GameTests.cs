@@ -216,8 +216,9 @@ public class GameTests : GameTest
 		Assert.Equal(8, Decks.alliedHandGrid.Count());
 	}
 
-	// A unit dragged to a neighbouring area moves there, claims its supply, and the Next highlight shows
-	// whether units can still move; a unit dragged onto its area's population slot takes the town's terrain.
+	// A unit dragged to a neighbouring area moves there (the cards listening for moves into an area hear of it once the
+	// unit stands there), claims its supply, and the Next highlight shows whether units can still move; a unit dragged
+	// onto its area's population slot takes the town's terrain.
 	[Fact]
 	public void UnitMovesToANeighbourAndClaimsItsSupply()
 	{
@@ -229,10 +230,13 @@ public class GameTests : GameTest
 		Nuts_GridPosition from = card.GetNutsGrid();
 		Nuts_GridPosition to = new[] { from.gridAbove, from.gridLeft, from.gridRight, from.gridBelow }
 			.First(g => Nuts_GridPosition.GridIsValid(g) && !g.IsBlocked(card) && Units(g, false).Count == 0);
+		bool heardThere = false;
+		Gpm.movingIntoGrid += grid => heardThere = Units(grid, true).Contains(card);
 		Act("tap " + from.name);
 		Act("drag " + card.name + " to " + to.name);
 		Act("tap Yes");
 		Assert.Same(to, card.GetNutsGrid());
+		Assert.True(heardThere);
 		Assert.True(card.movedThisTurn);
 		Assert.Equal(SupplyState.SupplyStates.American, to.GetSupplyState());
 		Card townUnit = Units(true).First(c => c.GetNutsGrid().populationType != TerrainModifier.TerritoryType.NONE);
